@@ -1,0 +1,213 @@
+// Unity's part: the frame loop and the user's input. Each typed command is handed to the objects
+// it names, then one frame runs so that its effects show.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public class Host
+{
+    public const float frameTime = 1f / 30f;
+
+    readonly TextWriter output;
+    readonly PointerEventData pointer = new PointerEventData(null);
+
+    /// <summary>Frames wait for real time while web requests are answered.</summary>
+    public bool realTime { get; set; }
+
+    public Host(TextWriter output)
+    {
+        this.output = output;
+    }
+
+    public void start(string firstScene)
+    {
+        Engine.reset();
+        Scenes.registerAll();
+        Engine.build(Scenes.buildManagers);
+        SceneManager.LoadScene(firstScene);
+        Engine.frame(frameTime);
+    }
+
+    /// <summary>Runs frames for the given seconds of game time.</summary>
+    public void run(float seconds)
+    {
+        for (float t = 0; t < seconds - 1e-4f; t += frameTime)
+        {
+            Engine.frame(frameTime);
+            if (realTime && UnityEngine.Networking.UnityWebRequest.inFlight > 0)
+                Thread.Sleep((int)(frameTime * 1000));
+        }
+    }
+
+    /// <summary>Runs one command; false when the program should end.</summary>
+    public bool execute(string line)
+    {
+        string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
+            return true;
+        switch (words[0])
+        {
+            case "quit":
+                return false;
+            case "wait":
+                run(float.Parse(words[1], CultureInfo.InvariantCulture));
+                return true;
+            case "key":
+                Input.pressKey();
+                break;
+            case "click":
+                click(find(words[1]));
+                break;
+            case "pointer":
+                Vector2? at = words.Length >= 5
+                    ? new Vector2(float.Parse(words[3], CultureInfo.InvariantCulture), float.Parse(words[4], CultureInfo.InvariantCulture))
+                    : (Vector2?)null;
+                pointerEvent(words[1], find(words[2]), at);
+                break;
+            case "show":
+                show();
+                return true;
+            default:
+                output.WriteLine("unknown command: " + words[0]);
+                return true;
+        }
+        Engine.frame(frameTime);
+        return true;
+    }
+
+    static GameObject find(string path)
+    {
+        GameObject go = GameObject.Find(path);
+        if (go == null)
+            throw new ArgumentException("no active object at " + path);
+        return go;
+    }
+
+    /// <summary>A click: the object's Button, else its pointer handlers (down, up, click).</summary>
+    public void click(GameObject target)
+    {
+        Vector2 at = target.transform.position;
+        if (target.GetComponent<Button>() != null)
+        {
+            pointerEvent("click", target, at);
+            return;
+        }
+        pointerEvent("down", target, at);
+        pointerEvent("up", target, at);
+        pointerEvent("click", target, at);
+    }
+
+    /// <summary>One pointer event, handed as Unity's event system does: enter and exit to the object
+    /// and its parents, the others to the nearest one that handles them.</summary>
+    public void pointerEvent(string kind, GameObject target, Vector2? at = null)
+    {
+        Vector2 position = at ?? (Vector2)target.transform.position;
+        pointer.delta = position - pointer.position;
+        pointer.position = position;
+        Input.mousePosition = position;
+        switch (kind)
+        {
+            case "enter":
+                pointer.pointerEnter = target;
+                foreach (var h in target.GetComponentsInParent<IPointerEnterHandler>()) h.OnPointerEnter(pointer);
+                break;
+            case "exit":
+                foreach (var h in target.GetComponentsInParent<IPointerExitHandler>()) h.OnPointerExit(pointer);
+                pointer.pointerEnter = null;
+                break;
+            case "down":
+                Input.setMouseButton(0, true);
+                pointer.pressPosition = position;
+                pointer.clickTime = Time.unscaledTime;
+                pointer.pointerPress = handlerOf<IPointerClickHandler>(target) ?? handlerOf<IPointerDownHandler>(target);
+                pointer.pointerDrag = handlerOf<IDragHandler>(target);
+                pointer.selectedObject = pointer.pointerPress;
+                handlerOf<IPointerDownHandler>(target)?.GetComponent<IPointerDownHandler>().OnPointerDown(pointer);
+                break;
+            case "drag":
+                pointer.dragging = true;
+                (pointer.pointerDrag ?? handlerOf<IDragHandler>(target))?.GetComponent<IDragHandler>().OnDrag(pointer);
+                break;
+            case "up":
+                Input.setMouseButton(0, false);
+                handlerOf<IPointerUpHandler>(target)?.GetComponent<IPointerUpHandler>().OnPointerUp(pointer);
+                pointer.dragging = false;
+                break;
+            case "click":
+                pointer.clickCount = 1;
+                handlerOf<IPointerClickHandler>(target)?.GetComponent<IPointerClickHandler>().OnPointerClick(pointer);
+                pointer.pointerPress = null;
+                pointer.pointerDrag = null;
+                break;
+            default:
+                throw new ArgumentException("unknown pointer event " + kind);
+        }
+    }
+
+    static GameObject handlerOf<T>(GameObject target)
+    {
+        for (Transform t = target.transform; t != null; t = t.parent)
+            if (t.GetComponent<T>() != null) return t.gameObject;
+        return null;
+    }
+
+    /// <summary>Prints the loaded scenes' active objects with their texts, colours and alpha.</summary>
+    public void show()
+    {
+        foreach (Scene scene in SceneManager.loadedScenes)
+        {
+            output.WriteLine("== " + scene.name);
+            foreach (GameObject root in scene.GetRootGameObjects())
+                show(root.transform, root.name);
+        }
+    }
+
+    void show(Transform t, string path)
+    {
+        if (!t.gameObject.activeInHierarchy)
+            return;
+        output.WriteLine(path + describe(t.gameObject));
+        foreach (Transform child in t)
+            show(child, path + "/" + child.name);
+    }
+
+    static string describe(GameObject go)
+    {
+        string s = string.Empty;
+        foreach (Component c in go.GetComponents<Component>())
+        {
+            switch (c)
+            {
+                case Text text:
+                    s += $" text=\"{text.text.Replace("\n", "\\n")}\"";
+                    break;
+                case TMP_Text tmp:
+                    s += $" text=\"{tmp.text.Replace("\n", "\\n")}\"";
+                    break;
+                case RawImage raw:
+                    s += $" image={(raw.texture == null ? "none" : raw.texture.name)}";
+                    break;
+                case Button button:
+                    s += button.interactable ? " [button]" : " [button, off]";
+                    break;
+                case CanvasGroup group:
+                    s += $" alpha={group.alpha.ToString("0.00", CultureInfo.InvariantCulture)}";
+                    break;
+            }
+            if (c is Graphic g && !(c is Button))
+                s += " color=" + colour(g.color);
+        }
+        if (go.transform.localScale != Vector3.one)
+            s += " scale=" + go.transform.localScale;
+        return s;
+    }
+
+    static string colour(Color c) => string.Format(CultureInfo.InvariantCulture, "({0:0.00},{1:0.00},{2:0.00},{3:0.00})", c.r, c.g, c.b, c.a);
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Constants and switches shared by the whole game.
+/// </summary>
+public static class SharedData
+{
+    public const string gameVersion = "1.0.0";
+}
