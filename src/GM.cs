@@ -14,4 +14,41 @@ public static class GM
             return pSc;
         }
     }
+
+    public static UserProfile userProfile { get; } = new UserProfile();
+
+    public static Scenario currentScenario
+    {
+        get { return sc.Current; }
+    }
+
+    public static Player currentPlayer
+    {
+        get { return sc.Players == null ? null : sc.Players.current; }
+    }
+
+    public static NationSide currentSide
+    {
+        get { return currentPlayer == null ? null : currentPlayer.nationSide; }
+    }
+
+    public static PlayerController players
+    {
+        get { return sc.Players; }
+    }
+
+    public static NationSideController nationSides
+    {
+        get { return sc.NationSides; }
+    }
+
+    public static RegionController regions
+    {
+        get { return sc.Regions; }
+    }
+
+    public static UnitController units
+    {
+        get { return sc.Units; }
+    }
 }

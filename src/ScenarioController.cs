@@ -3,7 +3,8 @@ using System.IO;
 using System.Linq;
 
 /// <summary>
-/// Loads and runs a scenario, and knows the scenarios shipped with the game.
+/// Loads and runs a scenario, and knows the scenarios shipped with the game. A scenario's data is
+/// one dictionary: "scenario" holds the scenario itself, and each part reads its own key.
 /// </summary>
 public class ScenarioController
 {
@@ -11,6 +12,33 @@ public class ScenarioController
     /// Names of the shipped scenarios: each folder under the scenarios path holding a scenario file.
     /// </summary>
     public List<string> availableScenarios { get; private set; } = new List<string>();
+
+    public Scenario Current { get; private set; }
+    public NationSideController NationSides { get; private set; }
+    public TerrainController Terrains { get; private set; }
+    public UnitSetController UnitSets { get; private set; }
+    public RegionController Regions { get; private set; }
+    public UnitController Units { get; private set; }
+    public StructureController Structures { get; private set; }
+    public PlayerController Players { get; private set; }
+
+    public int CurrentTurn
+    {
+        get { return Current.currentTurn; }
+    }
+
+    public int DiceMaxValue
+    {
+        get { return Current.diceMaxValue; }
+    }
+
+    /// <summary>
+    /// The parts, in the order they load.
+    /// </summary>
+    protected IEnumerable<CoreController> parts
+    {
+        get { return new CoreController[] { NationSides, Terrains, UnitSets, Regions, Units, Structures, Players }; }
+    }
 
     public void updateAvailableScenarios()
     {
@@ -22,5 +50,89 @@ public class ScenarioController
             .Where(d => File.Exists(Path.Combine(d, PathGameData.scenarioFileName)))
             .Select(d => Path.GetFileName(d))
             .OrderBy(n => n));
+    }
+
+    /// <summary>
+    /// Loads the current scenario (the one PathGameData.Init named) from its file.
+    /// </summary>
+    public bool loadScenario()
+    {
+        string path = PathGameData.PathToCurrentScenarioFile;
+        if (!SystemUtil.fileExists(path))
+            return false;
+        return fromDictionary(ParserUtil.parseJson(File.ReadAllText(path)), false);
+    }
+
+    /// <summary>
+    /// Scenario data builds a new scenario; a save (fromSave) puts its state onto the loaded one.
+    /// </summary>
+    public bool fromDictionary(Dictionary<string, object> parser, bool fromSave)
+    {
+        if (parser == null || (fromSave && Current == null))
+            return false;
+
+        if (!fromSave)
+        {
+            Current = new Scenario();
+            NationSides = new NationSideController();
+            Terrains = new TerrainController();
+            UnitSets = new UnitSetController();
+            Regions = new RegionController();
+            Units = new UnitController();
+            Structures = new StructureController();
+            Players = new PlayerController();
+        }
+
+        Current.fromDictionary(ParserUtil.GetGeneric<Dictionary<string, object>>(parser, "scenario"), fromSave);
+        foreach (CoreController part in parts)
+            part.fromDictionary(parser, fromSave);
+        foreach (CoreController part in parts)
+            part.updateIdModels(this, fromSave);
+        if (!fromSave)
+        {
+            foreach (CoreController part in parts)
+                part.finalizeLoading(this);
+            foreach (CoreController part in parts)
+                part.init(this);
+        }
+        return true;
+    }
+
+    public Dictionary<string, object> toDictionary()
+    {
+        Dictionary<string, object> dict = new Dictionary<string, object>();
+        dict["scenario"] = Current.toDictionary();
+        foreach (CoreController part in parts)
+        {
+            foreach (KeyValuePair<string, object> kvp in part.toDictionary())
+                dict[kvp.Key] = kvp.Value;
+        }
+        return dict;
+    }
+
+    /// <summary>
+    /// The player after the current one; see PlayerController.next.
+    /// </summary>
+    public Player nextPlayer(bool wrap)
+    {
+        return Players.next(Players.current, wrap);
+    }
+
+    /// <summary>
+    /// True when the first player plays before the second in a turn.
+    /// </summary>
+    public bool playsBefore(Player first, Player second)
+    {
+        int a = Players.orderOf(first);
+        int b = Players.orderOf(second);
+        return a >= 0 && b >= 0 && a < b;
+    }
+
+    /// <summary>
+    /// Every human player plays on this machine.
+    /// </summary>
+    public bool isLocalHuman(Player player)
+    {
+        return player != null && player.isHuman;
     }
 }

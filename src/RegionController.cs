@@ -1,0 +1,50 @@
+using System;
+using System.Linq;
+
+/// <summary>
+/// The map's regions.
+/// </summary>
+public class RegionController : CoreModelController<Region>
+{
+    protected override string dataKey
+    {
+        get { return "regions"; }
+    }
+
+    protected override Region create(Guid id)
+    {
+        return new Region(id);
+    }
+
+    /// <summary>
+    /// The region that holds the stack's units, or null when they are not all in one region.
+    /// </summary>
+    public Region withStack(UnitStack stack)
+    {
+        if (Util.isNullOrEmpty(stack))
+            return null;
+        Region region = stack[0].region;
+        return stack.All(u => u.region == region) ? region : null;
+    }
+
+    public override void updateIdModels(ScenarioController sc, bool fromSave)
+    {
+        foreach (Region r in models)
+            r.updateIdModels(sc);
+    }
+
+    /// <summary>
+    /// Connections go both ways, whichever region of a pair lists the other.
+    /// </summary>
+    public override void finalizeLoading(ScenarioController sc)
+    {
+        foreach (Region r in models)
+        {
+            foreach (Region c in r.connections.ToList())
+            {
+                if (!c.connections.Contains(r))
+                    c.connections.Add(r);
+            }
+        }
+    }
+}
