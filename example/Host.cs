@@ -206,6 +206,13 @@ public class Host
         }
         if (go.transform.localScale != Vector3.one)
             s += " scale=" + go.transform.localScale;
+        // Objects of the world show where they are on the screen, for the pointer commands.
+        Camera cam = Camera.main;
+        if (!(go.transform is RectTransform) && cam != null && go.GetComponent<Camera>() == null)
+        {
+            Vector3 p = cam.WorldToScreenPoint(go.transform.position);
+            s += string.Format(CultureInfo.InvariantCulture, " at=({0:0} {1:0})", p.x, p.y);
+        }
         return s;
     }
 

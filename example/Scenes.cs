@@ -19,6 +19,7 @@ public static partial class Scenes
     {
         SceneManager.register(splashScreen, buildSplashScreen);
         SceneManager.register(mainMenu, buildMainMenu);
+        registerGameScenes();
     }
 
     /// <summary>The managers that live across scenes.</summary>

@@ -39,6 +39,11 @@ public class CountDictionary<T> : IEnumerable<KeyValuePair<T, int>>
         }
     }
 
+    public void Clear()
+    {
+        counts.Clear();
+    }
+
     public void Increment(T key, int by)
     {
         counts[key] = this[key] + by;

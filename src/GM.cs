@@ -51,4 +51,22 @@ public static class GM
     {
         get { return sc.Units; }
     }
+
+    public static PhaseController phases
+    {
+        get { return sc.Phases; }
+    }
+
+    public static Phase currentPhase
+    {
+        get { return sc.Phases == null ? null : sc.Phases.current; }
+    }
+
+    /// <summary>
+    /// The game scene, while it is open.
+    /// </summary>
+    public static GameScene gameScene
+    {
+        get { return MonoSingleton<GameScene>.Instance; }
+    }
 }

@@ -22,6 +22,11 @@ public abstract class ModifiableModel : CoreModel, IModifiable
         modificators.remove(mod, force);
     }
 
+    public void RemoveModifiers(ModificatorEffectType effect, bool force = false)
+    {
+        modificators.remove(effect, force);
+    }
+
     /// <summary>
     /// A copy: changing it leaves the model's modifiers as they are.
     /// </summary>

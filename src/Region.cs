@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 
 /// <summary>
 /// An area of the map: its domain, terrain, owner and the regions it connects to.
@@ -12,6 +13,11 @@ public class Region : CoreModel
     public Nation nation { get; set; }
     public List<Region> connections { get; protected set; }
     public int victoryPoints { get; protected set; }
+
+    /// <summary>
+    /// Where the region lies on the map, in world units.
+    /// </summary>
+    public Vector2 position { get; protected set; }
 
     /// <summary>
     /// The region's own air stacking limit, or -1 for the scenario's.
@@ -39,6 +45,39 @@ public class Region : CoreModel
     public int GetStackingLimit
     {
         get { return stackingLimit; }
+    }
+
+    /// <summary>
+    /// The living units on the map in this region.
+    /// </summary>
+    public UnitStack units
+    {
+        get { return GM.units == null ? new UnitStack() : new UnitStack(GM.units.toArray.Where(u => u.region == this && u.status == UnitStatusType.On_Map && !u.IsDead)); }
+    }
+
+    /// <summary>
+    /// Units of two sides, not hidden, meet here.
+    /// </summary>
+    public bool isInBattle
+    {
+        get { return units.Where(u => !u.Hidden).Select(u => u.Side()).Where(s => s != null).Distinct().Count() > 1; }
+    }
+
+    public RegionAnchors anchors
+    {
+        get { return new RegionAnchors(this); }
+    }
+
+    /// <summary>
+    /// How much the side stacks here in the domain: its units, and for aircraft the places taken
+    /// by those on their way to the region's structures.
+    /// </summary>
+    public int stackingValueFor(NationSide side, DomainType domain)
+    {
+        int value = units.withSide(side).Count(u => u.MainMoveDomain == domain);
+        if (domain == DomainType.Air && GM.sc.Structures != null)
+            value += GM.sc.Structures.toArray.Where(s => s.region == this).Sum(s => s.virtualStackingValue);
+        return value;
     }
 
     public bool isConnectedTo(Region region)
@@ -76,6 +115,9 @@ public class Region : CoreModel
         stackingLimit = ParserUtil.GetInt32(parser, "stackingLimit", stackingLimit);
         airStackingLimit = ParserUtil.GetInt32(parser, "airStackingLimit", airStackingLimit);
         victoryPoints = ParserUtil.GetInt32(parser, "victoryPoints", victoryPoints);
+        List<object> xy = ParserUtil.GetGeneric<List<object>>(parser, "position");
+        if (xy != null && xy.Count == 2)
+            position = new Vector2(System.Convert.ToSingle(xy[0]), System.Convert.ToSingle(xy[1]));
         List<Guid> ids = ParserUtil.GetGuidList(parser, "connections");
         if (ids != null)
             connections = ids.Select(id => new Region(id)).ToList();

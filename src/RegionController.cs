@@ -27,6 +27,15 @@ public class RegionController : CoreModelController<Region>
         return stack.All(u => u.region == region) ? region : null;
     }
 
+    /// <summary>
+    /// The region's view on the game scene's map, if the scene is open.
+    /// </summary>
+    public RegionView viewForRegion(Region region)
+    {
+        Map map = GM.gameScene == null ? null : GM.gameScene.map;
+        return map == null || region == null ? null : map.viewFor(region);
+    }
+
     public override void updateIdModels(ScenarioController sc, bool fromSave)
     {
         foreach (Region r in models)

@@ -17,6 +17,11 @@ public class Scenario : CoreModel
     public bool sRule_noLeaderLossPhase { get; protected set; }
 
     /// <summary>
+    /// Scenario rule: the sides don't see each other's moves.
+    /// </summary>
+    public bool sRule_fogOfWar { get; protected set; }
+
+    /// <summary>
     /// Folder of the scenario's pictures, under the scenario's own folder.
     /// </summary>
     public string graphicsPath { get; protected set; }
@@ -80,6 +85,7 @@ public class Scenario : CoreModel
         graphicsPath = ParserUtil.GetString(parser, "graphicsPath", graphicsPath);
         Dictionary<string, object> rules = ParserUtil.GetGeneric<Dictionary<string, object>>(parser, "rules");
         sRule_noLeaderLossPhase = ParserUtil.GetBoolean(rules, "noLeaderLossPhase", sRule_noLeaderLossPhase);
+        sRule_fogOfWar = ParserUtil.GetBoolean(rules, "fogOfWar", sRule_fogOfWar);
         return true;
     }
 }

@@ -21,6 +21,10 @@ public class ScenarioController
     public UnitController Units { get; private set; }
     public StructureController Structures { get; private set; }
     public PlayerController Players { get; private set; }
+    public PhaseController Phases { get; private set; }
+
+    public event CommonDelegates.VoidDelegate OnCurrentPhaseChangedEvent;
+    public event CommonDelegates.VoidDelegate OnTurnChangedEvent;
 
     public int CurrentTurn
     {
@@ -37,7 +41,7 @@ public class ScenarioController
     /// </summary>
     protected IEnumerable<CoreController> parts
     {
-        get { return new CoreController[] { NationSides, Terrains, UnitSets, Regions, Units, Structures, Players }; }
+        get { return new CoreController[] { NationSides, Terrains, UnitSets, Regions, Units, Structures, Players, Phases }; }
     }
 
     public void updateAvailableScenarios()
@@ -81,6 +85,10 @@ public class ScenarioController
             Units = new UnitController();
             Structures = new StructureController();
             Players = new PlayerController();
+            Phases = new PhaseController();
+            // The parts of a scenario loaded before have stopped listening.
+            OnCurrentPhaseChangedEvent = null;
+            OnTurnChangedEvent = null;
         }
 
         Current.fromDictionary(ParserUtil.GetGeneric<Dictionary<string, object>>(parser, "scenario"), fromSave);
@@ -108,6 +116,18 @@ public class ScenarioController
                 dict[kvp.Key] = kvp.Value;
         }
         return dict;
+    }
+
+    public void raiseCurrentPhaseChanged()
+    {
+        if (OnCurrentPhaseChangedEvent != null)
+            OnCurrentPhaseChangedEvent();
+    }
+
+    public void raiseTurnChanged()
+    {
+        if (OnTurnChangedEvent != null)
+            OnTurnChangedEvent();
     }
 
     /// <summary>

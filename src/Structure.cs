@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// A building in a region (a fortress, a port, an airfield) and the victory points it is worth.
@@ -9,6 +10,11 @@ public class Structure : CoreModel
     public Region region { get; protected set; }
     public int victoryPoints { get; protected set; }
     public bool isFortress { get; protected set; }
+
+    /// <summary>
+    /// Places taken by aircraft on their way here.
+    /// </summary>
+    public int virtualStackingValue { get; set; }
 
     public Structure(Guid id) : base(id)
     {
@@ -51,5 +57,21 @@ public class StructureController : CoreModelController<Structure>
     {
         foreach (Structure s in models)
             s.updateIdModels(sc);
+    }
+
+    /// <summary>
+    /// Aircraft on their way take places at the first structure of the region.
+    /// </summary>
+    public void addVirtualStacking(Region region, int count)
+    {
+        Structure s = models.FirstOrDefault(m => m.region == region);
+        if (s != null)
+            s.virtualStackingValue += count;
+    }
+
+    public void resetVirtualStackingValue()
+    {
+        foreach (Structure s in models)
+            s.virtualStackingValue = 0;
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 /// <summary>
 /// Every unit of the scenario, wherever it is.
@@ -18,6 +19,87 @@ public class UnitController : CoreModelController<Unit>
     public UnitStack ToStack
     {
         get { return new UnitStack(models); }
+    }
+
+    /// <summary>
+    /// Error code of a move that succeeded.
+    /// </summary>
+    public const string moveSucceeded = "0000";
+
+    public void SetUnitStatus(Unit unit, UnitStatusType status)
+    {
+        if (unit == null)
+            return;
+        unit.status = status;
+        if (status == UnitStatusType.Dead)
+            unit.host = null;
+    }
+
+    /// <summary>
+    /// A leader of the side gives one extra move this phase to the side's units of the domain in
+    /// its region.
+    /// </summary>
+    public void UpdateMpBoosts(NationSide side, DomainType domain)
+    {
+        UnitStack onMap = ToStack.withStatus(UnitStatusType.On_Map).withSide(side).withoutDead();
+        foreach (Unit u in onMap)
+        {
+            if (u.MainMoveDomain == domain)
+                u.mpBoost = onMap.Any(l => l.Category == UnitCategoryType.Leader && l.region == u.region) ? 1 : 0;
+        }
+    }
+
+    /// <summary>
+    /// Drops the boardings that moves scheduled and that did not happen.
+    /// </summary>
+    public void ClearScheduledLoads()
+    {
+        foreach (Unit u in models)
+            u.scheduledHost = null;
+    }
+
+    /// <summary>
+    /// Moves the stack along one region connection; gives an error code, moveSucceeded when done.
+    /// The units aboard a moving unit go with it, and a helicopter ending over a region with a
+    /// warship of its side is scheduled to board it.
+    /// </summary>
+    public string moveStack(UnitStack stack, Region to)
+    {
+        if (Util.isNullOrEmpty(stack) || to == null)
+            return "0101";
+        Region from = GM.regions.withStack(stack);
+        if (from == null || from == to)
+            return "0101";
+        if (!from.isConnectedTo(to))
+            return "0102";
+        if (stack.Any(u => u.isFixed))
+            return "0105";
+        if (stack.Any(u => u.movesLeft <= 0))
+            return "0103";
+        if (stack.Any(u => !canEnter(u, to)))
+            return "0104";
+
+        foreach (Unit u in stack)
+        {
+            u.region = to;
+            u.movesLeft--;
+            u.HasMoved = true;
+            u.host = null;
+            u.scheduledHost = u.Role != UnitRoleType.Helicopter ? null
+                : to.units.withSide(u.Side()).FirstOrDefault(h => h.Role == UnitRoleType.Warship);
+            foreach (Unit aboard in models.Where(a => a.host == u))
+                aboard.region = to;
+        }
+        return moveSucceeded;
+    }
+
+    /// <summary>
+    /// Aircraft fly over any region; other units enter only regions of their domain.
+    /// </summary>
+    public static bool canEnter(Unit unit, Region region)
+    {
+        DomainType d = unit.MainMoveDomain;
+        return d == DomainType.Air || d == region.domain;
     }
 
     public override void updateIdModels(ScenarioController sc, bool fromSave)

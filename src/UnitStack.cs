@@ -88,6 +88,55 @@ public class UnitStack : IEnumerable<Unit>
         return new UnitStack(units.Where(u => !u.IsDead));
     }
 
+    public UnitStack withoutFixed()
+    {
+        return new UnitStack(units.Where(u => !u.isFixed));
+    }
+
+    public UnitStack helicopters()
+    {
+        return new UnitStack(units.Where(u => u.Role == UnitRoleType.Helicopter));
+    }
+
+    public UnitStack withoutHelicopters()
+    {
+        return new UnitStack(units.Where(u => u.Role != UnitRoleType.Helicopter));
+    }
+
+    /// <summary>
+    /// Aircraft that must go back to base: flagged to return, or away from a land region of their
+    /// side.
+    /// </summary>
+    public UnitStack unitsReturningToBase
+    {
+        get
+        {
+            return new UnitStack(units.Where(u => u.MainMoveDomain == DomainType.Air && (u.GetModifiers().hasEffect(ModificatorEffectType.ForceReturnToBase)
+                || u.region == null || u.region.domain != DomainType.Land || u.region.nationSide == null || !u.region.nationSide.owns(u))));
+        }
+    }
+
+    public void setBombing(bool bombing)
+    {
+        foreach (Unit u in units)
+            u.isBombing = bombing;
+    }
+
+    /// <summary>
+    /// The units may move again, without their boosts.
+    /// </summary>
+    public void resetMove()
+    {
+        foreach (Unit u in units)
+            u.ResetMove(false);
+    }
+
+    public void RemoveModifiers(ModificatorEffectType effect, bool force = false)
+    {
+        foreach (Unit u in units)
+            u.RemoveModifiers(effect, force);
+    }
+
     /// <summary>
     /// Swaps units holding only an id for the scenario's units; ids it doesn't know are dropped.
     /// </summary>

@@ -287,6 +287,9 @@ namespace DG.Tweening
         public static Tweener DOFade(this CanvasGroup target, float endValue, float duration) =>
             DOTween.To(() => target.alpha, a => target.alpha = a, endValue, duration);
 
+        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration) =>
+            DOTween.To(() => target.position, p => target.position = p, endValue, duration);
+
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration) =>
             DOTween.To(() => target.localScale, s => target.localScale = s, endValue, duration);
 

@@ -1,0 +1,145 @@
+// The game scene, as its scene file would hold it: the camera, the map with its prefabs, the HUD,
+// the alert box, the tooltip window and the dynamic message window.
+using AQUAS_Lite;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    public const string gameScene = "GameScene";
+
+    /// <summary>Phase scenes that no script of the game fills: they open empty.</summary>
+    public static readonly string[] emptyPhaseScenes = { SharedData.guiPhaseScenePrefix + "PhaseAerialBattleDetails" };
+
+    static void registerGameScenes()
+    {
+        SceneManager.register(gameScene, buildGameScene);
+        foreach (string name in emptyPhaseScenes)
+            SceneManager.register(name, () => { });
+    }
+
+    static void buildGameScene()
+    {
+        var camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraManager), typeof(AQUAS_Lite_Camera)) { tag = "MainCamera" };
+        camera.transform.position = new Vector3(0, 0, -10);
+
+        GameScene scene = new GameObject("GameScene", typeof(AssetManager)).AddComponent<GameScene>();
+        Transform messages = Make.canvas("MessageCanvas").transform;
+        scene.map = buildMap(buildDynamicMessage(messages));
+        scene.hud = buildHUD(scene.map);
+        scene.guiCards = Make.with<GUICards>("Cards", scene.hud.transform);
+        buildAlert();
+        buildTooltip();
+    }
+
+    static Map buildMap(InGameDynamicMessageWindow messageWindow)
+    {
+        GameObject regionPrefab = Engine.prefab("Region", typeof(RegionView));
+        RegionView region = regionPrefab.GetComponent<RegionView>();
+        region.label = worldText("Name", regionPrefab.transform, new Vector3(0, 3, 0));
+        region.anchorsOut = worldText("Out", regionPrefab.transform, new Vector3(0, -3, 0));
+
+        GameObject unitPrefab = Engine.prefab("Units", typeof(RegionAnchorUnitView), typeof(OnZoomResizer));
+        RegionAnchorUnitView units = unitPrefab.GetComponent<RegionAnchorUnitView>();
+        units.label = unitPrefab.AddComponent<Text>();
+        OnZoomResizer resizer = unitPrefab.GetComponent<OnZoomResizer>();
+        Make.set(resizer, "cameraSizeMaxThreshold", 30f);
+        Make.set(resizer, "cameraSizeMinThreshold", 6f);
+        Make.set(resizer, "minScale", 0.2f);
+
+        Map map = new GameObject("Map").AddComponent<Map>();
+        map.regionViewPrefab = region;
+        map.unitViewPrefab = units;
+        map.aiArrow = worldText("AIArrow", map.transform, Vector3.zero);
+        map.aiArrow.gameObject.SetActive(false);
+        map.messageWindow = messageWindow;
+        return map;
+    }
+
+    static Text worldText(string name, Transform parent, Vector3 local)
+    {
+        var go = new GameObject(name, typeof(Text));
+        go.transform.SetParent(parent, false);
+        go.transform.localPosition = local;
+        return go.GetComponent<Text>();
+    }
+
+    static HUD buildHUD(Map map)
+    {
+        Transform canvas = Make.canvas("HUDCanvas").transform;
+        GameObject panel = Make.ui("Panel", canvas, typeof(SafeAreaWindow));
+        Make.stretch((RectTransform)panel.transform);
+        SafeAreaWindow safeArea = panel.GetComponent<SafeAreaWindow>();
+        safeArea.crop = safeArea.top = safeArea.left = safeArea.right = true;
+
+        HUD hud = canvas.gameObject.AddComponent<HUD>();
+        hud.turnText = smallScreenText("Turn", panel.transform);
+        hud.playerText = smallScreenText("Player", panel.transform);
+        hud.phaseText = smallScreenText("Phase", panel.transform);
+
+        GameObject flag = Make.ui("NationFlag", panel.transform, typeof(GUIWawNationFlag), typeof(TooltipComponent));
+
+        GameObject next = Make.ui("NextPhase", panel.transform, typeof(NextPhaseButton), typeof(TooltipComponent));
+        hud.nextPhaseButton = next.GetComponent<NextPhaseButton>();
+        hud.nextPhaseButton.glowImage = Make.with<Image>("Glow", next.transform);
+        Make.set(next.GetComponent<TooltipComponent>(), "text", "Tooltip_NextPhase");
+        Make.text("Label", next.transform, "Next phase");
+
+        hud.cameraControls = Make.with<CameraControls>("CameraControls", panel.transform);
+        Button nextStack = Make.with<Button>("NextStack", hud.cameraControls.transform);
+        nextStack.onClick.AddListener(hud.cameraControls.focusNextStack);
+
+        map.unitStackViewer = Make.text("StackViewer", panel.transform);
+        map.unitStackViewer.gameObject.SetActive(false);
+        map.actionButtons = Make.ui("Actions", panel.transform);
+        map.launchButton = Make.with<Button>("Launch", map.actionButtons.transform);
+        Make.text("Label", map.launchButton.transform, "Launch");
+        map.actionButtons.SetActive(false);
+        return hud;
+    }
+
+    static Text smallScreenText(string name, Transform parent)
+    {
+        Text text = Make.text(name, parent);
+        GUITextSmallScreenAdapter adapter = text.gameObject.AddComponent<GUITextSmallScreenAdapter>();
+        adapter.smallScreenFontSize = 10;
+        return text;
+    }
+
+    static void buildAlert()
+    {
+        AlertManager alert = Make.canvas("AlertCanvas").AddComponent<AlertManager>();
+        alert.window = Make.ui("Window", alert.transform);
+        alert.message = Make.text("Message", alert.window.transform);
+        alert.confirmButton = Make.with<Button>("Confirm", alert.window.transform);
+        alert.cancelButton = Make.with<Button>("Cancel", alert.window.transform);
+    }
+
+    static void buildTooltip()
+    {
+        GameObject canvas = Make.canvas("TooltipCanvas");
+        TooltipWindow window = Make.with<TooltipWindow>("Tooltip", canvas.transform);
+        window.canvasGroup = window.GetComponent<CanvasGroup>();
+        window.text = Make.with<TextMeshProUGUI>("Text", window.transform);
+        inScreen(window, canvas, (RectTransform)window.text.transform);
+        canvas.AddComponent<TooltipManager>().window = window;
+    }
+
+    static InGameDynamicMessageWindow buildDynamicMessage(Transform canvas)
+    {
+        InGameDynamicMessageWindow window = Make.with<InGameDynamicMessageWindow>("DynamicMessage", canvas);
+        window.text = Make.text("Text", window.transform);
+        inScreen(window, canvas.gameObject, (RectTransform)window.text.transform);
+        return window;
+    }
+
+    /// <summary>The rects an InScreenRectTransform keeps inside its canvas.</summary>
+    static void inScreen(InScreenRectTransform panel, GameObject canvas, RectTransform content)
+    {
+        Make.set(panel, "canvasRectTransform", (RectTransform)canvas.transform);
+        Make.set(panel, "containerRectTransform", (RectTransform)panel.transform);
+        Make.set(panel, "contentRectTransform", content);
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+/// <summary>
+/// The cards on the game scene's screen.
+/// </summary>
+public class GUICards : MonoBehaviour
+{
+    /// <summary>
+    /// Shakes the cards that have just become active.
+    /// </summary>
+    public void shakeRecentlyActiveCards()
+    {
+    }
+}

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>
+/// The units of a region at one anchor: one side's units of one main move domain, aboard the same
+/// host or not.
+/// </summary>
+public class RegionAnchorUnit
+{
+    public Region region { get; private set; }
+    public NationSide side { get; private set; }
+    public DomainType domain { get; private set; }
+    public Unit host { get; private set; }
+
+    public RegionAnchorUnit(Region region, NationSide side, DomainType domain, Unit host)
+    {
+        this.region = region;
+        this.side = side;
+        this.domain = domain;
+        this.host = host;
+    }
+
+    public UnitStack toStack
+    {
+        get { return new UnitStack(region.units.Where(u => u.Side() == side && u.MainMoveDomain == domain && u.host == host)); }
+    }
+}
+
+/// <summary>
+/// A region's anchors, made from the units in it.
+/// </summary>
+public class RegionAnchors
+{
+    private readonly Region region;
+
+    public RegionAnchors(Region region)
+    {
+        this.region = region;
+    }
+
+    public List<RegionAnchorUnit> all
+    {
+        get
+        {
+            return region.units.GroupBy(u => new { side = u.Side(), domain = u.MainMoveDomain, u.host })
+                .Select(g => new RegionAnchorUnit(region, g.Key.side, g.Key.domain, g.Key.host)).ToList();
+        }
+    }
+
+    public List<RegionAnchorUnit> anchorsForMainMoveDomain(DomainType domain, NationSide side)
+    {
+        return all.Where(a => a.domain == domain && a.side == side).ToList();
+    }
+}
