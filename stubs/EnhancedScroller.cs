@@ -73,7 +73,7 @@ namespace EnhancedUI.EnhancedScroller
                 return view;
             }
             view = Instantiate(cellPrefab, transform);
-            view.name = cellPrefab.name + " " + (shown.Count + recycled.Count);
+            view.name = cellPrefab.name + (shown.Count + recycled.Count);
             return view;
         }
     }

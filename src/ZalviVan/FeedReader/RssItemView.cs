@@ -41,7 +41,9 @@ namespace ZalviVan.FeedReader
             }
             else
             {
-                // No texture yet, so the cell waits for the download to report one.
+                // No texture yet, so the cell waits for the download to report one, showing no
+                // picture meanwhile rather than the one of the item it showed before.
+                image.texture = null;
                 item.OnImageLoaded += UpdateImage;
             }
         }
