@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -39,18 +38,6 @@ public class FeedTests : TestBase
         base.Dispose();
         server.Dispose();
         Environment.SetEnvironmentVariable("UNITY_WEB_BASE_URL", null);
-    }
-
-    /// <summary>Runs frames, with real time for the requests, until done holds (10 s at most).</summary>
-    void runUntil(Func<bool> done)
-    {
-        var watch = Stopwatch.StartNew();
-        while (!done() && watch.Elapsed.TotalSeconds < 10)
-        {
-            run(Host.frameTime);
-            Thread.Sleep(2);
-        }
-        Assert.True(done());
     }
 
     FeedReaderGUI startMenu(Action onItems, Action onNew = null)

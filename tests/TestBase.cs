@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -12,6 +13,7 @@ using Xunit;
 public abstract class TestBase : IDisposable
 {
     protected readonly Host host = new Host(new StringWriter());
+    Transform pCanvas;
     protected readonly string dataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 
     protected TestBase()
@@ -25,7 +27,35 @@ public abstract class TestBase : IDisposable
     /// <summary>Runs frames for the given seconds of game time.</summary>
     protected void run(float seconds) => host.run(seconds);
 
+    /// <summary>Runs frames, with real time between them, until done holds (10 s at most).</summary>
+    protected void runUntil(Func<bool> done)
+    {
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && watch.Elapsed.TotalSeconds < 10)
+        {
+            run(Host.frameTime);
+            Thread.Sleep(2);
+        }
+        Assert.True(done());
+    }
+
     protected static GameObject find(string path) => GameObject.Find(path);
+
+    /// <summary>A screen-space canvas for the test's UI, made on first use.</summary>
+    protected Transform canvas => pCanvas ?? (pCanvas = Make.canvas("Canvas").transform);
+
+    /// <summary>Adds the component with its serialized fields set before Awake, as a scene file would.</summary>
+    protected static T add<T>(GameObject go, params (string field, object value)[] fields) where T : Component
+    {
+        T c = null;
+        Engine.build(() =>
+        {
+            c = go.AddComponent<T>();
+            foreach (var (field, value) in fields)
+                Make.set(c, field, value);
+        });
+        return c;
+    }
 
     public virtual void Dispose()
     {
