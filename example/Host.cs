@@ -192,7 +192,8 @@ public class Host
                     s += $" text=\"{tmp.text.Replace("\n", "\\n")}\"";
                     break;
                 case RawImage raw:
-                    s += $" image={(raw.texture == null ? "none" : raw.texture.name)}";
+                    // A downloaded picture has no name: its size stands for it.
+                    s += $" image={(raw.texture == null ? "none" : raw.texture.name != "" ? raw.texture.name : raw.texture.width + "x" + raw.texture.height)}";
                     break;
                 case Button button:
                     s += button.interactable ? " [button]" : " [button, off]";
