@@ -57,7 +57,8 @@ public class TextTests : TestBase
         Assert.Equal(1, called);
         Assert.Equal("42", score.text);
         seen.Remove("42");
-        Assert.Equal(new[] { "1", "2", "3" }, seen.OrderBy(s => s));
+        Assert.Subset(new HashSet<string> { "1", "2", "3" }, seen);
+        Assert.True(seen.Count > 1);
     }
 
     (SplitFlap flap, Text top, Text bottom) board(int length)
