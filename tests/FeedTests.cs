@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using EnhancedUI.EnhancedScroller;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
 using ZalviVan.FeedReader;
@@ -40,13 +39,12 @@ public class FeedTests : TestBase
         Environment.SetEnvironmentVariable("UNITY_WEB_BASE_URL", null);
     }
 
-    FeedReaderGUI startMenu(Action onItems, Action onNew = null)
+    void startMenu(Action onItems, Action onNew = null)
     {
         host.start(Scenes.mainMenu);
         FeedReaderGUI reader = find("MainMenuCanvas/NewsFeed").GetComponent<FeedReaderGUI>();
         reader.OnItemsReceived += onItems;
         reader.OnNewFeedItemReceived += onNew;
-        return reader;
     }
 
     static IReadOnlyList<EnhancedScrollerCellView> views => find("MainMenuCanvas/NewsFeed/Items").GetComponent<EnhancedScroller>().cellViews;
