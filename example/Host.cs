@@ -63,13 +63,15 @@ public class Host
                 Input.pressKey();
                 break;
             case "click":
-                click(find(words[1]));
+                click(find(string.Join(" ", words.Skip(1))));
                 break;
             case "pointer":
-                Vector2? at = words.Length >= 5
-                    ? new Vector2(float.Parse(words[3], CultureInfo.InvariantCulture), float.Parse(words[4], CultureInfo.InvariantCulture))
-                    : (Vector2?)null;
-                pointerEvent(words[1], find(words[2]), at);
+                // Paths may hold spaces; two numbers at the end are the pointer's place.
+                float x = 0, y = 0;
+                bool hasAt = words.Length >= 5 && float.TryParse(words[words.Length - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                    & float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out y);
+                string path = string.Join(" ", words.Skip(2).Take(words.Length - (hasAt ? 4 : 2)));
+                pointerEvent(words[1], find(path), hasAt ? new Vector2(x, y) : (Vector2?)null);
                 break;
             case "show":
                 show();

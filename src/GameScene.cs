@@ -48,8 +48,9 @@ public class GameScene : MonoSingleton<GameScene>
 
     private void passPendingComputerPhase()
     {
-        if (pendingComputerPhase != null && pendingComputerPhase == GM.currentPhase)
-            pendingComputerPhase.onAutoPass();
+        Phase phase = pendingComputerPhase;
         pendingComputerPhase = null;
+        if (phase != null && phase == GM.currentPhase)
+            phase.onAutoPass();
     }
 }

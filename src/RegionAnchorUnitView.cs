@@ -30,7 +30,8 @@ public class RegionAnchorUnitView : RegionAnchorView, IPointerDownHandler, IDrag
         this.units = units;
         this.domain = domain;
         this.side = side;
-        name = string.Format("{0} {1}{2}", side == null ? "Neutral" : side.name, domain, isHosted ? " aboard " + units[0].host.ShortName : string.Empty);
+        name = string.Format("{0} {1}{2}{3}", side == null ? "Neutral" : side.name, domain, units.Any(u => u.Hidden) ? " hidden" : string.Empty,
+            isHosted ? " aboard " + units[0].host.ShortName : string.Empty);
         refreshLabel();
     }
 

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 /// <summary>
-/// The units of a region at one anchor: one side's units of one main move domain, aboard the same
-/// host or not.
+/// The units of a region at one anchor: one side's units of one main move domain, hidden or not,
+/// aboard the same host or not.
 /// </summary>
 public class RegionAnchorUnit
 {
@@ -11,18 +11,20 @@ public class RegionAnchorUnit
     public NationSide side { get; private set; }
     public DomainType domain { get; private set; }
     public Unit host { get; private set; }
+    public bool hidden { get; private set; }
 
-    public RegionAnchorUnit(Region region, NationSide side, DomainType domain, Unit host)
+    public RegionAnchorUnit(Region region, NationSide side, DomainType domain, Unit host, bool hidden)
     {
         this.region = region;
         this.side = side;
         this.domain = domain;
         this.host = host;
+        this.hidden = hidden;
     }
 
     public UnitStack toStack
     {
-        get { return new UnitStack(region.units.Where(u => u.Side() == side && u.MainMoveDomain == domain && u.host == host)); }
+        get { return new UnitStack(region.units.Where(u => u.Side() == side && u.MainMoveDomain == domain && u.host == host && u.Hidden == hidden)); }
     }
 }
 
@@ -42,8 +44,8 @@ public class RegionAnchors
     {
         get
         {
-            return region.units.GroupBy(u => new { side = u.Side(), domain = u.MainMoveDomain, u.host })
-                .Select(g => new RegionAnchorUnit(region, g.Key.side, g.Key.domain, g.Key.host)).ToList();
+            return region.units.GroupBy(u => new { side = u.Side(), domain = u.MainMoveDomain, u.host, u.Hidden })
+                .Select(g => new RegionAnchorUnit(region, g.Key.side, g.Key.domain, g.Key.host, g.Key.Hidden)).ToList();
         }
     }
 

@@ -60,6 +60,7 @@ public class UnitController : CoreModelController<Unit>
 
     /// <summary>
     /// Moves the stack along one region connection; gives an error code, moveSucceeded when done.
+    /// Units caught in a battle stay, but for hidden ones.
     /// The units aboard a moving unit go with it, and a helicopter ending over a region with a
     /// warship of its side is scheduled to board it.
     /// </summary>
@@ -76,6 +77,8 @@ public class UnitController : CoreModelController<Unit>
             return "0105";
         if (stack.Any(u => u.movesLeft <= 0))
             return "0103";
+        if (from.isInBattle && stack.Any(u => !u.Hidden))
+            return "0106";
         if (stack.Any(u => !canEnter(u, to)))
             return "0104";
 
