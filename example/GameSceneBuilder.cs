@@ -25,9 +25,15 @@ public static partial class Scenes
         var camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraManager), typeof(AQUAS_Lite_Camera)) { tag = "MainCamera" };
         camera.transform.position = new Vector3(0, 0, -10);
 
-        GameScene scene = new GameObject("GameScene", typeof(AssetManager)).AddComponent<GameScene>();
+        GameScene scene = new GameObject("GameScene", typeof(AssetManager), typeof(GameEventActivator)).AddComponent<GameScene>();
+        buildSound(scene.gameObject);
         Transform messages = Make.canvas("MessageCanvas").transform;
-        scene.map = buildMap(buildDynamicMessage(messages));
+        InGameDynamicMessageWindow dynamicMessage = buildDynamicMessage(messages);
+        scene.map = buildMap(dynamicMessage);
+        InGameMessageManager messageManager = scene.gameObject.AddComponent<InGameMessageManager>();
+        messageManager.dynamicWindow = dynamicMessage;
+        messageManager.staticCanvas = buildStaticMessage(messages);
+        scene.gameObject.AddComponent<GEEFeedbackManager>().window = dynamicMessage;
         scene.hud = buildHUD(scene.map);
         scene.guiCards = Make.with<GUICards>("Cards", scene.hud.transform);
         buildAlert();
@@ -54,6 +60,8 @@ public static partial class Scenes
         map.unitViewPrefab = units;
         map.aiArrow = worldText("AIArrow", map.transform, Vector3.zero);
         map.aiArrow.gameObject.SetActive(false);
+        map.highlightMark = worldText("Highlight", map.transform, Vector3.zero);
+        map.highlightMark.gameObject.SetActive(false);
         map.messageWindow = messageWindow;
         return map;
     }
@@ -132,6 +140,54 @@ public static partial class Scenes
         InGameDynamicMessageWindow window = Make.with<InGameDynamicMessageWindow>("DynamicMessage", canvas);
         window.text = Make.text("Text", window.transform);
         inScreen(window, canvas.gameObject, (RectTransform)window.text.transform);
+        return window;
+    }
+
+    static void buildSound(GameObject managers)
+    {
+        SoundManager sound = managers.AddComponent<SoundManager>();
+        sound.ambientSource = Make.with<AudioSource>("Ambient", managers.transform);
+        sound.fxSource = Make.with<AudioSource>("FX", managers.transform);
+        sound.uiSource = Make.with<AudioSource>("UI", managers.transform);
+    }
+
+    /// <summary>The framed message window, closed, behind its dark filter.</summary>
+    static InGameStaticMessageCanvas buildStaticMessage(Transform canvas)
+    {
+        CanvasGroup filter = Make.with<CanvasGroup>("DarkFilter", canvas);
+        Make.stretch((RectTransform)filter.transform);
+        filter.alpha = 0;
+        filter.blocksRaycasts = filter.interactable = false;
+
+        InGameStaticMessageCanvas window = Make.with<InGameStaticMessageCanvas>("StaticMessage", canvas);
+        window.mainCanvasGroup = window.GetComponent<CanvasGroup>();
+        window.mainCanvasGroup.alpha = 0;
+        window.darkFilterCanvasGroup = filter;
+        window.title = Make.text("Title", window.transform);
+        window.titleRectTransform = (RectTransform)window.title.transform;
+        window.minimizableGroup = Make.with<CanvasGroup>("Content", window.transform);
+        window.text = Make.with<TextMeshProUGUI>("Text", window.minimizableGroup.transform);
+        window.contentRectTransform = (RectTransform)window.text.transform;
+        window.image = Make.with<RawImage>("Picture", window.minimizableGroup.transform);
+        window.image.gameObject.SetActive(false);
+
+        Button minimize = Make.with<Button>("Minimize", window.transform);
+        minimize.onClick.AddListener(window.onMinimizeClicked);
+        window.minimizeButtonGO = minimize.gameObject;
+        GameObject maximize = Make.ui("Maximize", window.transform, typeof(Button), typeof(GlowButton));
+        maximize.GetComponent<Button>().onClick.AddListener(window.onMaximizeClicked);
+        window.maximizeButton = maximize.GetComponent<GlowButton>();
+        window.maximizeButton.glowImage = Make.with<Image>("Glow", maximize.transform);
+        window.maximizeButtonGO = maximize;
+        maximize.SetActive(false);
+
+        GameObject next = Make.ui("Continue", window.transform, typeof(NextPhaseButton));
+        next.GetComponent<Button>().onClick.AddListener(window.hide);
+        window.continueButton = next.GetComponent<NextPhaseButton>();
+        window.continueButton.glowImage = Make.with<Image>("Glow", next.transform);
+        window.continueButtonGO = next;
+        next.SetActive(false);
+        window.gameObject.SetActive(false);
         return window;
     }
 

@@ -24,7 +24,7 @@ public class CameraControls : MonoBehaviour
     /// </summary>
     public void focusNextStack()
     {
-        stackCycle.RemoveAll(u => u.IsDead || u.status != UnitStatusType.On_Map || u.Side() != GM.currentSide);
+        stackCycle.RemoveAll(u => u.IsDead || u.PoolStatus != UnitStatusType.On_Map || u.Side() != GM.currentSide);
         foreach (Unit u in GM.units.ToStack.withStatus(UnitStatusType.On_Map).withSide(GM.currentSide).withoutDead())
         {
             if (!stackCycle.Contains(u))

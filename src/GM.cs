@@ -52,6 +52,11 @@ public static class GM
         get { return sc.Units; }
     }
 
+    public static CardController cards
+    {
+        get { return sc.Cards; }
+    }
+
     public static PhaseController phases
     {
         get { return sc.Phases; }

@@ -8,6 +8,10 @@ public class GUICards : MonoBehaviour
     /// <summary>
     /// Shakes the cards that have just become active.
     /// </summary>
+    public void foldPlayerHand()
+    {
+    }
+
     public void shakeRecentlyActiveCards()
     {
     }

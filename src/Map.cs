@@ -20,6 +20,11 @@ public class Map : MonoBehaviour
     public Text aiArrow;
 
     /// <summary>
+    /// Marks what a message points to.
+    /// </summary>
+    public Text highlightMark;
+
+    /// <summary>
     /// Lists the units of the selected stack.
     /// </summary>
     public Text unitStackViewer;
@@ -198,6 +203,21 @@ public class Map : MonoBehaviour
     {
         if (aiArrow != null)
             aiArrow.gameObject.SetActive(false);
+    }
+
+    public void showHighlight(UIHighlightableElement element, string text, Vector3 at)
+    {
+        if (highlightMark == null)
+            return;
+        highlightMark.gameObject.SetActive(true);
+        highlightMark.text = string.IsNullOrEmpty(text) ? element.ToString() : string.Format("{0}: {1}", element, text);
+        highlightMark.transform.position = at;
+    }
+
+    public void hideHighlight()
+    {
+        if (highlightMark != null)
+            highlightMark.gameObject.SetActive(false);
     }
 
     #endregion

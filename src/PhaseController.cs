@@ -130,6 +130,23 @@ public class PhaseController : CoreController
         };
         sc.raiseCurrentPhaseChanged();
 
+        // The active cards are kept or ended and the scenario events processed before the phase
+        // itself goes on.
+        CardDeck cardsWithNewEffects, deactivatedCards;
+        sc.Cards.updateActiveCards(sc, null, out cardsWithNewEffects, out deactivatedCards);
+        foreach (Card c in cardsWithNewEffects)
+            sc.Cards.addToRecentlyActive(c);
+        MonoSingleton<GameEventActivator>.Instance.SetEventsWithNewEffects(ListUtil.CastList<Card, AbstractGameEvent>(cardsWithNewEffects.ToList()));
+        sc.Events.OnNewPhaseStarted(() =>
+        {
+            if (current == phase)
+                execute(phase);
+        }, null);
+    }
+
+    protected void execute(Phase phase)
+    {
+        sc.Cards.updatePlayableCards(sc.Players.current, sc, null, phase.type);
         phase.earlyInit(sc);
         phase.initialize(sc);
         if (!string.IsNullOrEmpty(phase.initSceneName) && !phase.cancelInitScene && MonoSingleton<GlobalManager>.Instance != null)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// One who plays a side, in person or by the computer.
@@ -8,6 +9,49 @@ public class Player : CoreModel
 {
     public PlayerType playerType { get; set; }
     public NationSide nationSide { get; set; }
+
+    public CardDeck cardsInHand { get; set; } = new CardDeck();
+    public CardDeck deck { get; set; } = new CardDeck();
+
+    public bool hasPlayableCards
+    {
+        get { return cardsInHand.Any(c => c.isPlayable); }
+    }
+
+    /// <summary>
+    /// A card of the player's that ends goes back to the deck, or out of the game.
+    /// </summary>
+    public void deactivateCard(Card card, bool removeFromGame)
+    {
+        if (card == null)
+            return;
+        cardsInHand.removeCard(card);
+        card.inHand = false;
+        if (removeFromGame)
+        {
+            card.isRemovedFromGame = true;
+            deck.removeCard(card);
+        }
+        else if (!deck.contains(card))
+        {
+            deck.addCard(card);
+        }
+    }
+
+    /// <summary>
+    /// Plays a playable card of the hand: it leaves the hand, is activated and its effects are
+    /// applied one after another, then the callback runs. False when the card can't be played.
+    /// </summary>
+    public bool playCard(Card card, BattleController bc, Action<AbstractGameEvent> callback)
+    {
+        if (card == null || !cardsInHand.contains(card) || !card.isPlayable)
+            return false;
+        cardsInHand.removeCard(card);
+        card.init(true, GM.sc.CurrentTurn, GM.cards.nextPlayOrder(), GM.phases.currentPhaseType, this);
+        GM.cards.addToRecentlyActive(card);
+        MonoSingleton<GameEventActivator>.Instance.ActivateEvent(card, bc, callback);
+        return true;
+    }
 
     public Player(Guid id) : base(id)
     {

@@ -79,4 +79,16 @@ public class PlayerController : CoreModelController<Player>
         foreach (Player p in models)
             p.updateIdModels(sc);
     }
+
+    /// <summary>
+    /// Each player takes the cards of its side in hand, and the rest of them as its deck.
+    /// </summary>
+    public override void finalizeLoading(ScenarioController sc)
+    {
+        foreach (Player p in models)
+        {
+            p.cardsInHand = sc.Cards.initialCardsFor(p.nationSide);
+            p.deck = sc.Cards.initialDeckFor(p.nationSide);
+        }
+    }
 }

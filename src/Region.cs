@@ -52,7 +52,7 @@ public class Region : CoreModel
     /// </summary>
     public UnitStack units
     {
-        get { return GM.units == null ? new UnitStack() : new UnitStack(GM.units.toArray.Where(u => u.region == this && u.status == UnitStatusType.On_Map && !u.IsDead)); }
+        get { return GM.units == null ? new UnitStack() : new UnitStack(GM.units.toArray.Where(u => u.region == this && u.PoolStatus == UnitStatusType.On_Map && !u.IsDead)); }
     }
 
     /// <summary>

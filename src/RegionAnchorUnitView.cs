@@ -156,7 +156,7 @@ public class RegionAnchorUnitView : RegionAnchorView, IPointerDownHandler, IDrag
         {
             u.region = regionView.region;
             u.host = null;
-            u.status = UnitStatusType.On_Map;
+            u.PoolStatus = UnitStatusType.On_Map;
         }
         RegionAnchorUnitView view = regionView.addUnitView(spawned, spawned[0].MainMoveDomain, spawned[0].Side(), transform.position + offset);
         if (select)

@@ -17,6 +17,12 @@ public class RegionController : CoreModelController<Region>
     }
 
     /// <summary>
+    /// Where the last battle was fought, and the fortress assaulted there if any.
+    /// </summary>
+    public Region lastBattleRegion { get; set; }
+    public Structure lastAssaultedFortress { get; set; }
+
+    /// <summary>
     /// The region that holds the stack's units, or null when they are not all in one region.
     /// </summary>
     public Region withStack(UnitStack stack)

@@ -22,6 +22,8 @@ public class ScenarioController
     public StructureController Structures { get; private set; }
     public PlayerController Players { get; private set; }
     public PhaseController Phases { get; private set; }
+    public CardController Cards { get; private set; }
+    public ScenarioEventController Events { get; private set; }
 
     public event CommonDelegates.VoidDelegate OnCurrentPhaseChangedEvent;
     public event CommonDelegates.VoidDelegate OnTurnChangedEvent;
@@ -41,7 +43,7 @@ public class ScenarioController
     /// </summary>
     protected IEnumerable<CoreController> parts
     {
-        get { return new CoreController[] { NationSides, Terrains, UnitSets, Regions, Units, Structures, Players, Phases }; }
+        get { return new CoreController[] { NationSides, Terrains, UnitSets, Regions, Units, Structures, Players, Phases, Cards, Events }; }
     }
 
     public void updateAvailableScenarios()
@@ -69,6 +71,7 @@ public class ScenarioController
 
     /// <summary>
     /// Scenario data builds a new scenario; a save (fromSave) puts its state onto the loaded one.
+    /// Both end with finalizeLoading, which deals the players' hands and decks.
     /// </summary>
     public bool fromDictionary(Dictionary<string, object> parser, bool fromSave)
     {
@@ -86,6 +89,8 @@ public class ScenarioController
             Structures = new StructureController();
             Players = new PlayerController();
             Phases = new PhaseController();
+            Cards = new CardController();
+            Events = new ScenarioEventController();
             // The parts of a scenario loaded before have stopped listening.
             OnCurrentPhaseChangedEvent = null;
             OnTurnChangedEvent = null;
@@ -96,10 +101,10 @@ public class ScenarioController
             part.fromDictionary(parser, fromSave);
         foreach (CoreController part in parts)
             part.updateIdModels(this, fromSave);
+        foreach (CoreController part in parts)
+            part.finalizeLoading(this);
         if (!fromSave)
         {
-            foreach (CoreController part in parts)
-                part.finalizeLoading(this);
             foreach (CoreController part in parts)
                 part.init(this);
         }

@@ -10,6 +10,14 @@ public static class SharedData
     public const string gameVersion = "1.0.0";
 
     /// <summary>
+    /// Debug switches: debugMode turns on the debug logs and, unless debugCardPlay is set, stops
+    /// cards and events from being played; debugNoForcedCards drops the play-upon-draw rule.
+    /// </summary>
+    public static bool debugMode = false;
+    public static bool debugCardPlay = false;
+    public static bool debugNoForcedCards = false;
+
+    /// <summary>
     /// Scenes that phases open are named by this prefix and the phase's class.
     /// </summary>
     public const string guiPhaseScenePrefix = "GUI_";

@@ -6,4 +6,7 @@ using UnityEngine;
 public class Theme : ScriptableObject
 {
     public string defaultScenario = "Coastal Front";
+
+    public Color InGameMessageTitleColor = new Color(0.95f, 0.85f, 0.55f);
+    public Color InGameMessageContentColor = Color.white;
 }

@@ -11,7 +11,7 @@ public class Unit : ModifiableModel
     public string ShortName { get; protected set; }
     public Nation Nation { get; set; }
     public Region region { get; set; }
-    public UnitStatusType status { get; set; }
+    public UnitStatusType PoolStatus { get; set; }
     public UnitCategoryType Category { get; protected set; }
     public UnitRoleType Role { get; protected set; }
     public int StepsMax { get; protected set; }
@@ -73,7 +73,7 @@ public class Unit : ModifiableModel
     public Unit(Guid id) : base(id)
     {
         ShortName = string.Empty;
-        status = UnitStatusType.On_Map;
+        PoolStatus = UnitStatusType.On_Map;
         Category = UnitCategoryType.Combat;
         StepsMax = StepsCurrent = 1;
         movementPoints = movesLeft = 1;
@@ -105,7 +105,7 @@ public class Unit : ModifiableModel
 
     public bool IsDead
     {
-        get { return status == UnitStatusType.Dead || StepsCurrent <= 0; }
+        get { return PoolStatus == UnitStatusType.Dead || StepsCurrent <= 0; }
     }
 
     public DomainType MainMoveDomain
@@ -126,7 +126,7 @@ public class Unit : ModifiableModel
     public override Dictionary<string, object> toDictionary()
     {
         Dictionary<string, object> dict = base.toDictionary();
-        dict["status"] = status.ToString();
+        dict["status"] = PoolStatus.ToString();
         dict["region"] = region == null ? null : region.id.ToString();
         dict["stepsCurrent"] = StepsCurrent;
         dict["hasMoved"] = HasMoved;
@@ -145,7 +145,7 @@ public class Unit : ModifiableModel
         if (!base.fromDictionary(parser, fromSave))
             return false;
 
-        status = EnumTypes.str2EnumType(ParserUtil.GetString(parser, "status"), status);
+        PoolStatus = EnumTypes.str2EnumType(ParserUtil.GetString(parser, "status"), PoolStatus);
         if (parser.ContainsKey("region"))
             region = placeholder(parser, "region", id => new Region(id));
         HasMoved = ParserUtil.GetBoolean(parser, "hasMoved", HasMoved);

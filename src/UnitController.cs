@@ -30,7 +30,7 @@ public class UnitController : CoreModelController<Unit>
     {
         if (unit == null)
             return;
-        unit.status = status;
+        unit.PoolStatus = status;
         if (status == UnitStatusType.Dead)
             unit.host = null;
     }

@@ -75,7 +75,7 @@ public class UnitStack : IEnumerable<Unit>
 
     public UnitStack withStatus(UnitStatusType status)
     {
-        return new UnitStack(units.Where(u => u.status == status));
+        return new UnitStack(units.Where(u => u.PoolStatus == status));
     }
 
     public UnitStack withSide(NationSide side)

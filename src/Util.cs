@@ -1,4 +1,7 @@
+using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// Null-safe checks on any collection, string or stack.
@@ -18,5 +21,21 @@ public static class Util
     public static bool isNotEmpty(IEnumerable collection)
     {
         return !isNullOrEmpty(collection);
+    }
+
+    /// <summary>
+    /// Models holding only the ids listed under the key, or the default value when there is no list.
+    /// </summary>
+    public static List<T> createModelListFromDict<T>(Dictionary<string, object> parser, string key, List<T> defaultValue) where T : CoreModel
+    {
+        List<Guid> ids = ParserUtil.GetGuidList(parser, key, null);
+        if (ids == null)
+            return defaultValue;
+        return ids.Select(id => (T)Activator.CreateInstance(typeof(T), id)).ToList();
+    }
+
+    public static List<string> coreModelsToGuidList<T>(List<T> models) where T : CoreModel
+    {
+        return models == null ? new List<string>() : models.Select(m => m.id.ToString()).ToList();
     }
 }

@@ -13,6 +13,10 @@ public class GameTests : TestBase
     {
         PathGameData.Init("Coastal Front");
         host.start(Scenes.gameScene);
+        // The events of the first phase show their messages first.
+        run(1f);
+        host.execute("click MessageCanvas/StaticMessage/Continue");
+        run(0.5f);
     }
 
     static string text(string path) => find(path).GetComponent<Text>().text;
@@ -168,7 +172,7 @@ public class GameTests : TestBase
         Assert.True(find("HUDCanvas/Panel/Actions/Launch").GetComponent<Button>().interactable);
         host.execute("click HUDCanvas/Panel/Actions/Launch");
         Unit missile = unit("Northland Cruise Missile");
-        Assert.Equal(UnitStatusType.On_Map, missile.status);
+        Assert.Equal(UnitStatusType.On_Map, missile.PoolStatus);
         Assert.Null(missile.host);
         Assert.Equal(3, missile.movesLeft);
         Assert.Same(missile, GM.gameScene.map.viewFor(missile).units.Single());

@@ -49,7 +49,7 @@ public class ScenarioTests : TestBase
         armor.StepsCurrent = 1;
         armor.HasMoved = true;
         armor.AddModifier(new Modificator(ModificatorEffectType.JustWounded, ModificatorType.Malus, ModificatorDurationType.Permanent, "wounded", -1, true));
-        unit(sc, "Southia Fighter Wing").status = UnitStatusType.Dead;
+        unit(sc, "Southia Fighter Wing").PoolStatus = UnitStatusType.Dead;
         region(sc, "Old Fort").nation = sc.NationSides.nation(armor.Nation.id);
 
         string save = ParserUtil.toJson(sc.toDictionary());

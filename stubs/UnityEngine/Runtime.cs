@@ -283,7 +283,39 @@ namespace UnityEngine
     {
         public float length { get; set; }
 
-        public static AudioClip Create(string name, float length) => new AudioClip { name = name, length = length };
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
+            new AudioClip { name = name, length = frequency <= 0 ? 0 : (float)lengthSamples / frequency };
+    }
+
+    /// <summary>Plays clips in game time: a clip is playing until its length has passed, or always when it loops.</summary>
+    public class AudioSource : Behaviour
+    {
+        float endsAt = -1;
+
+        public AudioClip clip { get; set; }
+        public bool loop { get; set; }
+        public float volume { get; set; } = 1f;
+
+        /// <summary>Stand-in: the last clip started, by Play or PlayOneShot.</summary>
+        public AudioClip lastPlayed { get; private set; }
+
+        public bool isPlaying => lastPlayed != null && (loop && lastPlayed == clip || Time.time < endsAt);
+
+        public void Play() => start(clip);
+
+        public void PlayOneShot(AudioClip oneShot) => start(oneShot);
+
+        void start(AudioClip c)
+        {
+            lastPlayed = c;
+            endsAt = c == null ? -1 : Time.time + c.length;
+        }
+
+        public void Stop()
+        {
+            lastPlayed = null;
+            endsAt = -1;
+        }
     }
 
     [Flags]
