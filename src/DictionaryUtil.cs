@@ -9,4 +9,9 @@ public static class DictionaryUtil
     {
         return dictionary == null || dictionary.Count == 0;
     }
+
+    public static bool isNullOrEmpty<T>(CountDictionary<T> dictionary)
+    {
+        return dictionary == null || dictionary.Count == 0;
+    }
 }

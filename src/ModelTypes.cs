@@ -45,6 +45,18 @@ public enum UnitRoleType
     Headquarters
 }
 
+/// <summary>
+/// A leader's rank: the stars on its counter.
+/// </summary>
+public enum LeaderRankType
+{
+    None,
+    Star_1,
+    Star_2,
+    Star_3,
+    Monarch
+}
+
 public enum GamePhaseType
 {
     None,

@@ -25,6 +25,10 @@ public enum ModificatorEffectType
     DogfightCFModifier,
     /// <summary>Combat factor of strategic bombers in a raid.</summary>
     BombingCFModifier,
+    /// <summary>Combat factor in a battle, whatever the domain (pursuers get one).</summary>
+    BattleCFModifier,
+    /// <summary>Morale of a unit (hit units lose some for the battle).</summary>
+    MoraleModifier,
     BattleCancelPursuit,
     BattleExtraStepLosses,
     BattleExtraStepLossesConditional,
@@ -47,12 +51,12 @@ public class Modificator
     public string description { get; protected set; }
     public int value { get; protected set; }
     public GamePhaseType phase { get; protected set; }
-    public bool removable { get; protected set; }
+    public bool removable { get; set; }
     public Guid originObjectId { get; set; }
 
-    public int valueAsInt
+    public int valueAsInt()
     {
-        get { return value; }
+        return value;
     }
 
     public Modificator()
@@ -65,7 +69,7 @@ public class Modificator
     {
     }
 
-    public Modificator(ModificatorEffectType effect, ModificatorType type, ModificatorDurationType duration, string description, int value, GamePhaseType phase, bool removable)
+    public Modificator(ModificatorEffectType effect, ModificatorType type, ModificatorDurationType duration, string description, int value, GamePhaseType phase, bool removable = true)
     {
         this.effect = effect;
         this.type = type;

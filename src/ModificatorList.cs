@@ -87,7 +87,7 @@ public class ModificatorList : IEnumerable<Modificator>
     /// </summary>
     public int total
     {
-        get { return list.Sum(m => m.valueAsInt); }
+        get { return list.Sum(m => m.valueAsInt()); }
     }
 
     public Dictionary<string, object> toDictionary()

@@ -35,6 +35,11 @@ public class NationSide : ModifiableModel
     public Color sideColor { get; protected set; }
     public List<Nation> nations { get; protected set; }
 
+    /// <summary>
+    /// The side rules the air: it fires first in air battles where the other side does not.
+    /// </summary>
+    public bool airSupremacy { get; set; }
+
     public NationSide(Guid id) : base(id)
     {
         nations = new List<Nation>();
@@ -64,11 +69,19 @@ public class NationSide : ModifiableModel
         return units != null && units.All(u => owns(u));
     }
 
+    public override Dictionary<string, object> toDictionary()
+    {
+        Dictionary<string, object> dict = base.toDictionary();
+        dict["airSupremacy"] = airSupremacy;
+        return dict;
+    }
+
     public override bool fromDictionary(Dictionary<string, object> parser, bool fromSave)
     {
         if (!base.fromDictionary(parser, fromSave))
             return false;
 
+        airSupremacy = ParserUtil.GetBoolean(parser, "airSupremacy", airSupremacy);
         if (fromSave)
             return true;
 

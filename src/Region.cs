@@ -41,6 +41,14 @@ public class Region : CoreModel
         get { return stackingLimit; }
     }
 
+    /// <summary>
+    /// True when living units of two sides stand on the map here.
+    /// </summary>
+    public bool isInBattle
+    {
+        get { return GM.units.onMapIn(this).Select(u => u.Side()).Distinct().Count() > 1; }
+    }
+
     public bool isConnectedTo(Region region)
     {
         return region != null && connections.Contains(region);

@@ -17,6 +17,46 @@ public class Unit : ModifiableModel
     public int StepsMax { get; protected set; }
     public int StepsCurrent { get; set; }
     public bool HasMoved { get; set; }
+    public bool IsElite { get; protected set; }
+    public LeaderRankType LeaderRank { get; protected set; }
+    public bool IsAirInterceptor { get; protected set; }
+    public bool HasRadar { get; protected set; }
+    public bool IsStealth { get; protected set; }
+    public bool HasElectronicWarfare { get; protected set; }
+
+    /// <summary>
+    /// Steps that each of its hits takes.
+    /// </summary>
+    public int DamagePerHit { get; protected set; }
+
+    /// <summary>
+    /// The unit is spent by its own attack (a missile): it takes its hits when it fires.
+    /// </summary>
+    public bool DestroyAfterAttack { get; protected set; }
+
+    /// <summary>
+    /// In panic the unit leaves the battlefield: it no longer fires and is hit only in pursuit.
+    /// </summary>
+    public bool IsPanicked { get; protected set; }
+
+    /// <summary>
+    /// Battle state: the unit takes no part in the current battle (see
+    /// BattleController.updateIgnoredUnits).
+    /// </summary>
+    public bool IgnoredForBattle { get; set; }
+
+    /// <summary>
+    /// Battle state: the unit has fired in the current round.
+    /// </summary>
+    public bool HasShot { get; set; }
+
+    /// <summary>
+    /// Battle state: how many more times the unit may roll again after a miss of its current shot
+    /// (elite units get one).
+    /// </summary>
+    public int TrialsCurrentShot { get; set; }
+
+    protected int morale;
 
     /// <summary>
     /// Domains the unit moves in; the first is its main one.
@@ -37,6 +77,7 @@ public class Unit : ModifiableModel
         status = UnitStatusType.On_Map;
         Category = UnitCategoryType.Combat;
         StepsMax = StepsCurrent = 1;
+        DamagePerHit = 1;
     }
 
     public bool IsDead
@@ -59,6 +100,100 @@ public class Unit : ModifiableModel
         return moveDomains.Contains(domain);
     }
 
+    /// <summary>
+    /// Domains the unit has a combat factor in, even of 0.
+    /// </summary>
+    public List<DomainType> CombatDomains()
+    {
+        return new List<DomainType>(combatFactors.Keys);
+    }
+
+    public bool HasCombatDomain(DomainType domain)
+    {
+        return combatFactors.ContainsKey(domain);
+    }
+
+    public bool CanFightInDomain(DomainType domain)
+    {
+        return CombatFactor(domain, BattleRole.None) > 0;
+    }
+
+    public bool IsCategory(UnitCategoryType category)
+    {
+        return Category == category;
+    }
+
+    public bool IsLeader
+    {
+        get { return Category == UnitCategoryType.Leader; }
+    }
+
+    /// <summary>
+    /// A leader commands the battles of the domains it moves in.
+    /// </summary>
+    public bool IsLeaderInDomain(DomainType domain)
+    {
+        return IsLeader && HasMoveDomain(domain);
+    }
+
+    /// <summary>
+    /// A unit that fires at aircraft from the ground or the sea.
+    /// </summary>
+    public bool IsAntiAircraft
+    {
+        get { return HasCombatDomain(DomainType.Air) && !HasMoveDomain(DomainType.Air); }
+    }
+
+    /// <summary>
+    /// The combat factor in the domain, never below 0. With modifiers, those that apply to this
+    /// fire are added: battle-wide ones, dogfight ones when an aircraft fires at aircraft,
+    /// anti-aircraft ones when a gun fires at aircraft, bombing ones when the attacker fires
+    /// outside the air. A unit without a factor in the domain stays at 0.
+    /// </summary>
+    public int CombatFactor(DomainType domain, BattleRole role, bool withModifiers = false)
+    {
+        int cf;
+        if (!combatFactors.TryGetValue(domain, out cf) || cf <= 0 || !withModifiers)
+            return Math.Max(cf, 0);
+        cf += modificators.Where(m => appliesToFire(m.effect, domain, role)).Sum(m => m.valueAsInt());
+        return Math.Max(cf, 0);
+    }
+
+    private bool appliesToFire(ModificatorEffectType effect, DomainType domain, BattleRole role)
+    {
+        switch (effect)
+        {
+            case ModificatorEffectType.BattleCFModifier:
+                return true;
+            case ModificatorEffectType.DogfightCFModifier:
+                return domain == DomainType.Air && HasMoveDomain(DomainType.Air);
+            case ModificatorEffectType.AACFModifier:
+                return domain == DomainType.Air && IsAntiAircraft;
+            case ModificatorEffectType.BombingCFModifier:
+                return domain != DomainType.Air && role == BattleRole.Attacker;
+            default:
+                return false;
+        }
+    }
+
+    /// <summary>
+    /// The unit's morale, never below 0; with modifiers, its morale modifiers are added.
+    /// </summary>
+    public int Morale(bool withModifiers)
+    {
+        return Math.Max(morale + (withModifiers ? ModificatorsWithEffect(ModificatorEffectType.MoraleModifier).total : 0), 0);
+    }
+
+    public ModificatorList ModificatorsWithEffect(ModificatorEffectType effect)
+    {
+        return modificators.withEffect(effect);
+    }
+
+    public void setOnPanic(bool panic)
+    {
+        IsPanicked = panic;
+    }
+
     public override Dictionary<string, object> toDictionary()
     {
         Dictionary<string, object> dict = base.toDictionary();
@@ -66,6 +201,7 @@ public class Unit : ModifiableModel
         dict["region"] = region == null ? null : region.id.ToString();
         dict["stepsCurrent"] = StepsCurrent;
         dict["hasMoved"] = HasMoved;
+        dict["panicked"] = IsPanicked;
         return dict;
     }
 
@@ -84,6 +220,7 @@ public class Unit : ModifiableModel
             region = regionId == Guid.Empty ? null : new Region(regionId);
         }
         HasMoved = ParserUtil.GetBoolean(parser, "hasMoved", HasMoved);
+        IsPanicked = ParserUtil.GetBoolean(parser, "panicked", IsPanicked);
 
         if (!fromSave)
         {
@@ -94,6 +231,15 @@ public class Unit : ModifiableModel
             Category = EnumTypes.str2EnumType(ParserUtil.GetString(parser, "category"), Category);
             Role = EnumTypes.str2EnumType(ParserUtil.GetString(parser, "role"), Role);
             StepsMax = StepsCurrent = ParserUtil.GetInt32(parser, "steps", StepsMax);
+            morale = ParserUtil.GetInt32(parser, "morale", morale);
+            IsElite = ParserUtil.GetBoolean(parser, "elite", IsElite);
+            LeaderRank = EnumTypes.str2EnumType(ParserUtil.GetString(parser, "leaderRank"), LeaderRank);
+            IsAirInterceptor = ParserUtil.GetBoolean(parser, "interceptor", IsAirInterceptor);
+            HasRadar = ParserUtil.GetBoolean(parser, "radar", HasRadar);
+            IsStealth = ParserUtil.GetBoolean(parser, "stealth", IsStealth);
+            HasElectronicWarfare = ParserUtil.GetBoolean(parser, "electronicWarfare", HasElectronicWarfare);
+            DamagePerHit = ParserUtil.GetInt32(parser, "damagePerHit", DamagePerHit);
+            DestroyAfterAttack = ParserUtil.GetBoolean(parser, "destroyAfterAttack", DestroyAfterAttack);
             List<string> domains = ParserUtil.GetStringList(parser, "moveDomains");
             if (domains != null)
                 moveDomains = domains.Select(d => EnumTypes.str2EnumType(d, DomainType.None)).Where(d => d != DomainType.None).ToList();

@@ -88,6 +88,97 @@ public class UnitStack : IEnumerable<Unit>
         return new UnitStack(units.Where(u => !u.IsDead));
     }
 
+    public UnitStack withoutPanicked()
+    {
+        return new UnitStack(units.Where(u => !u.IsPanicked));
+    }
+
+    public UnitStack withoutIgnoredForBattle()
+    {
+        return new UnitStack(units.Where(u => !u.IgnoredForBattle));
+    }
+
+    public UnitStack withCategory(UnitCategoryType category)
+    {
+        return new UnitStack(units.Where(u => u.IsCategory(category)));
+    }
+
+    /// <summary>
+    /// The units with a combat factor in the domain; with canFight, only those whose factor is
+    /// above 0.
+    /// </summary>
+    public UnitStack withCombatDomain(DomainType domain, bool canFight)
+    {
+        return new UnitStack(units.Where(u => canFight ? u.CanFightInDomain(domain) : u.HasCombatDomain(domain)));
+    }
+
+    public UnitStack withMoveDomain(DomainType domain)
+    {
+        return new UnitStack(units.Where(u => u.HasMoveDomain(domain)));
+    }
+
+    public UnitStack withElectronicWarfare()
+    {
+        return new UnitStack(units.Where(u => u.HasElectronicWarfare));
+    }
+
+    /// <summary>
+    /// The units that can still take hits: alive and in the battle.
+    /// </summary>
+    public UnitStack canBeHitUnits()
+    {
+        return new UnitStack(units.Where(u => !u.IsDead && !u.IgnoredForBattle));
+    }
+
+    /// <summary>
+    /// The units of the other stack that are in this one too, as the other stack holds them. Units
+    /// match by id, or only as the same object with sameInstance (this stack may hold units that
+    /// only carry an id).
+    /// </summary>
+    public UnitStack commonUnits(UnitStack other, bool sameInstance)
+    {
+        if (other == null)
+            return new UnitStack();
+        return new UnitStack(other.units.Where(o => sameInstance ? units.Contains(o) : units.Any(u => u.id == o.id)));
+    }
+
+    public bool hasRadar
+    {
+        get { return units.Any(u => u.HasRadar); }
+    }
+
+    /// <summary>
+    /// True when the stack has units and all of them are stealthy.
+    /// </summary>
+    public bool isStealth()
+    {
+        return units.Count > 0 && units.All(u => u.IsStealth);
+    }
+
+    /// <summary>
+    /// Lets every unit fire again: an elite unit gets its roll again after a miss.
+    /// </summary>
+    public void resetShoots()
+    {
+        foreach (Unit u in units)
+        {
+            u.HasShot = false;
+            u.TrialsCurrentShot = u.IsElite ? 1 : 0;
+        }
+    }
+
+    /// <summary>
+    /// Removes the units' modifiers of the phase; those that are not removable go only when forced.
+    /// </summary>
+    public void removeModificators(GamePhaseType phase, bool force)
+    {
+        foreach (Unit u in units)
+        {
+            foreach (Modificator m in u.GetModifiers().Where(m => m.phase == phase))
+                u.RemoveModifier(m, force);
+        }
+    }
+
     /// <summary>
     /// Swaps units holding only an id for the scenario's units; ids it doesn't know are dropped.
     /// </summary>
