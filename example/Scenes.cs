@@ -26,6 +26,7 @@ public static partial class Scenes
     {
         var go = new GameObject("Managers");
         go.AddComponent<GlobalManager>();
+        go.AddComponent<StatisticManager>();
         go.AddComponent<UIManager>().Theme = ScriptableObject.CreateInstance<Theme>();
     }
 

@@ -59,9 +59,10 @@ public class QuickBattleController : BattleController
         : base(attackers, defenders, region, domain, false, null)
     {
         interceptorRole = interceptor;
-        // With an empty stack on either side, firstShooter is never assigned, and quickBattle then
-        // treats it like a battle without air supremacy.
-        if (attackers.count <= 0 || defenders.count <= 0)
+        // With an empty stack on either side, or a side the base left unset (the factory then
+        // refuses it), firstShooter is never assigned, and quickBattle then treats it like a
+        // battle without air supremacy.
+        if (attackers.count <= 0 || defenders.count <= 0 || attacker == null || defender == null)
             return;
 
         // When checkAirSupremacy is false, firstShooter keeps its default value.

@@ -4,4 +4,9 @@
 public static class SharedData
 {
     public const string gameVersion = "1.0.0";
+
+    /// <summary>
+    /// Debug mode: battles write their logs under PathGameData.PathToLogDir.
+    /// </summary>
+    public static bool debugMode = false;
 }
