@@ -24,7 +24,6 @@ public partial class BattleController
 
     public Region region { get; protected set; }
     public DomainType domain { get; protected set; }
-    public Structure fortress { get; protected set; }
     public BattlePhaseType currentBattlePhase { get; set; }
     public BattleRound currentRound { get; protected set; }
     public AsyncRoundStep asyncRoundStep { get; protected set; }
@@ -56,6 +55,7 @@ public partial class BattleController
     private BattleRound pNextRound;
     private int roundCount;
     private int shotCount;
+    private readonly Structure fortress;
     private readonly ModificatorList attackerBonus = new ModificatorList();
     private readonly ModificatorList defenderBonus = new ModificatorList();
 
@@ -137,7 +137,7 @@ public partial class BattleController
         get { return fortress != null; }
     }
 
-    public Player player(BattleRole role)
+    protected Player player(BattleRole role)
     {
         return role == BattleRole.Attacker ? attacker : role == BattleRole.Defender ? defender : null;
     }
@@ -152,7 +152,7 @@ public partial class BattleController
         return role == BattleRole.Attacker ? attackerUnits : role == BattleRole.Defender ? defenderUnits : new UnitStack();
     }
 
-    public BattleRole roleOf(Unit unit)
+    protected BattleRole roleOf(Unit unit)
     {
         return attackerUnits.contains(unit) ? BattleRole.Attacker : defenderUnits.contains(unit) ? BattleRole.Defender : BattleRole.None;
     }
@@ -171,7 +171,7 @@ public partial class BattleController
     /// <summary>
     /// The side's units that take part in the battle (not ignored).
     /// </summary>
-    public UnitStack actualUnits(BattleRole role)
+    protected UnitStack actualUnits(BattleRole role)
     {
         return sideUnits(role).withoutIgnoredForBattle();
     }
@@ -189,7 +189,7 @@ public partial class BattleController
     /// <summary>
     /// The side's units still on the battlefield: taking part, alive and not in panic.
     /// </summary>
-    public UnitStack unitsOnBattlefield(BattleRole role)
+    protected UnitStack unitsOnBattlefield(BattleRole role)
     {
         return actualUnits(role).withoutDead().withoutPanicked();
     }

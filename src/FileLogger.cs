@@ -8,12 +8,10 @@ public class FileLogger
 {
     private StreamWriter writer;
 
-    public string path { get; private set; }
-
     public FileLogger(string folder, string fileName)
     {
         Directory.CreateDirectory(folder);
-        path = Path.Combine(folder, fileName);
+        string path = Path.Combine(folder, fileName);
         for (int num = 1; File.Exists(path); num++)
             path = Path.Combine(folder, string.Format("{0} ({1})", fileName, num));
         writer = new StreamWriter(path);
