@@ -16,6 +16,11 @@ public static class ListUtil
         return list != null && list.Count > 0;
     }
 
+    public static bool haveCommonElements<T>(List<T> a, List<T> b)
+    {
+        return a != null && b != null && a.Intersect(b).Any();
+    }
+
     /// <summary>
     /// The same items as a list of a base type.
     /// </summary>

@@ -48,6 +48,12 @@ public class PhaseController : CoreController
                 return new ControllableMovementPhase(type);
             case GamePhaseType.AerialBackMovement:
                 return new PhaseAerialBackMovement();
+            case GamePhaseType.AerialBombing:
+                return new PhaseAerialBombing();
+            case GamePhaseType.Battle:
+                return new PhaseBattle();
+            case GamePhaseType.BattleAerialDetails:
+                return new PhaseAerialBattleDetails();
             default:
                 return null;
         }
