@@ -10,14 +10,14 @@ public static partial class Scenes
 {
     public const string gameScene = "GameScene";
 
-    /// <summary>Phase scenes that no script of the game fills: they open empty.</summary>
+    /// <summary>Phase scenes that no script of the game fills: they hold only a button that passes the phase.</summary>
     public static readonly string[] emptyPhaseScenes = { SharedData.guiPhaseScenePrefix + "PhaseAerialBattleDetails" };
 
     static void registerGameScenes()
     {
         SceneManager.register(gameScene, buildGameScene);
         foreach (string name in emptyPhaseScenes)
-            SceneManager.register(name, () => { });
+            SceneManager.register(name, () => Make.with<Button>("Continue", Make.canvas(name).transform).onClick.AddListener(() => GM.currentPhase.onAutoPass()));
     }
 
     static void buildGameScene()

@@ -252,6 +252,28 @@ public class GameTests : TestBase
     }
 
     [Fact]
+    public void AirBattleResultsShowOnlyAfterAirBattlesWithTheMapBlocked()
+    {
+        Phase details = GM.phases.getPhase(GamePhaseType.BattleAerialDetails);
+        Assert.False(details.isActive(GM.sc));
+        var fighters = new BattleController(new UnitStack(unit("Northland Fighter Wing")), new UnitStack(unit("Southia Fighter Wing")), region("Dune Coast"), DomainType.Air, false, null);
+        StatisticBattle.getBattleStatistics(fighters);
+        Assert.True(details.isActive(GM.sc));
+
+        while (GM.phases.currentPhaseType != GamePhaseType.BattleAerialDetails)
+        {
+            pass();
+            run(1.2f);
+        }
+        string scene = SharedData.guiPhaseScenePrefix + "PhaseAerialBattleDetails";
+        Assert.NotNull(UnityEngine.SceneManagement.SceneManager.GetSceneByName(scene));
+        Assert.False(GSM.map.canDrag(GSM.map.viewFor(unit("1st Northland Infantry"))));
+        host.execute($"click {scene}/Continue");
+        Assert.Null(UnityEngine.SceneManagement.SceneManager.GetSceneByName(scene));
+        Assert.Equal("South Command", GM.currentPlayer.name);
+    }
+
+    [Fact]
     public void AircraftFlyBackToBaseAndThePhasePassesWhenTheLastLands()
     {
         pass();
