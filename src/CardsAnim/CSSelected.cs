@@ -41,7 +41,7 @@ namespace CardsAnim
 				Vector3 newPos, newEuler;
 				Quaternion newRot;
 				target.Owner.Placer.getCardSelectedPosition (out newPos, out newEuler, out newRot);
-				target.setDestination (newPos, newEuler, newRot);
+				target.setDestination (newPos, newEuler, newRot, true);
 				target.Owner.replaceSiblingIndexWithOnTop (target);
 			} else {
 				if (isMobile) {
@@ -73,7 +73,7 @@ namespace CardsAnim
 					Vector3 newPos, newEuler;
 					Quaternion newRot;
 					target.Owner.Placer.getPlayZonePosition (out newPos, out newEuler, out newRot);
-					target.setDestination (newPos, newEuler, newRot);
+					target.setDestination (newPos, newEuler, newRot, true);
 					target.Owner.movePhantomCard (newPos, newEuler, newRot);
 					return;
 				}
@@ -142,7 +142,7 @@ namespace CardsAnim
 				Vector3 newPos, newEuler;
 				Quaternion newRot;
 				target.Owner.Placer.getCardSelectedPosition (out newPos, out newEuler, out newRot);
-				target.setDestination (newPos, newEuler, newRot);
+				target.setDestination (newPos, newEuler, newRot, true);
 				target.Owner.replaceSiblingIndexWithOnTop (target);
 			}
 			target.setTransparent (false);
