@@ -1,6 +1,7 @@
 // The game scene, as its scene file would hold it: the camera, the map with its prefabs, the HUD,
-// the alert box, the tooltip window and the dynamic message window.
+// the card hand, the alert box, the tooltip window and the dynamic message window.
 using AQUAS_Lite;
+using CardsAnim;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -29,7 +30,7 @@ public static partial class Scenes
         Transform messages = Make.canvas("MessageCanvas").transform;
         scene.map = buildMap(buildDynamicMessage(messages));
         scene.hud = buildHUD(scene.map);
-        scene.guiCards = Make.with<GUICards>("Cards", scene.hud.transform);
+        scene.guiCards = buildCards(scene.hud.transform);
         buildAlert();
         buildTooltip();
     }
@@ -98,6 +99,59 @@ public static partial class Scenes
         Make.text("Label", map.launchButton.transform, "Launch");
         map.actionButtons.SetActive(false);
         return hud;
+    }
+
+    /// <summary>The hand at the bottom of the screen, over its background; above it the selected
+    /// spot, then the play zone; the phantom card's layer over them all.</summary>
+    static GUICards buildCards(Transform canvas)
+    {
+        GUICards cards = Make.with<GUICards>("Cards", canvas);
+        Make.stretch((RectTransform)cards.transform);
+        cards.handBackground = Make.ui("HandBackground", cards.transform, typeof(Image));
+        cards.handBackground.transform.position = new Vector3(Screen.width / 2f, 100);
+        ((RectTransform)cards.handBackground.transform).sizeDelta = new Vector2(1100, 200);
+
+        GameObject hand = Make.ui("Hand", cards.transform, typeof(CardPlacer), typeof(CardsHand));
+        hand.transform.position = new Vector3(Screen.width / 2f, 130);
+        CardPlacer placer = hand.GetComponent<CardPlacer>();
+        Make.set(placer, "selectZone", zone("SelectZone", cards.transform, 430, 1.25f));
+        Make.set(placer, "playZone", zone("PlayZone", cards.transform, 720, 1.5f));
+        GameObject phantoms = Make.ui("Phantom", cards.transform);
+        Make.stretch((RectTransform)phantoms.transform);
+
+        cards.hand = hand.GetComponent<CardsHand>();
+        Make.set(cards.hand, "placer", placer);
+        Make.set(cards.hand, "cardPrefab", buildCardPrefab());
+        Make.set(cards.hand, "phantomLayer", (RectTransform)phantoms.transform);
+        return cards;
+    }
+
+    static RectTransform zone(string name, Transform parent, float y, float scale)
+    {
+        RectTransform spot = (RectTransform)Make.ui(name, parent).transform;
+        spot.position = new Vector3(Screen.width / 2f, y);
+        spot.localScale = Vector3.one * scale;
+        return spot;
+    }
+
+    /// <summary>The card view prefab: highlight, back, front and gray filter, in the sibling order
+    /// its face swap relies on, and the tooltip that the view gives its text.</summary>
+    static CardView buildCardPrefab()
+    {
+        GameObject card = Engine.prefab("Card", typeof(RectTransform), typeof(CardView), typeof(CanvasGroup), typeof(TooltipComponent));
+        ((RectTransform)card.transform).sizeDelta = new Vector2(140, 200);
+        CardView view = card.GetComponent<CardView>();
+        RawImage highlight = Make.with<RawImage>("Highlight", card.transform);
+        highlight.color = new Color(1, 0.85f, 0.4f, 0.5f);
+        RawImage back = Make.with<RawImage>("Back", card.transform);
+        back.texture = Make.blank("card_back");
+        Make.set(view, "highlightRenderer", highlight);
+        Make.set(view, "cardBack", back);
+        Make.set(view, "cardFront", Make.ui("Front", card.transform));
+        Make.set(view, "grayFilter", Make.ui("GrayFilter", card.transform, typeof(Image)));
+        Make.set(view, "canvasGroup", card.GetComponent<CanvasGroup>());
+        Make.set(card.GetComponent<TooltipComponent>(), "contentProvider", view);
+        return view;
     }
 
     static Text smallScreenText(string name, Transform parent)
