@@ -49,7 +49,7 @@ namespace CardsAnim
 		public bool reorderable = true;
 
 		/// <summary>
-		/// Whether hovering a folded hand unfolds it; otherwise a click does.
+		/// Whether hovering a folded hand unfolds it, as a click does.
 		/// </summary>
 		public bool hoverToUnhide = false;
 
@@ -220,7 +220,8 @@ namespace CardsAnim
 		}
 
 		/// <summary>
-		/// The choosing modes unfold the hand, so that the player sees the choice.
+		/// The choosing modes unfold the hand, so that the player sees the choice; count chosen
+		/// cards end the mode (never for examine and collect, which choose none).
 		/// </summary>
 		void choose( List<CardView> views, int count, Action<List<CardView>> callback, Func<CardView, CardState> state )
 		{
@@ -373,11 +374,11 @@ namespace CardsAnim
 		}
 
 		/// <summary>
-		/// The hovered card stands raised on top; a selected card keeps its place.
+		/// The hovered card stands raised on top.
 		/// </summary>
 		public void onCardMouseEnter( CardView card )
 		{
-			if (card.CurrentState is CSSelected)
+			if (!isHoverable(card))
 			{
 				return;
 			}
@@ -391,13 +392,22 @@ namespace CardsAnim
 
 		public void onCardMouseExit( CardView card )
 		{
-			if (card.CurrentState is CSSelected)
+			if (!isHoverable(card))
 			{
 				return;
 			}
 
 			card.gotoBaseSmooth();
 			card.setOrder(getRank(card));
+		}
+
+		/// <summary>
+		/// The selected card keeps its place, and so do the cards that a dragged card passes over,
+		/// which stay under it.
+		/// </summary>
+		bool isHoverable( CardView card )
+		{
+			return draggedCard == null && !( card.CurrentState is CSSelected );
 		}
 
 		/// <summary>
