@@ -91,6 +91,8 @@ public partial class BattleController
         updateIgnoredUnits();
         startMorale[BattleRole.Attacker] = battleMorale(BattleRole.Attacker);
         startMorale[BattleRole.Defender] = battleMorale(BattleRole.Defender);
+        foreach (BattleRole r in sidesOf(BattleRole.Both))
+            leaders[r] = combatLeader(r);
 
         currentBattlePhase = BattlePhaseType.Start;
         goToNextRound();
@@ -376,8 +378,9 @@ public partial class BattleController
     /// Moves the battle to its next phase. A round goes PlayCards, SyncRound (or AsyncRound twice,
     /// each step with its damages), CancelDamages, Losses, Panics, then NextRound while a round is
     /// left and the battle is not decided. After the rounds come Elimination, Rout when a side is
-    /// demoralized, Pursuit of a routed side with its Losses, and LeaderLoss, the last phase. A
-    /// battle where nobody could fire ends on NoValidTarget, an attacker's retreat on Retreat.
+    /// demoralized, Pursuit of a routed side (after PlayPursuitCards, see startPursuit) with its
+    /// Losses, and LeaderLoss, the last phase. A battle where nobody could fire ends on
+    /// NoValidTarget, an attacker's retreat on Retreat.
     /// </summary>
     public void updateBattlePhase(bool currentRoundWasSkipped)
     {
@@ -411,6 +414,9 @@ public partial class BattleController
                     currentBattlePhase = BattlePhaseType.LeaderLoss;
                 else
                     startPursuit();
+                break;
+            case BattlePhaseType.PlayPursuitCards:
+                currentBattlePhase = BattlePhaseType.Pursuit;
                 break;
             case BattlePhaseType.Pursuit:
                 currentBattlePhase = BattlePhaseType.Losses;
@@ -543,9 +549,12 @@ public partial class BattleController
         get { return shootingUnitRole(); }
     }
 
+    /// <summary>
+    /// The side the current shot hits: the other side, or the shooter's own on friendly fire.
+    /// </summary>
     public BattleRole currentTargetedRole
     {
-        get { return LocalTypes.oppositeBattleRole(shootingUnitRole()); }
+        get { return currentIsFriendlyFire() ? shootingUnitRole() : LocalTypes.oppositeBattleRole(shootingUnitRole()); }
     }
 
     /// <summary>

@@ -265,11 +265,16 @@ public partial class BattleController
 
     #region PURSUIT AND RETREAT
 
+    /// <summary>
+    /// In a battle with a human side, fought on the battle screen, the sides first play their
+    /// pursuit cards when either has some.
+    /// </summary>
     private void startPursuit()
     {
         pursuitStarted = true;
         currentRound = null;
-        currentBattlePhase = BattlePhaseType.Pursuit;
+        bool onScreen = (attacker != null && attacker.isHuman) || (defender != null && defender.isHuman);
+        currentBattlePhase = onScreen && (winnerHasPursuitCards() || loserHasPursuitCards()) ? BattlePhaseType.PlayPursuitCards : BattlePhaseType.Pursuit;
     }
 
     /// <summary>

@@ -81,4 +81,12 @@ public static class LocalTypes
             return BattleRole.Attacker;
         return role;
     }
+
+    /// <summary>
+    /// The localization key of a domain's name.
+    /// </summary>
+    public static string domainTypeLocaString(DomainType domain)
+    {
+        return "Domain_" + domain;
+    }
 }

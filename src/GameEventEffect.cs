@@ -6,7 +6,8 @@ public enum GameEventEffectType
     CE_None,
     CE_ChangeAIEffect,
     CE_DisplayMessage,
-    CE_CancelCards
+    CE_CancelCards,
+    CE_FriendlyFire
 }
 
 /// <summary>
@@ -33,7 +34,8 @@ public abstract class GameEventEffect : CoreModel
     public static readonly Dictionary<GameEventEffectType, Type> effectTypesClassMapping = new Dictionary<GameEventEffectType, Type>()
     {
         { GameEventEffectType.CE_DisplayMessage, typeof(DisplayMessageEffect) },
-        { GameEventEffectType.CE_CancelCards, typeof(CancelCardsEffect) }
+        { GameEventEffectType.CE_CancelCards, typeof(CancelCardsEffect) },
+        { GameEventEffectType.CE_FriendlyFire, typeof(FriendlyFireEffect) }
     };
 
     public GameEventEffectType type { get; set; }

@@ -80,6 +80,35 @@ public class Region : CoreModel
         return value;
     }
 
+    /// <summary>
+    /// The region's structure, null when it has none.
+    /// </summary>
+    public Structure structure
+    {
+        get { return GM.sc.Structures == null ? null : GM.sc.Structures.toArray.FirstOrDefault(s => s.region == this); }
+    }
+
+    /// <summary>
+    /// What the region going to the side would change, without changing it: the side would gain
+    /// the victory points of the region and of each of its structures, and the side holding it
+    /// would lose them.
+    /// </summary>
+    public List<SideResourcesTension> simulateChangeNationality(NationSideController sides, NationSide newSide)
+    {
+        List<SideResourcesTension> changes = new List<SideResourcesTension>();
+        NationSide old = nationSide;
+        if (newSide == null || newSide == old)
+            return changes;
+        foreach (NationSide s in sides.toArray.Where(s => s == newSide || s == old))
+        {
+            int sign = s == newSide ? 1 : -1;
+            changes.Add(new SideResourcesTension { side = s, type = SideResourcesTensionType.Region, vpChange = sign * victoryPoints });
+            foreach (Structure st in GM.sc.Structures.toArray.Where(x => x.region == this))
+                changes.Add(new SideResourcesTension { side = s, type = SideResourcesTensionType.Structure, vpChange = sign * st.victoryPoints });
+        }
+        return changes;
+    }
+
     public bool isConnectedTo(Region region)
     {
         return region != null && connections.Contains(region);

@@ -17,6 +17,12 @@ public class StatisticBattle
     public UnitStack defenderUnitsLost { get; protected set; }
 
     /// <summary>
+    /// The combat factor modifiers the battle screen saved (see
+    /// BattleController.statsSaveCFModificators).
+    /// </summary>
+    public ModificatorList cfModificators { get; protected set; }
+
+    /// <summary>
     /// The statistics of the battle as it ended; the StatisticManager, when there is one, keeps
     /// them.
     /// </summary>
@@ -35,7 +41,8 @@ public class StatisticBattle
             attackerStepsLost = bc.stepsLost(BattleRole.Attacker),
             defenderStepsLost = bc.stepsLost(BattleRole.Defender),
             attackerUnitsLost = bc.unitsLost(BattleRole.Attacker),
-            defenderUnitsLost = bc.unitsLost(BattleRole.Defender)
+            defenderUnitsLost = bc.unitsLost(BattleRole.Defender),
+            cfModificators = new ModificatorList(bc.statsCFModificators)
         };
         StatisticManager sm = MonoSingleton<StatisticManager>.Instance;
         if (sm != null)

@@ -152,6 +152,51 @@ public class UnitStack : IEnumerable<Unit>
         return new UnitStack(units.Where(u => u.IsCategory(category)));
     }
 
+    public UnitStack withoutCategory(UnitCategoryType category)
+    {
+        return new UnitStack(units.Where(u => !u.IsCategory(category)));
+    }
+
+    public UnitStack panicked()
+    {
+        return new UnitStack(units.Where(u => u.IsPanicked));
+    }
+
+    /// <summary>
+    /// Without the fixed units, which never move.
+    /// </summary>
+    public UnitStack withoutImmobile()
+    {
+        return withoutFixed();
+    }
+
+    /// <summary>
+    /// Without the units that move in that domain alone.
+    /// </summary>
+    public UnitStack withoutSingleMoveDomain(DomainType domain)
+    {
+        return new UnitStack(units.Where(u => !(u.MoveDomains().Count == 1 && u.HasMoveDomain(domain))));
+    }
+
+    /// <summary>
+    /// The leader of highest rank, null when there is none; only a living one with withoutDead.
+    /// </summary>
+    public Unit leader(bool withoutDead)
+    {
+        return units.Where(u => u.IsLeader && !(withoutDead && u.IsDead)).OrderByDescending(u => u.LeaderRank).FirstOrDefault();
+    }
+
+    /// <summary>
+    /// What the side gets from the stack's units of other sides that are dead: a victory point
+    /// each.
+    /// </summary>
+    public UnitEliminationGains getEliminationGains(NationSide side)
+    {
+        UnitEliminationGains gains = new UnitEliminationGains();
+        gains.resources.victoryPoints = units.Count(u => u.IsDead && (side == null || !side.owns(u)));
+        return gains;
+    }
+
     /// <summary>
     /// The units with a combat factor in the domain; with canFight, only those whose factor is
     /// above 0.
