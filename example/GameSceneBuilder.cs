@@ -25,7 +25,7 @@ public static partial class Scenes
         var camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraManager), typeof(AQUAS_Lite_Camera)) { tag = "MainCamera" };
         camera.transform.position = new Vector3(0, 0, -10);
 
-        GameScene scene = new GameObject("GameScene", typeof(AssetManager), typeof(GameEventActivator)).AddComponent<GameScene>();
+        GameScene scene = new GameObject("GameScene", typeof(AssetManager), typeof(GameEventActivator), typeof(PhaseMessageManager)).AddComponent<GameScene>();
         buildSound(scene.gameObject);
         Transform messages = Make.canvas("MessageCanvas").transform;
         InGameDynamicMessageWindow dynamicMessage = buildDynamicMessage(messages);

@@ -20,6 +20,7 @@ public static partial class Scenes
         SceneManager.register(splashScreen, buildSplashScreen);
         SceneManager.register(mainMenu, buildMainMenu);
         registerGameScenes();
+        registerBattleScene();
     }
 
     /// <summary>The managers that live across scenes.</summary>

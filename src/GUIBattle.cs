@@ -1124,7 +1124,7 @@ public class GUIBattle : MonoBehaviour
         if (p == null)
             return;
 
-        addDeadUnit(GM.units.RandomUnit(UnitCategoryType.Combat, DomainType.Air, p.nationSide), BattleRole.Attacker);
+        addPlaneUnit(GM.units.RandomUnit(UnitCategoryType.Combat, DomainType.Air, p.nationSide), BattleRole.Attacker, true);
     }
 
     /// <summary>Adds a random panicked unit to the current player's side</summary>
@@ -1164,7 +1164,7 @@ public class GUIBattle : MonoBehaviour
         if (p == null)
             return;
 
-        addDeadUnit(GM.units.RandomUnit(UnitCategoryType.Combat, DomainType.Air, p.nationSide), BattleRole.Defender);
+        addPlaneUnit(GM.units.RandomUnit(UnitCategoryType.Combat, DomainType.Air, p.nationSide), BattleRole.Defender, true);
     }
 
     /// <summary>Adds a random land support unit to the enemy side</summary>
@@ -1398,7 +1398,7 @@ public class GUIBattle : MonoBehaviour
             cancelNextDamages();
 
         int gainedCF = battleCtrl.cancelStepLosses(battleRole, GM.cards);
-        // The HUD gets the cancelled amount returned by the controller.
+        // The HUD gets the hits left after the cancel, which the controller returns.
         battleHUD.setPlayerStepLost(gainedCF, battlePosition(battleRole), true);
 
         // Better to signal the person the combat is reload by a card
@@ -2103,7 +2103,8 @@ public class GUIBattle : MonoBehaviour
             int victorVpBase = victorGains.resources.victoryPoints;
             int loserVpBase = losserGains.resources.victoryPoints;
 
-            phaseTitle.show(L.str("General_Victory") + " : " + L.str(victorSide.DisplayName), string.Empty, Color.yellow);
+            phaseTitle.show(L.str("General_Victory") + " : " + L.str(victorSide.DisplayName), string.Format(L.str("Battle_Result_VP"),
+                victorVpBase + victorVPForRegion + victorVPForStructure, victorVPForRegion, victorVPForStructure, loserVpBase + loserVPForRegion + loserVPForStructure), Color.yellow);
 
             Player play = GM.players.with(victorSide);
             if (play != null)
@@ -2548,7 +2549,7 @@ public class GUIBattle : MonoBehaviour
 
             sourceName = causeCard == null ? "" : L.str(causeCard.name);
 
-            battleCtrl.addDummyStepLoss(battleCtrl.loser(), battleCtrl.domain, sourceName, damagedToLosser);
+            battleCtrl.addDummyStepLoss(battleCtrl.winner(), battleCtrl.domain, sourceName, damagedToLosser);
 
         }
 

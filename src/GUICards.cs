@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -15,4 +18,138 @@ public class GUICards : MonoBehaviour
     public void shakeRecentlyActiveCards()
     {
     }
+
+    #region BATTLE
+
+    /// <summary>
+    /// Offers a human player the cards it may play now, and calls back with the one chosen, null
+    /// when the player passes. The card hand plugs itself in here; without it a human passes.
+    /// </summary>
+    public Action<Player, List<Card>, Action<Card>> offerBattleCards;
+
+    /// <summary>
+    /// Where the battle's cards are played, and where each side's are shown.
+    /// </summary>
+    public RectTransform battlePlayAnchor { get; private set; }
+    public RectTransform battleAttackerAnchor { get; private set; }
+    public RectTransform battleDefenderAnchor { get; private set; }
+
+    private BattleController battle;
+    private Action<Card> onBattleCardPlayed;
+
+    /// <summary>
+    /// The cards serve the battle until onBattleOver: played at the play anchor, each side's by
+    /// its anchor, and onCardPlayed runs once a card's effects are applied.
+    /// </summary>
+    public void configureForBattle(BattleController bc, RectTransform playAnchor, RectTransform attackerAnchor, RectTransform defenderAnchor, Action<Card> onCardPlayed)
+    {
+        battle = bc;
+        battlePlayAnchor = playAnchor;
+        battleAttackerAnchor = attackerAnchor;
+        battleDefenderAnchor = defenderAnchor;
+        onBattleCardPlayed = onCardPlayed;
+    }
+
+    /// <summary>
+    /// The side's player plays a card of its hand in the round, then onDone: the computer the card
+    /// it chose (cardAI), a human the one it picks among its playable cards.
+    /// </summary>
+    public void playBattleCards(BattleRole role, CommonDelegates.VoidDelegate onDone, Card cardAI)
+    {
+        Player p = battlePlayer(role);
+        if (p != null && GM.sc.isLocalHuman(p))
+            offerCards(p, onDone);
+        else
+            playBattleCard(p, cardAI, onDone);
+    }
+
+    /// <summary>
+    /// The side's player plays a pursuit card, then onDone: the computer its choice, a human the one
+    /// it picks.
+    /// </summary>
+    public void playPursuitCards(BattleRole role, CommonDelegates.VoidDelegate onDone)
+    {
+        Player p = battlePlayer(role);
+        if (p != null && GM.sc.isLocalHuman(p))
+            offerCards(p, onDone);
+        else
+            playBattleCard(p, battle == null ? null : battle.getNextPlayedCardAI(this, role), onDone);
+    }
+
+    /// <summary>
+    /// The battle is over: the cards leave it, then onDone.
+    /// </summary>
+    public void onBattleOver(CommonDelegates.VoidDelegate onDone)
+    {
+        configureForBattle(null, null, null, null, null);
+        if (onDone != null)
+            onDone();
+    }
+
+    /// <summary>
+    /// The cards in play are checked against the battle as it is now: those whose effects end are
+    /// deactivated and those with new effects become recently active; then onDone, when given.
+    /// </summary>
+    public void updateActiveCards(CommonDelegates.VoidDelegate onDone)
+    {
+        CardDeck withNewEffects, deactivated;
+        GM.cards.updateActiveCards(GM.sc, battle, out withNewEffects, out deactivated);
+        foreach (Card c in withNewEffects)
+            GM.cards.addToRecentlyActive(c);
+        if (onDone != null)
+            onDone();
+    }
+
+    /// <summary>
+    /// Shakes the recently active cards, then onDone.
+    /// </summary>
+    public void shakeRecentlyActiveCards(CommonDelegates.VoidDelegate onDone)
+    {
+        shakeRecentlyActiveCards();
+        if (onDone != null)
+            onDone();
+    }
+
+    /// <summary>
+    /// Shows or hides the background behind the player's hand.
+    /// </summary>
+    public void showPlayerHandBackground(bool show)
+    {
+        if (handBackground != null)
+            handBackground.SetActive(show);
+    }
+
+    public GameObject handBackground;
+
+    private Player battlePlayer(BattleRole role)
+    {
+        return battle == null ? null : role == BattleRole.Attacker ? battle.attacker : role == BattleRole.Defender ? battle.defender : null;
+    }
+
+    private void offerCards(Player p, CommonDelegates.VoidDelegate onDone)
+    {
+        List<Card> playable = p.cardsInHand.Where(c => c.isPlayable).ToList();
+        if (playable.Count == 0 || offerBattleCards == null)
+            onDone();
+        else
+            offerBattleCards(p, playable, c => playBattleCard(p, c, onDone));
+    }
+
+    /// <summary>
+    /// The player plays the card in the battle; once its effects are applied onBattleCardPlayed
+    /// runs, then onDone. Without a card, or when it cannot be played, only onDone.
+    /// </summary>
+    private void playBattleCard(Player p, Card card, CommonDelegates.VoidDelegate onDone)
+    {
+        Action<Card> played = onBattleCardPlayed;
+        if (p == null || card == null || !p.playCard(card, battle, e =>
+        {
+            if (played != null)
+                played(card);
+            onDone();
+        }))
+            onDone();
+    }
+
+    #endregion
 }

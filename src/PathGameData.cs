@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -34,6 +36,22 @@ public static class PathGameData
     public static string PathToLogDir
     {
         get { return Path.Combine(Application.persistentDataPath, "Logs"); }
+    }
+
+    /// <summary>
+    /// Where the named sounds are, without their extension: in the scenario's Sounds folder when
+    /// one of its files has the name, else in the game's Sounds folder.
+    /// </summary>
+    public static List<string> LocateAudioFiles(Scenario scenario, List<string> files)
+    {
+        List<string> paths = new List<string>();
+        string own = scenario == null ? null : Path.Combine(PathToScenarios, scenario.name, "Sounds");
+        foreach (string f in files ?? new List<string>())
+        {
+            bool inScenario = own != null && Directory.Exists(own) && Directory.EnumerateFiles(own, f + ".*").Any();
+            paths.Add(Path.Combine(inScenario ? own : Path.Combine(PathToData, "Sounds"), f));
+        }
+        return paths;
     }
 
     /// <summary>

@@ -85,10 +85,22 @@ public class PhaseBattle : Phase
 
     protected void nextBattle()
     {
+        // A computer's phase also passes on a timer (GameScene.passComputerPhase), which must not
+        // end a battle still on screen.
+        GlobalManager gm = MonoSingleton<GlobalManager>.Instance;
+        if (gm != null && gm.sceneLoader.isPushed(battleSceneName))
+            return;
         ScenarioController sc = GM.sc;
         if (battleCtlr != null)
         {
             sc.Regions.lastBattleRegion = battleCtlr.region;
+            // A battle fought on screen ends here: its statistics are kept and its modifiers go.
+            if (!(battleCtlr is QuickBattleController))
+            {
+                StatisticBattle.getBattleStatistics(battleCtlr);
+                battleCtlr.attackerUnits.removeModificators(GamePhaseType.Battle, true);
+                battleCtlr.defenderUnits.removeModificators(GamePhaseType.Battle, true);
+            }
             battleCtlr = null;
         }
         if (battleRegions.Count == 0)

@@ -26,6 +26,14 @@ public class Scenario : CoreModel
     /// </summary>
     public string graphicsPath { get; protected set; }
 
+    /// <summary>
+    /// Sounds played under a battle of each domain, one at random (see
+    /// PathGameData.LocateAudioFiles).
+    /// </summary>
+    public List<string> ambientAirBattleSounds { get; protected set; } = new List<string>();
+    public List<string> ambientLandBattleSounds { get; protected set; } = new List<string>();
+    public List<string> ambientNavalBattleSounds { get; protected set; } = new List<string>();
+
     public Scenario()
     {
         currentTurn = 1;
@@ -83,6 +91,9 @@ public class Scenario : CoreModel
         diceMaxValue = ParserUtil.GetInt32(parser, "diceMaxValue", diceMaxValue);
         airStackingLimit = ParserUtil.GetInt32(parser, "airStackingLimit", airStackingLimit);
         graphicsPath = ParserUtil.GetString(parser, "graphicsPath", graphicsPath);
+        ambientAirBattleSounds = ParserUtil.GetStringList(parser, "ambientAirBattleSounds", ambientAirBattleSounds);
+        ambientLandBattleSounds = ParserUtil.GetStringList(parser, "ambientLandBattleSounds", ambientLandBattleSounds);
+        ambientNavalBattleSounds = ParserUtil.GetStringList(parser, "ambientNavalBattleSounds", ambientNavalBattleSounds);
         Dictionary<string, object> rules = ParserUtil.GetGeneric<Dictionary<string, object>>(parser, "rules");
         sRule_noLeaderLossPhase = ParserUtil.GetBoolean(rules, "noLeaderLossPhase", sRule_noLeaderLossPhase);
         sRule_fogOfWar = ParserUtil.GetBoolean(rules, "fogOfWar", sRule_fogOfWar);

@@ -21,6 +21,14 @@ public class SceneLoader
         SceneManager.LoadScene(sceneName, LoadSceneMode.Additive);
     }
 
+    /// <summary>
+    /// The scene is open over the others: pushed and not popped yet.
+    /// </summary>
+    public bool isPushed(string sceneName)
+    {
+        return pushedScenes.Contains(sceneName);
+    }
+
     public void popScene()
     {
         if (pushedScenes.Count > 0)

@@ -28,6 +28,11 @@ public static class SharedData
     public static readonly Dictionary<GamePhaseType, string> phaseNames =
         System.Enum.GetValues(typeof(GamePhaseType)).Cast<GamePhaseType>().ToDictionary(t => t, t => "Phase_" + t);
 
+    /// <summary>
+    /// Colour of the hit counts in the battle screen's texts.
+    /// </summary>
+    public static readonly Color battleHUDDeathColor = new Color(0.9f, 0.15f, 0.1f);
+
     public static readonly Color nextPhaseButtonFullColor = new Color(0.2f, 1f, 0.3f);
     public static readonly Color nextPhaseButtonPartialColor = new Color(1f, 0.6f, 0.1f);
 }

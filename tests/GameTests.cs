@@ -11,26 +11,28 @@ public class GameTests : TestBase
 
     public GameTests()
     {
-        PathGameData.Init("Coastal Front");
-        host.start(Scenes.gameScene);
-        // The events of the first phase show their messages first.
-        run(1f);
-        host.execute("click MessageCanvas/StaticMessage/Continue");
-        run(0.5f);
+        startGame();
     }
-
-    static string text(string path) => find(path).GetComponent<Text>().text;
 
     static Unit unit(string name) => GM.units.toArray.Single(u => u.name == name);
 
     static Region region(string name) => GM.regions.toArray.Single(r => r.name == name);
 
-    /// <summary>Passes the phase; an alert about moving nothing is confirmed.</summary>
+    /// <summary>Passes the phase; an alert about moving nothing is confirmed. A battle on screen is
+    /// fought to its end instead, and so are those the phase opens.</summary>
     void pass()
     {
-        host.execute(next);
+        if (find("BattleCanvas") == null)
+            host.execute(next);
         if (find("AlertCanvas/Window") != null)
             host.execute("click AlertCanvas/Window/Confirm");
+        for (int i = 0; i < 200 && find("BattleCanvas") != null; i++)
+        {
+            if (find("BattleCanvas/Window/HUD/Fight") != null)
+                host.execute("click BattleCanvas/Window/HUD/Fight");
+            else
+                run(0.5f);
+        }
     }
 
     /// <summary>Drags the stack onto the region, with the pointer commands of the start.</summary>
@@ -65,7 +67,7 @@ public class GameTests : TestBase
             run(3f);
         }
         // The defense movement begins on turn 2; the return to base runs while aircraft are away.
-        Assert.Equal(new[] { "N:NavalMovement", "N:AerialMovement", "N:AerialBackMovement", "S:LandMovement", "S:NavalMovement", "S:AerialMovement" }, seen.Take(6));
+        Assert.Equal(new[] { "N:NavalMovement", "N:AerialMovement", "N:Battle", "N:AerialBackMovement", "S:LandMovement", "S:NavalMovement", "S:AerialMovement", "S:Battle" }, seen.Take(8));
         Assert.Equal("N:LandMovement", seen.Last());
         Assert.Equal(1, turns);
         Assert.Equal(2, GM.sc.CurrentTurn);

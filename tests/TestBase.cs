@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The engine stand-in is one world per process, so the tests run one at a time.
@@ -40,6 +41,19 @@ public abstract class TestBase : IDisposable
     }
 
     protected static GameObject find(string path) => GameObject.Find(path);
+
+    protected static string text(string path) => find(path).GetComponent<Text>().text;
+
+    /// <summary>Starts the game scene on the shipped scenario, past the messages of its first phase.</summary>
+    protected void startGame()
+    {
+        PathGameData.Init("Coastal Front");
+        host.start(Scenes.gameScene);
+        // The events of the first phase show their messages first.
+        run(1f);
+        host.execute("click MessageCanvas/StaticMessage/Continue");
+        run(0.5f);
+    }
 
     /// <summary>A screen-space canvas for the test's UI, made on first use.</summary>
     protected Transform canvas => pCanvas ?? (pCanvas = Make.canvas("Canvas").transform);
