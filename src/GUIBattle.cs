@@ -638,11 +638,13 @@ public class GUIBattle : MonoBehaviour
     /// </summary>
     public void onAttackerClickedRetreat()
     {
-        // Same sequence as onDefenderClickedRetreat: remember the phase, hide both retreat
-        // buttons, let the controller apply the retreat, then redraw.
+        // Same sequence as onDefenderClickedRetreat: remember the phase, hide the buttons and drop
+        // the automatic roll, let the controller apply the retreat, then redraw.
         previousPhase = currentBattlePhase;
         battleHUD.activateRetreatButton(BattleRole.Attacker, false);
         battleHUD.activateRetreatButton(BattleRole.Defender, false);
+        battleHUD.activateFightButton(false, null);
+        CancelInvoke("launchDice");
         battleCtrl.onVoluntaryRetreat(BattleRole.Attacker);
         updateOnNewPhase();
     }
@@ -654,6 +656,8 @@ public class GUIBattle : MonoBehaviour
         previousPhase = currentBattlePhase;
         battleHUD.activateRetreatButton(BattleRole.Attacker, false);
         battleHUD.activateRetreatButton(BattleRole.Defender, false);
+        battleHUD.activateFightButton(false, null);
+        CancelInvoke("launchDice");
         battleCtrl.onVoluntaryRetreat(BattleRole.Defender);
         updateOnNewPhase();
     }

@@ -158,6 +158,23 @@ public class GUIBattleTests : TestBase
     }
 
     [Fact]
+    public void AnAttackerThatRetreatsRollsNoMoreAndTheBattleEnds()
+    {
+        SystemUtil.seedRandom(1);
+        assaultTheFort();
+        untilFight();
+        host.execute("click " + fight);
+        untilFight();
+        host.execute("click " + window + "Left/Retreat");
+        Assert.Null(find(fight));
+        Assert.False(battle.IsInvoking("launchDice"));
+        untilFight();
+        Assert.Equal("Retreat", text(window + "PhaseTitle/Title"));
+        Assert.Equal("Close", text(fight + "/Label"));
+        Assert.EndsWith("retreats ==\n== End of the battle ==", text(window + "Log/Text"));
+    }
+
+    [Fact]
     public void TheAttackerWinningTheFortGainsItsRegionsAndStructuresPointsWithItsEliminations()
     {
         SystemUtil.seedRandom(1);
