@@ -638,11 +638,13 @@ public class GUIBattle : MonoBehaviour
     /// </summary>
     public void onAttackerClickedRetreat()
     {
-        // Same sequence as onDefenderClickedRetreat: remember the phase, hide both retreat
-        // buttons, let the controller apply the retreat, then redraw.
+        // Same sequence as onDefenderClickedRetreat: remember the phase, hide the buttons and drop
+        // the automatic roll, let the controller apply the retreat, then redraw.
         previousPhase = currentBattlePhase;
         battleHUD.activateRetreatButton(BattleRole.Attacker, false);
         battleHUD.activateRetreatButton(BattleRole.Defender, false);
+        battleHUD.activateFightButton(false, null);
+        CancelInvoke("launchDice");
         battleCtrl.onVoluntaryRetreat(BattleRole.Attacker);
         updateOnNewPhase();
     }
@@ -654,6 +656,8 @@ public class GUIBattle : MonoBehaviour
         previousPhase = currentBattlePhase;
         battleHUD.activateRetreatButton(BattleRole.Attacker, false);
         battleHUD.activateRetreatButton(BattleRole.Defender, false);
+        battleHUD.activateFightButton(false, null);
+        CancelInvoke("launchDice");
         battleCtrl.onVoluntaryRetreat(BattleRole.Defender);
         updateOnNewPhase();
     }
@@ -1124,7 +1128,7 @@ public class GUIBattle : MonoBehaviour
         if (p == null)
             return;
 
-        addDeadUnit(GM.units.RandomUnit(UnitCategoryType.Combat, DomainType.Air, p.nationSide), BattleRole.Attacker);
+        addPlaneUnit(GM.units.RandomUnit(UnitCategoryType.Combat, DomainType.Air, p.nationSide), BattleRole.Attacker, true);
     }
 
     /// <summary>Adds a random panicked unit to the current player's side</summary>
@@ -1164,7 +1168,7 @@ public class GUIBattle : MonoBehaviour
         if (p == null)
             return;
 
-        addDeadUnit(GM.units.RandomUnit(UnitCategoryType.Combat, DomainType.Air, p.nationSide), BattleRole.Defender);
+        addPlaneUnit(GM.units.RandomUnit(UnitCategoryType.Combat, DomainType.Air, p.nationSide), BattleRole.Defender, true);
     }
 
     /// <summary>Adds a random land support unit to the enemy side</summary>
@@ -1398,7 +1402,7 @@ public class GUIBattle : MonoBehaviour
             cancelNextDamages();
 
         int gainedCF = battleCtrl.cancelStepLosses(battleRole, GM.cards);
-        // The HUD gets the cancelled amount returned by the controller.
+        // The HUD gets the hits left after the cancel, which the controller returns.
         battleHUD.setPlayerStepLost(gainedCF, battlePosition(battleRole), true);
 
         // Better to signal the person the combat is reload by a card
@@ -2103,7 +2107,8 @@ public class GUIBattle : MonoBehaviour
             int victorVpBase = victorGains.resources.victoryPoints;
             int loserVpBase = losserGains.resources.victoryPoints;
 
-            phaseTitle.show(L.str("General_Victory") + " : " + L.str(victorSide.DisplayName), string.Empty, Color.yellow);
+            phaseTitle.show(L.str("General_Victory") + " : " + L.str(victorSide.DisplayName), string.Format(L.str("Battle_Result_VP"),
+                victorVpBase + victorVPForRegion + victorVPForStructure, victorVPForRegion, victorVPForStructure, loserVpBase + loserVPForRegion + loserVPForStructure), Color.yellow);
 
             Player play = GM.players.with(victorSide);
             if (play != null)
@@ -2548,7 +2553,7 @@ public class GUIBattle : MonoBehaviour
 
             sourceName = causeCard == null ? "" : L.str(causeCard.name);
 
-            battleCtrl.addDummyStepLoss(battleCtrl.loser(), battleCtrl.domain, sourceName, damagedToLosser);
+            battleCtrl.addDummyStepLoss(battleCtrl.winner(), battleCtrl.domain, sourceName, damagedToLosser);
 
         }
 
