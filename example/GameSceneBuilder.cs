@@ -131,6 +131,7 @@ public static partial class Scenes
         Make.set(cards.hand, "placer", placer);
         Make.set(cards.hand, "cardPrefab", buildCardPrefab());
         Make.set(cards.hand, "phantomLayer", (RectTransform)phantoms.transform);
+        Make.with<Button>("Pass", cards.transform).onClick.AddListener(cards.passBattleCards);
         return cards;
     }
 

@@ -5,7 +5,8 @@ using CardsAnim;
 using UnityEngine;
 
 /// <summary>
-/// The cards on the game scene's screen: the current player's hand over its background.
+/// The cards on the game scene's screen: the human player's hand over its background, and its side's
+/// cards in play in a row by the play zone.
 /// </summary>
 public class GUICards : MonoBehaviour
 {
@@ -13,9 +14,111 @@ public class GUICards : MonoBehaviour
     public GameObject handBackground;
 
     /// <summary>
+    /// Screen distance between two cards in play, and their scale.
+    /// </summary>
+    public float activeCardsSpacing = 120f;
+    public float activeCardsScale = 0.6f;
+
+    /// <summary>
     /// Views of the cards that have just become active.
     /// </summary>
     public List<CardView> recentlyActiveCards = new List<CardView>();
+
+    protected readonly Dictionary<Card, CardView> views = new Dictionary<Card, CardView>();
+    protected Action<Card> onCardChosen;
+
+    /// <summary>
+    /// Shows the cards as they stand: the human player's hand in play mode, its playable cards
+    /// lit, and its side's active cards in their row; the views of the other cards go. The cards
+    /// that have just become active are the next to shake.
+    /// </summary>
+    public void showPlayerCards()
+    {
+        Player p = humanPlayer;
+        List<Card> inHand = p == null ? new List<Card>() : p.cardsInHand.ToList();
+        List<Card> active = p == null ? new List<Card>() : GM.cards.activeCards.Where(c => c.side == p.nationSide).ToList();
+        foreach (Card c in views.Keys.Where(c => !inHand.Contains(c) && !active.Contains(c)).ToList())
+        {
+            Vector3 pos, scale;
+            Quaternion rot;
+            hand.Placer.getPlayZonePosition(out pos, out scale, out rot);
+            views[c].moveAndDestroy(pos, Vector3.zero, rot);
+            views.Remove(c);
+        }
+
+        onCardChosen = null;
+        hand.play(inHand.Select(viewFor).ToList(), view => playCard(p, cardOf(view)));
+        for (int i = 0; i < active.Count; i++)
+        {
+            CardView view = viewFor(active[i]);
+            hand.removeCard(view);
+            Vector3 pos, scale;
+            Quaternion rot;
+            hand.Placer.getPlayZonePosition(out pos, out scale, out rot);
+            view.setDestination(pos + new Vector3((i + 1) * activeCardsSpacing, 0, 0), Vector3.one * activeCardsScale, rot, true);
+        }
+        recentlyActiveCards = GM.cards.recentlyActiveCards.Where(views.ContainsKey).Select(c => views[c]).ToList();
+        GM.cards.clearRecentlyActive();
+    }
+
+    /// <summary>
+    /// The only human player; the hand is not shown during a computer player's turn, but in its
+    /// battles.
+    /// </summary>
+    protected Player humanPlayer
+    {
+        get
+        {
+            Player p = GM.currentPlayer;
+            if (battle != null)
+                p = GM.sc.isLocalHuman(battle.attacker) ? battle.attacker : battle.defender;
+            return p != null && GM.sc.isLocalHuman(p) ? p : null;
+        }
+    }
+
+    protected CardView viewFor(Card card)
+    {
+        CardView view;
+        if (!views.TryGetValue(card, out view))
+        {
+            view = hand.createCard(card.name);
+            views[card] = view;
+        }
+        view.setNotifier(!card.isPlayable ? (card.side != null && card.side.GetModifiers().hasEffect(ModificatorEffectType.ForbidCardPlay) ? CardNotifierState.FORBIDDEN : CardNotifierState.DEFAULT)
+            : card.playedUponDrawRule ? CardNotifierState.PLAYABLE_FORCED : CardNotifierState.HIGHLIGHTED);
+        return view;
+    }
+
+    protected Card cardOf(CardView view)
+    {
+        return views.FirstOrDefault(kv => kv.Value == view).Key;
+    }
+
+    /// <summary>
+    /// A card played from the hand: in a battle it is the choice offered, otherwise it is played
+    /// at once.
+    /// </summary>
+    protected void playCard(Player p, Card card)
+    {
+        if (onCardChosen != null)
+        {
+            Action<Card> chosen = onCardChosen;
+            onCardChosen = null;
+            chosen(card);
+            return;
+        }
+        if (!p.playCard(card, battle, e => showPlayerCards()))
+            showPlayerCards();
+    }
+
+    /// <summary>
+    /// The human passes the battle cards offered.
+    /// </summary>
+    public void passBattleCards()
+    {
+        if (onCardChosen != null)
+            playCard(null, null);
+    }
 
     public void showPlayerHandBackground(bool show)
     {
@@ -46,7 +149,7 @@ public class GUICards : MonoBehaviour
             return;
         }
 
-        foreach (CardView card in recentlyActiveCards)
+        foreach (CardView card in recentlyActiveCards.ToList())
         {
             card.shake(() =>
             {
@@ -58,12 +161,6 @@ public class GUICards : MonoBehaviour
     }
 
     #region BATTLE
-
-    /// <summary>
-    /// Offers a human player the cards it may play now, and calls back with the one chosen, null
-    /// when the player passes. The card hand plugs itself in here; without it a human passes.
-    /// </summary>
-    public Action<Player, List<Card>, Action<Card>> offerBattleCards;
 
     /// <summary>
     /// Where the battle's cards are played, and where each side's are shown.
@@ -120,6 +217,7 @@ public class GUICards : MonoBehaviour
     public void onBattleOver(CommonDelegates.VoidDelegate onDone)
     {
         configureForBattle(null, null, null, null, null);
+        showPlayerCards();
         if (onDone != null)
             onDone();
     }
@@ -143,13 +241,24 @@ public class GUICards : MonoBehaviour
         return battle == null ? null : role == BattleRole.Attacker ? battle.attacker : role == BattleRole.Defender ? battle.defender : null;
     }
 
+    /// <summary>
+    /// The hand shows only the playable cards; the one played, or none when the human passes, is
+    /// played in the battle.
+    /// </summary>
     private void offerCards(Player p, CommonDelegates.VoidDelegate onDone)
     {
         List<Card> playable = p.cardsInHand.Where(c => c.isPlayable).ToList();
-        if (playable.Count == 0 || offerBattleCards == null)
+        if (playable.Count == 0)
+        {
             onDone();
-        else
-            offerBattleCards(p, playable, c => playBattleCard(p, c, onDone));
+            return;
+        }
+        hand.play(playable.Select(viewFor).ToList(), view => playCard(p, cardOf(view)));
+        onCardChosen = c => playBattleCard(p, c, () =>
+        {
+            showPlayerCards();
+            onDone();
+        });
     }
 
     /// <summary>

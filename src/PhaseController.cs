@@ -153,6 +153,8 @@ public class PhaseController : CoreController
     protected void execute(Phase phase)
     {
         sc.Cards.updatePlayableCards(sc.Players.current, sc, null, phase.type);
+        if (GSM.guiCards != null)
+            GSM.guiCards.showPlayerCards();
         phase.earlyInit(sc);
         phase.initialize(sc);
         if (!string.IsNullOrEmpty(phase.initSceneName) && !phase.cancelInitScene && MonoSingleton<GlobalManager>.Instance != null)

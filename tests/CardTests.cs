@@ -111,6 +111,28 @@ public class CardTests : TestBase
     }
 
     [Fact]
+    public void TheHumanPlaysACardByDraggingItFromTheHandOnScreen()
+    {
+        startPhase();
+        const string path = "HUDCanvas/Cards/Hand/Card_AirCover";
+        Assert.Equal(CardsAnim.CardNotifierState.HIGHLIGHTED, find(path).GetComponent<CardsAnim.CardView>().NotifierState);
+        // The first message framed the map and folded the hand: a click unfolds it.
+        Assert.True(GSM.guiCards.hand.IsHidden);
+        host.execute("click " + path);
+        run(0.5f);
+        host.execute("pointer down " + path);
+        host.execute($"pointer drag {path} 960 720");
+        run(0.6f);
+        host.execute($"pointer up {path} 960 720");
+        run(1f);
+        Assert.True(card("Card_AirCover").isActive);
+        Assert.Equal("Fighters patrol above the front until next turn.", message);
+        // The card waits in the row of the cards in play, and shakes with the next phase.
+        Assert.Equal(0.6f, find(path).transform.localScale.x, 2);
+        Assert.Single(GSM.guiCards.recentlyActiveCards);
+    }
+
+    [Fact]
     public void APlayedCardLeavesTheHandActsAndMayBeCanceled()
     {
         startPhase();

@@ -57,7 +57,7 @@ public class HandTests : TestBase
 
     string order => string.Concat(cards.Where(c => hand.getRank(c) >= 0).OrderBy(hand.getRank).Select(c => c.name));
 
-    static string siblings => string.Concat(find(handPath).transform.Cast<Transform>().Select(t => t.name));
+    static string siblings => string.Concat(find(handPath).transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));
 
     static void near(Vector3 expected, Vector3 actual) =>
         Assert.True(Vector3.Distance(expected, actual) < 0.5f, $"expected {expected}, got {actual}");
