@@ -13,7 +13,7 @@ public class PhaseBattle : Phase
     public const string battleSceneName = SharedData.guiPhaseScenePrefix + "PhaseBattle";
 
     protected readonly List<BattleRoundType> roundTypes = new List<BattleRoundType>();
-    protected List<Region> battleRegions = new List<Region>();
+    protected List<(Region region, DomainType domain)> battles = new List<(Region, DomainType)>();
     protected CommonDelegates.VoidDelegate onAllBattlesOver;
 
     /// <summary>
@@ -56,6 +56,26 @@ public class PhaseBattle : Phase
         return region.isInBattle && region.units.withSide(side).Any(u => !u.Hidden);
     }
 
+    /// <summary>
+    /// An air battle where both sides have aircraft, then the battle of the region's domain where
+    /// both have other units; a region with only one of them still fights in its domain.
+    /// </summary>
+    protected static IEnumerable<(Region, DomainType)> battlesIn(Region region, NationSide side)
+    {
+        UnitStack here = new UnitStack(region.units.Where(u => !u.Hidden));
+        bool airBattle = bothSides(here.Where(u => u.MainMoveDomain == DomainType.Air), side);
+        bool surfaceBattle = bothSides(here.Where(u => u.MainMoveDomain != DomainType.Air), side);
+        if (airBattle)
+            yield return (region, DomainType.Air);
+        if (surfaceBattle || !airBattle)
+            yield return (region, region.domain);
+    }
+
+    private static bool bothSides(IEnumerable<Unit> units, NationSide side)
+    {
+        return units.Any(u => side.owns(u)) && units.Any(u => !side.owns(u));
+    }
+
     public override bool execute(ScenarioController sController)
     {
         if (!base.execute(sController))
@@ -75,7 +95,7 @@ public class PhaseBattle : Phase
     protected void startBattles(ScenarioController sc)
     {
         NationSide side = sc.Players.current.nationSide;
-        battleRegions = sc.Regions.toArray.Where(r => isBattleFor(r, side)).ToList();
+        battles = sc.Regions.toArray.Where(r => isBattleFor(r, side)).SelectMany(r => battlesIn(r, side)).ToList();
         // The battle screen passes the phase on through onAutoPass: each pass ends a battle, and
         // the last one ends the phase.
         onAllBattlesOver = onAutoPass;
@@ -103,7 +123,7 @@ public class PhaseBattle : Phase
             }
             battleCtlr = null;
         }
-        if (battleRegions.Count == 0)
+        if (battles.Count == 0)
         {
             CommonDelegates.VoidDelegate pass = onAllBattlesOver;
             onAutoPass = pass;
@@ -112,8 +132,9 @@ public class PhaseBattle : Phase
             return;
         }
 
-        Region region = battleRegions[0];
-        battleRegions.RemoveAt(0);
+        Region region = battles[0].region;
+        DomainType domain = battles[0].domain;
+        battles.RemoveAt(0);
         NationSide side = sc.Players.current.nationSide;
         UnitStack here = new UnitStack(region.units.Where(u => !u.Hidden));
         UnitStack attackers = here.withSide(side);
@@ -125,7 +146,7 @@ public class PhaseBattle : Phase
         if (defender == null || (sc.Players.current.isComputer && defender.isComputer))
         {
             QuickBattleController qbc;
-            if (QuickBattleController.TryCreateQuickBattleController(attackers, defenders, region, region.domain, BattleRole.Defender, true, out qbc))
+            if (QuickBattleController.TryCreateQuickBattleController(attackers, defenders, region, domain, BattleRole.Defender, true, out qbc))
             {
                 battleCtlr = qbc;
                 qbc.quickBattle();
@@ -134,7 +155,7 @@ public class PhaseBattle : Phase
             return;
         }
 
-        battleCtlr = new BattleController(attackers, defenders, region, region.domain, false, getRoundTypes(region.domain), fortress);
+        battleCtlr = new BattleController(attackers, defenders, region, domain, false, getRoundTypes(domain), fortress);
         MonoSingleton<GlobalManager>.Instance.sceneLoader.pushScene(battleSceneName);
     }
 

@@ -69,6 +69,7 @@ public class GUIBattleTests : TestBase
     public void TheArtilleryAssaultsTheFortAloneAndIsEliminatedThenTheGameGoesOn()
     {
         SystemUtil.seedRandom(1);
+        unit("Southia Forward Patrol").region = region("Southern Plains");
         unit("Northland Field Artillery").region = region("Old Fort");
         toBattle();
 
