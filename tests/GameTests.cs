@@ -276,6 +276,38 @@ public class GameTests : TestBase
     }
 
     [Fact]
+    public void BattlesBetweenComputersResolveAtOnce()
+    {
+        GM.players[0].playerType = PlayerType.Computer;
+        pass();
+        for (int i = 0; i < 40 && GM.phases.currentPhaseType != GamePhaseType.AerialBackMovement; i++)
+            run(0.5f);
+        Assert.Equal("North Command", GM.currentPlayer.name);
+        List<StatisticBattle> battles = MonoSingleton<StatisticManager>.Instance.statisticBattle(1, GM.currentPlayer, DomainType.Land);
+        Assert.Contains(battles, b => b.region == region("River Crossing"));
+        Assert.Null(find("BattleCanvas"));
+    }
+
+    [Fact]
+    public void ABomberOverAnEnemyRegionRaidsItInTheBombingPhase()
+    {
+        SystemUtil.seedRandom(3);
+        pass();
+        pass();
+        drag("Map/Coastal Waters/North Air", "Dune Coast");
+        Unit bomber = unit("Northland Bomber Group");
+        Assert.True(bomber.isBombing);
+        host.execute(next);
+        var bombing = (PhaseAerialBombing)GM.phases.getPhase(GamePhaseType.AerialBombing);
+        Assert.Same(region("Dune Coast"), bombing.raids.Single().region);
+        Assert.Equal(GamePhaseType.Battle, GM.phases.currentPhaseType);
+        pass();
+        run(2f);
+        Assert.False(bomber.isBombing);
+        Assert.Same(region("Harbor Town"), bomber.region);
+    }
+
+    [Fact]
     public void AircraftFlyBackToBaseAndThePhasePassesWhenTheLastLands()
     {
         pass();
