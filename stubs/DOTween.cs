@@ -68,8 +68,6 @@ namespace DG.Tweening
 
         public bool IsPlaying() => active && !complete;
 
-        public bool IsComplete() => complete;
-
         public void Kill(bool complete = false)
         {
             if (!active)
@@ -83,8 +81,6 @@ namespace DG.Tweening
             active = false;
             DOTween.tweens.Remove(this);
         }
-
-        public void Complete() => Kill(true);
 
         public float Duration(bool includeLoops = true) => includeLoops && loops > 1 ? duration * loops : duration;
 
@@ -251,9 +247,6 @@ namespace DG.Tweening
         }
 
         internal static void clear() => tweens.Clear();
-
-        /// <summary>The tweens running now.</summary>
-        public static int TotalPlayingTweens() => tweens.Count;
     }
 
     public static class TweenSettingsExtensions

@@ -30,8 +30,6 @@ namespace EnhancedUI.EnhancedScroller
 
         public IEnhancedScrollerDelegate Delegate { get; set; }
 
-        public int NumberOfCells => shown.Count;
-
         /// <summary>The views shown, in their order.</summary>
         public IReadOnlyList<EnhancedScrollerCellView> cellViews => shown;
 

@@ -18,9 +18,6 @@ namespace Steamworks
 
         public static bool IsSteamRunning() => personaName != null;
 
-        public static void Shutdown() { }
-
-        public static void RunCallbacks() { }
 
         internal static string persona => personaName;
     }

@@ -472,7 +472,6 @@ namespace UnityEngine
                 case WaitForSeconds _: return Time.time >= c.resumeAt;
                 case Coroutine inner: return inner.done;
                 case AsyncOperation op: return op.isDone;
-                case CustomYieldInstruction y: return !y.keepWaiting;
                 default: return true;
             }
         }
@@ -489,7 +488,7 @@ namespace UnityEngine
             c.waiting = c.routine.Current;
             if (c.waiting is WaitForSeconds w)
                 c.resumeAt = Time.time + w.seconds;
-            else if (c.waiting is IEnumerator nested && !(c.waiting is CustomYieldInstruction))
+            else if (c.waiting is IEnumerator nested)
                 c.waiting = startCoroutine(c.owner, nested);
         }
 

@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public virtual string name { get => pName; set => pName = value; }
 
-        public int GetInstanceID() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
-
         public static bool operator ==(Object a, Object b)
         {
             bool aNull = ReferenceEquals(a, null) || a.destroyed;
@@ -34,8 +32,6 @@ namespace UnityEngine
         public override string ToString() => $"{name} ({GetType().Name})";
 
         public static void Destroy(Object obj, float t = 0f) => Engine.destroy(obj, t);
-
-        public static void DestroyImmediate(Object obj) => Engine.destroyNow(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -269,8 +265,6 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) => Engine.invoke(this, methodName, time, -1f);
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.invoke(this, methodName, time, repeatRate);
-
         public void CancelInvoke() => Engine.cancelInvoke(this, null);
 
         public void CancelInvoke(string methodName) => Engine.cancelInvoke(this, methodName);
@@ -286,8 +280,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) => Engine.stopCoroutines(this, c => c == routine);
 
         public void StopAllCoroutines() => Engine.stopCoroutines(this, c => true);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -311,23 +303,6 @@ namespace UnityEngine
     {
         internal float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
     }
 
     public class AsyncOperation : YieldInstruction

@@ -17,7 +17,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount => Engine.frameCount;
-        public static float realtimeSinceStartup => unscaledTime;
 
         internal static void advance(float dt)
         {
@@ -42,7 +41,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; set; }
         public static bool anyKeyDown { get; private set; }
-        public static bool anyKey => anyKeyDown;
         public static int touchCount { get; set; }
 
         public static bool GetMouseButton(int button) => buttons[button];
@@ -114,7 +112,6 @@ namespace UnityEngine
         public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         public static bool isPlaying => true;
         public static string version { get; set; } = "1.0";
-        public static int targetFrameRate { get; set; } = -1;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 
         /// <summary>The folder of the running program, which holds the shipped StreamingAssets.</summary>
@@ -143,8 +140,6 @@ namespace UnityEngine
             Debug.Log("OpenURL " + url);
         }
 
-        public static void Quit() { }
-
         internal static void log(string message, LogType type) => logMessageReceived?.Invoke(message, string.Empty, type);
     }
 
@@ -167,10 +162,6 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => write(LogType.Warning, message);
         public static void LogError(object message) => write(LogType.Error, message);
         public static void LogError(object message, Object context) => write(LogType.Error, message);
-        public static void LogException(Exception e) => write(LogType.Exception, e);
-        public static void LogFormat(string format, params object[] args) => write(LogType.Log, string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => write(LogType.Error, string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => write(LogType.Warning, string.Format(format, args));
     }
 
     /// <summary>Kept in PlayerPrefs.json in the persistent data folder, written at each change.</summary>
@@ -210,20 +201,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => all.TryGetValue(key, out string v) && int.TryParse(v, out int i) ? i : defaultValue;
         public static void SetInt(string key, int value) => set(key, value.ToString());
         public static float GetFloat(string key, float defaultValue = 0) => all.TryGetValue(key, out string v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
-        public static void SetFloat(string key, float value) => set(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        public static bool HasKey(string key) => all.ContainsKey(key);
-
-        public static void DeleteKey(string key)
-        {
-            if (all.Remove(key))
-                Save();
-        }
-
-        public static void DeleteAll()
-        {
-            all.Clear();
-            Save();
-        }
     }
 
     public static class Resources
@@ -271,11 +248,6 @@ namespace UnityEngine
             }
             return true;
         }
-    }
-
-    public class Sprite : Object
-    {
-        public Texture2D texture { get; set; }
     }
 
     /// <summary>Sound data: a name and a length in seconds; nothing is played aloud.</summary>

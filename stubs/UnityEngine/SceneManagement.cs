@@ -34,22 +34,6 @@ namespace UnityEngine.SceneManagement
         /// <summary>Host: the builder makes the scene's objects, as its scene file would hold them.</summary>
         public static void register(string sceneName, Action build) { builders[sceneName] = build; }
 
-        public static bool isRegistered(string sceneName) => builders.ContainsKey(sceneName);
-
-        public static int sceneCount => scenes.Count;
-
-        public static Scene GetSceneAt(int index) => scenes[index];
-
-        public static Scene GetActiveScene() => active;
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scenes.Contains(scene))
-                return false;
-            active = scene;
-            return true;
-        }
-
         public static Scene GetSceneByName(string sceneName) => scenes.FirstOrDefault(s => s.name == sceneName);
 
         /// <summary>The loaded scenes, the objects kept by DontDestroyOnLoad last.</summary>
@@ -80,12 +64,6 @@ namespace UnityEngine.SceneManagement
             }
             scene.isLoaded = true;
             sceneLoaded?.Invoke(scene, mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            LoadScene(sceneName, mode);
-            return new AsyncOperation();
         }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName)

@@ -77,8 +77,6 @@ namespace UnityEngine
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-
         public Vector3 position
         {
             get => pParent == null ? localPosition : pParent.TransformPoint(localPosition);
@@ -95,12 +93,6 @@ namespace UnityEngine
         {
             get => rotation.eulerAngles;
             set => rotation = Quaternion.Euler(value);
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get => localRotation.eulerAngles;
-            set => localRotation = Quaternion.Euler(value);
         }
 
         public Vector3 lossyScale => pParent == null ? localScale : Vector3.Scale(pParent.lossyScale, localScale);
@@ -127,13 +119,6 @@ namespace UnityEngine
                     return null;
             }
             return t;
-        }
-
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t.parent)
-                if (t == other) return true;
-            return false;
         }
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
@@ -224,16 +209,5 @@ namespace UnityEngine
 
         /// <summary>The rect is computed when read, so there is nothing to bring up to date.</summary>
         public void ForceUpdateRectTransforms() { }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Rect pr = parentRect;
-            if (axis == Axis.Horizontal)
-                sizeDelta = new Vector2(size - pr.width * (anchorMax.x - anchorMin.x), sizeDelta.y);
-            else
-                sizeDelta = new Vector2(sizeDelta.x, size - pr.height * (anchorMax.y - anchorMin.y));
-        }
-
-        public enum Axis { Horizontal, Vertical }
     }
 }

@@ -20,7 +20,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void RemoveAllListeners() => listeners.Clear();
-        public int listenerCount => listeners.Count;
 
         public void Invoke()
         {
@@ -67,8 +66,6 @@ namespace UnityEngine.EventSystems
     {
         public BaseEventData(EventSystem eventSystem) { }
         public GameObject selectedObject { get; set; }
-        public bool used { get; private set; }
-        public void Use() { used = true; }
     }
 
     public class PointerEventData : BaseEventData
@@ -105,7 +102,6 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
     }
 
     public class MaskableGraphic : Graphic { }
@@ -114,25 +110,16 @@ namespace UnityEngine.UI
     {
         public virtual string text { get; set; } = string.Empty;
         public int fontSize { get; set; } = 14;
-        public bool supportRichText { get; set; } = true;
     }
 
-    public class Image : MaskableGraphic
-    {
-        public Sprite sprite { get; set; }
-        public float fillAmount { get; set; } = 1f;
-    }
+    public class Image : MaskableGraphic { }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
     }
 
-    public class Shadow : UIBehaviour
-    {
-        public Color effectColor { get; set; } = new Color(0, 0, 0, 0.5f);
-        public Vector2 effectDistance { get; set; } = new Vector2(1, -1);
-    }
+    public class Shadow : UIBehaviour { }
 
     public class Outline : Shadow { }
 
@@ -170,18 +157,12 @@ namespace UnityEngine.UI
                 onClick.Invoke();
         }
     }
-
-    public class Toggle : Selectable
-    {
-        public bool isOn { get; set; }
-    }
 }
 
 namespace UnityEngine
 {
     public class Canvas : Behaviour
     {
-        public int sortingOrder { get; set; }
     }
 
     public class CanvasGroup : Behaviour
