@@ -67,41 +67,21 @@ public class DisplayMessageEffect : GameEventEffect
         blockUI = ParserUtil.GetBoolean(parser, "blockUI", blockUI);
         showDelay = ParserUtil.GetInt32(parser, "showDelay", showDelay);
         autoFrame = ParserUtil.GetBoolean(parser, "autoFrame", autoFrame);
-        unitsToFrame = new UnitStack(ids(parser, "unitsToFrame").Select(id => new Unit(id)));
-        regionsToFrame = ids(parser, "regionsToFrame").Select(id => new Region(id)).ToList();
+        unitsToFrame = new UnitStack(Util.createModelListFromDict(parser, "unitsToFrame", new List<Unit>()));
+        regionsToFrame = Util.createModelListFromDict(parser, "regionsToFrame", new List<Region>());
         highlightType = EnumTypes.str2EnumType(ParserUtil.GetString(parser, "highlight"), highlightType);
-        highlightedUnit = unit(parser, "highlightedUnit");
-        highlightRegion = region(parser, "highlightRegion");
-        highlightPath = ids(parser, "highlightPath").Select(id => new Region(id)).ToList();
-        pathEndpoint = region(parser, "pathEndpoint");
-        pathEndpointUnit = unit(parser, "pathEndpointUnit");
+        highlightedUnit = Util.createModelFromDict<Unit>(parser, "highlightedUnit");
+        highlightRegion = Util.createModelFromDict<Region>(parser, "highlightRegion");
+        highlightPath = Util.createModelListFromDict(parser, "highlightPath", new List<Region>());
+        pathEndpoint = Util.createModelFromDict<Region>(parser, "pathEndpoint");
+        pathEndpointUnit = Util.createModelFromDict<Unit>(parser, "pathEndpointUnit");
         return true;
-    }
-
-    private static List<Guid> ids(Dictionary<string, object> parser, string key)
-    {
-        return ParserUtil.GetGuidList(parser, key, new List<Guid>());
-    }
-
-    private static Unit unit(Dictionary<string, object> parser, string key)
-    {
-        Guid id = ParserUtil.GetGuid(parser, key, Guid.Empty);
-        return id == Guid.Empty ? null : new Unit(id);
-    }
-
-    private static Region region(Dictionary<string, object> parser, string key)
-    {
-        Guid id = ParserUtil.GetGuid(parser, key, Guid.Empty);
-        return id == Guid.Empty ? null : new Region(id);
     }
 
     private static Vector4 vector(Dictionary<string, object> parser, string key, Vector4 defaultValue)
     {
-        List<object> v = ParserUtil.GetGeneric<List<object>>(parser, key);
-        if (v == null || v.Count != 4)
-            return defaultValue;
-        float[] f = v.Select(x => Convert.ToSingle(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-        return new Vector4(f[0], f[1], f[2], f[3]);
+        float[] f = ParserUtil.GetFloatList(parser, key);
+        return f == null || f.Length != 4 ? defaultValue : new Vector4(f[0], f[1], f[2], f[3]);
     }
 
     public override void updateIdModels(ScenarioController sc)

@@ -9,10 +9,8 @@ public enum ModificatorType
 
 public enum ModificatorDurationType
 {
-    /// <summary>Removed when the next phase starts.</summary>
+    /// <summary>Lasts the phase it is given in: a battle or raid takes its modifiers off as it ends.</summary>
     NextPhase,
-    /// <summary>Removed when the next turn starts.</summary>
-    NextTurn,
     Permanent
 }
 

@@ -62,11 +62,6 @@ public class ModificatorList : IEnumerable<Modificator>
         list.RemoveAll(m => m.effect == effect && (m.removable || force));
     }
 
-    public void remove(ModificatorDurationType duration, bool force = false)
-    {
-        list.RemoveAll(m => m.duration == duration && (m.removable || force));
-    }
-
     public void clear()
     {
         list.Clear();

@@ -103,10 +103,9 @@ public class NationSide : ModifiableModel
     /// </summary>
     public static Color colorFrom(Dictionary<string, object> parser, string key, Color defaultValue)
     {
-        List<object> c = ParserUtil.GetGeneric<List<object>>(parser, key);
-        if (c == null || c.Count < 3)
+        float[] v = ParserUtil.GetFloatList(parser, key);
+        if (v == null || v.Length < 3)
             return defaultValue;
-        float[] v = c.Select(x => Convert.ToSingle(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
         return new Color(v[0], v[1], v[2], v.Length > 3 ? v[3] : 1f);
     }
 }

@@ -75,6 +75,24 @@ public static class ParserUtil
         return values.ConvertAll(v => Convert.ToString(v, CultureInfo.InvariantCulture));
     }
 
+    /// <summary>
+    /// Numbers listed under the key, or null when there is no list or an entry is no number.
+    /// </summary>
+    public static float[] GetFloatList(Dictionary<string, object> parser, string key)
+    {
+        List<object> values = GetGeneric<List<object>>(parser, key, null);
+        if (values == null)
+            return null;
+        try
+        {
+            return values.ConvertAll(v => Convert.ToSingle(v, CultureInfo.InvariantCulture)).ToArray();
+        }
+        catch (Exception)
+        {
+            return null;
+        }
+    }
+
     public static T GetGeneric<T>(Dictionary<string, object> parser, string key, T defaultValue = default(T))
     {
         object value;
@@ -121,36 +139,5 @@ public static class ParserUtil
             default:
                 return null;
         }
-    }
-
-    /// <summary>
-    /// Writes data (dictionaries, lists, strings, numbers, booleans, enums, ids) as JSON text.
-    /// </summary>
-    public static string toJson(object data)
-    {
-        return JsonSerializer.Serialize(toJsonValue(data), new JsonSerializerOptions { WriteIndented = true });
-    }
-
-    private static object toJsonValue(object data)
-    {
-        if (data is Dictionary<string, object>)
-        {
-            Dictionary<string, object> ret = new Dictionary<string, object>();
-            foreach (KeyValuePair<string, object> kvp in (Dictionary<string, object>)data)
-                ret[kvp.Key] = toJsonValue(kvp.Value);
-            return ret;
-        }
-        if (data is string || data == null)
-            return data;
-        if (data is Enum || data is Guid)
-            return data.ToString();
-        if (data is System.Collections.IEnumerable)
-        {
-            List<object> ret = new List<object>();
-            foreach (object item in (System.Collections.IEnumerable)data)
-                ret.Add(toJsonValue(item));
-            return ret;
-        }
-        return data;
     }
 }

@@ -283,13 +283,13 @@ public class Unit : ModifiableModel
 
         PoolStatus = EnumTypes.str2EnumType(ParserUtil.GetString(parser, "status"), PoolStatus);
         if (parser.ContainsKey("region"))
-            region = placeholder(parser, "region", id => new Region(id));
+            region = Util.createModelFromDict<Region>(parser, "region");
         HasMoved = ParserUtil.GetBoolean(parser, "hasMoved", HasMoved);
         isBombing = ParserUtil.GetBoolean(parser, "bombing", isBombing);
         if (parser.ContainsKey("origin"))
-            origin = placeholder(parser, "origin", id => new Region(id));
+            origin = Util.createModelFromDict<Region>(parser, "origin");
         if (parser.ContainsKey("host"))
-            host = placeholder(parser, "host", id => new Unit(id));
+            host = Util.createModelFromDict<Unit>(parser, "host");
         IsPanicked = ParserUtil.GetBoolean(parser, "panicked", IsPanicked);
 
         if (!fromSave)
@@ -329,11 +329,6 @@ public class Unit : ModifiableModel
         return true;
     }
 
-    private static T placeholder<T>(Dictionary<string, object> parser, string key, Func<Guid, T> make) where T : class
-    {
-        Guid id = ParserUtil.GetGuid(parser, key, Guid.Empty);
-        return id == Guid.Empty ? null : make(id);
-    }
 
     public void updateIdModels(ScenarioController sc)
     {

@@ -34,6 +34,15 @@ public static class Util
         return ids.Select(id => (T)Activator.CreateInstance(typeof(T), id)).ToList();
     }
 
+    /// <summary>
+    /// A model holding only the id under the key, or null when there is none.
+    /// </summary>
+    public static T createModelFromDict<T>(Dictionary<string, object> parser, string key) where T : CoreModel
+    {
+        Guid id = ParserUtil.GetGuid(parser, key, Guid.Empty);
+        return id == Guid.Empty ? null : (T)Activator.CreateInstance(typeof(T), id);
+    }
+
     public static List<string> coreModelsToGuidList<T>(List<T> models) where T : CoreModel
     {
         return models == null ? new List<string>() : models.Select(m => m.id.ToString()).ToList();

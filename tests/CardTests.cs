@@ -104,7 +104,7 @@ public class CardTests : TestBase
         Assert.Equal("Side different from current one", card("Card_Sabotage").reasonNotPlayable);
         Assert.False(card("Card_FieldHospital").updatePlayableState(GM.sc, null, GamePhaseType.LandMovement, true));
 
-        north.nationSide.AddModifier(new Modificator(ModificatorEffectType.ForbidCardPlay, ModificatorType.Malus, ModificatorDurationType.NextTurn, "embargo"));
+        north.nationSide.AddModifier(new Modificator(ModificatorEffectType.ForbidCardPlay, ModificatorType.Malus, ModificatorDurationType.Permanent, "embargo"));
         Assert.False(GM.cards.updatePlayableCards(north, GM.sc, null, GamePhaseType.LandMovement));
         Assert.False(north.hasPlayableCards);
         Assert.False(GM.phases.getPhase(GamePhaseType.LandMovement).hasPlayableCards);
@@ -187,11 +187,11 @@ public class CardTests : TestBase
         startPhase();
         Card airCover = card("Card_AirCover");
         north.playCard(airCover, null, null);
-        var save = ParserUtil.toJson(GM.sc.toDictionary());
+        var save = throughJson(GM.sc.toDictionary());
 
         GM.sc.loadScenario();
         Assert.False(card("Card_AirCover").isActive);
-        GM.sc.fromDictionary(ParserUtil.parseJson(save), true);
+        GM.sc.fromDictionary(save, true);
         airCover = card("Card_AirCover");
         Assert.True(airCover.isActive);
         Assert.Same(airCover.mainEffects, typeof(AbstractGameEvent).GetField("effectsToApply", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(airCover));

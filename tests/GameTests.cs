@@ -96,7 +96,7 @@ public class GameTests : TestBase
     {
         Phase land = GM.phases.getPhase(GamePhaseType.LandMovement);
         var origin = new Terrain(Guid.NewGuid());
-        var mod = new Modificator(ModificatorEffectType.ForbidCardPlay, ModificatorType.Malus, ModificatorDurationType.NextTurn, "no cards") { originObjectId = origin.id };
+        var mod = new Modificator(ModificatorEffectType.ForbidCardPlay, ModificatorType.Malus, ModificatorDurationType.Permanent, "no cards") { originObjectId = origin.id };
         var fixedMod = new Modificator(ModificatorEffectType.ForceTargets, ModificatorType.Bonus, ModificatorDurationType.Permanent, "targets", 1, false);
         land.AddModifier(mod);
         land.AddModifiers(new ModificatorList(new[] { fixedMod }));
@@ -106,7 +106,7 @@ public class GameTests : TestBase
         land.enabled = false;
         var save = GM.sc.toDictionary();
         GM.sc.loadScenario();
-        GM.sc.fromDictionary(ParserUtil.parseJson(ParserUtil.toJson(save)), true);
+        GM.sc.fromDictionary(throughJson(save), true);
         land = GM.phases.getPhase(GamePhaseType.LandMovement);
         Assert.False(land.enabled);
         Assert.True(land.GetModifiers().hasEffect(ModificatorEffectType.ForbidCardPlay));

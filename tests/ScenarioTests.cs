@@ -52,9 +52,9 @@ public class ScenarioTests : TestBase
         unit(sc, "Southia Fighter Wing").PoolStatus = UnitStatusType.Dead;
         region(sc, "Old Fort").nation = sc.NationSides.nation(armor.Nation.id);
 
-        string save = ParserUtil.toJson(sc.toDictionary());
+        var save = throughJson(sc.toDictionary());
         ScenarioController loaded = loadShipped();
-        Assert.True(loaded.fromDictionary(ParserUtil.parseJson(save), true));
+        Assert.True(loaded.fromDictionary(save, true));
 
         Assert.Equal(3, loaded.CurrentTurn);
         Assert.Equal("South Command", loaded.Players.current.name);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using UnityEngine;
@@ -39,6 +40,10 @@ public abstract class TestBase : IDisposable
         }
         Assert.True(done());
     }
+
+    /// <summary>The save as JSON text, read back as the game reads its data.</summary>
+    protected static Dictionary<string, object> throughJson(Dictionary<string, object> save) =>
+        ParserUtil.parseJson(System.Text.Json.JsonSerializer.Serialize(save));
 
     protected static GameObject find(string path) => GameObject.Find(path);
 
