@@ -107,44 +107,37 @@ public class Host
     }
 
     /// <summary>One pointer event, handed as Unity's event system does: enter and exit to the object
-    /// and its parents, the others to the nearest one that handles them.</summary>
+    /// and its parents, the others to the nearest one that handles them; each handler of that
+    /// object gets the event.</summary>
     public void pointerEvent(string kind, GameObject target, Vector2? at = null)
     {
         Vector2 position = at ?? (Vector2)target.transform.position;
-        pointer.delta = position - pointer.position;
         pointer.position = position;
         Input.mousePosition = position;
         switch (kind)
         {
             case "enter":
-                pointer.pointerEnter = target;
                 foreach (var h in target.GetComponentsInParent<IPointerEnterHandler>()) h.OnPointerEnter(pointer);
                 break;
             case "exit":
                 foreach (var h in target.GetComponentsInParent<IPointerExitHandler>()) h.OnPointerExit(pointer);
-                pointer.pointerEnter = null;
                 break;
             case "down":
                 Input.setMouseButton(0, true);
-                pointer.pressPosition = position;
-                pointer.clickTime = Time.unscaledTime;
                 pointer.pointerPress = handlerOf<IPointerClickHandler>(target) ?? handlerOf<IPointerDownHandler>(target);
                 pointer.pointerDrag = handlerOf<IDragHandler>(target);
                 pointer.selectedObject = pointer.pointerPress;
-                handlerOf<IPointerDownHandler>(target)?.GetComponent<IPointerDownHandler>().OnPointerDown(pointer);
+                foreach (var h in handlersOf<IPointerDownHandler>(target)) h.OnPointerDown(pointer);
                 break;
             case "drag":
-                pointer.dragging = true;
-                (pointer.pointerDrag ?? handlerOf<IDragHandler>(target))?.GetComponent<IDragHandler>().OnDrag(pointer);
+                foreach (var h in handlersOf<IDragHandler>(pointer.pointerDrag ?? target)) h.OnDrag(pointer);
                 break;
             case "up":
                 Input.setMouseButton(0, false);
-                handlerOf<IPointerUpHandler>(target)?.GetComponent<IPointerUpHandler>().OnPointerUp(pointer);
-                pointer.dragging = false;
+                foreach (var h in handlersOf<IPointerUpHandler>(target)) h.OnPointerUp(pointer);
                 break;
             case "click":
-                pointer.clickCount = 1;
-                handlerOf<IPointerClickHandler>(target)?.GetComponent<IPointerClickHandler>().OnPointerClick(pointer);
+                foreach (var h in handlersOf<IPointerClickHandler>(target)) h.OnPointerClick(pointer);
                 pointer.pointerPress = null;
                 pointer.pointerDrag = null;
                 break;
@@ -159,6 +152,8 @@ public class Host
             if (t.GetComponent<T>() != null) return t.gameObject;
         return null;
     }
+
+    static T[] handlersOf<T>(GameObject target) => handlerOf<T>(target)?.GetComponents<T>() ?? new T[0];
 
     /// <summary>Prints the loaded scenes' active objects with their texts, colours and alpha.</summary>
     public void show()

@@ -37,11 +37,6 @@ public abstract class CoreModelController<T> : CoreController where T : CoreMode
         get { return models.ToArray(); }
     }
 
-    public List<T> toList
-    {
-        get { return new List<T>(models); }
-    }
-
     public override void reset()
     {
         models.Clear();

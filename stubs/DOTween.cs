@@ -13,9 +13,9 @@ namespace DG.Tweening
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
 
-    public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, InExpo, OutExpo, InOutExpo }
+    public enum Ease { Linear, OutQuad, InCubic, InExpo }
 
-    public enum LoopType { Restart, Yoyo, Incremental }
+    public enum LoopType { Restart, Yoyo }
 
     public abstract class Tween
     {
@@ -89,17 +89,8 @@ namespace DG.Tweening
             switch (ease)
             {
                 case Ease.Linear: return p;
-                case Ease.InSine: return 1 - (float)Math.Cos(p * Math.PI / 2);
-                case Ease.OutSine: return (float)Math.Sin(p * Math.PI / 2);
-                case Ease.InOutSine: return -((float)Math.Cos(Math.PI * p) - 1) / 2;
-                case Ease.InQuad: return p * p;
-                case Ease.InOutQuad: return p < 0.5f ? 2 * p * p : 1 - (float)Math.Pow(-2 * p + 2, 2) / 2;
                 case Ease.InCubic: return p * p * p;
-                case Ease.OutCubic: return 1 - (float)Math.Pow(1 - p, 3);
-                case Ease.InOutCubic: return p < 0.5f ? 4 * p * p * p : 1 - (float)Math.Pow(-2 * p + 2, 3) / 2;
                 case Ease.InExpo: return p <= 0 ? 0 : (float)Math.Pow(2, 10 * p - 10);
-                case Ease.OutExpo: return p >= 1 ? 1 : 1 - (float)Math.Pow(2, -10 * p);
-                case Ease.InOutExpo: return p <= 0 ? 0 : p >= 1 ? 1 : p < 0.5f ? (float)Math.Pow(2, 20 * p - 10) / 2 : (2 - (float)Math.Pow(2, -20 * p + 10)) / 2;
                 default: return 1 - (1 - p) * (1 - p);
             }
         }
@@ -212,9 +203,6 @@ namespace DG.Tweening
 
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) =>
             add(new TweenerCore<float>(getter, setter, endValue, duration, Mathf.LerpUnclamped));
-
-        public static Tweener To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration) =>
-            add(new TweenerCore<int>(getter, setter, endValue, duration, (a, b, p) => (int)Math.Round(a + (b - a) * p)));
 
         public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration) =>
             add(new TweenerCore<Vector3>(getter, setter, endValue, duration, Vector3.LerpUnclamped));

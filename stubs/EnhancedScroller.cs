@@ -18,9 +18,6 @@ namespace EnhancedUI.EnhancedScroller
     public class EnhancedScrollerCellView : MonoBehaviour
     {
         public string cellIdentifier;
-        public int cellIndex;
-        public int dataIndex;
-        public bool active;
     }
 
     public class EnhancedScroller : MonoBehaviour
@@ -37,7 +34,6 @@ namespace EnhancedUI.EnhancedScroller
         {
             foreach (EnhancedScrollerCellView view in shown)
             {
-                view.active = false;
                 view.gameObject.SetActive(false);
                 recycled.Add(view);
             }
@@ -51,9 +47,6 @@ namespace EnhancedUI.EnhancedScroller
             {
                 float size = Delegate.GetCellViewSize(this, i);
                 EnhancedScrollerCellView view = Delegate.GetCellView(this, i, i);
-                view.dataIndex = i;
-                view.cellIndex = i;
-                view.active = true;
                 view.transform.SetSiblingIndex(i);
                 view.transform.localPosition = new Vector3(0, -y, 0);
                 view.gameObject.SetActive(true);

@@ -286,10 +286,11 @@ public class CardTests : TestBase
         GM.userProfile.showCardMessages = false;
         try
         {
-            bool skipped = false;
-            canvas.displayCardMessage(effects.Count == 0 ? new DisplayMessageEffect() : null, () => skipped = true);
-            canvas.displayCardMessages(new List<DisplayMessageEffect> { new DisplayMessageEffect() }, () => skipped = true);
-            Assert.True(skipped);
+            bool skippedOne = false, skippedAll = false;
+            canvas.displayCardMessage(new DisplayMessageEffect(), () => skippedOne = true);
+            canvas.displayCardMessages(new List<DisplayMessageEffect> { new DisplayMessageEffect() }, () => skippedAll = true);
+            Assert.True(skippedOne);
+            Assert.True(skippedAll);
         }
         finally
         {

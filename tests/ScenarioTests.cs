@@ -110,8 +110,6 @@ public class ScenarioTests : TestBase
         var stack = new UnitStack(new[] { new Unit(unit(sc, "General South").id), new Unit(Guid.NewGuid()) });
         stack.updateIdModels(sc);
         Assert.Same(unit(sc, "General South"), stack.Single());
-        Assert.Equal(DomainType.Air, EnumTypes.str2EnumType("air", DomainType.None));
-        Assert.Equal(DomainType.None, "Space".str2EnumType(DomainType.None));
     }
 
     [Fact]

@@ -44,7 +44,6 @@ namespace UnityEngine.Networking
         public static int inFlight => pInFlight;
 
         public string url { get; set; }
-        public string method { get; set; } = "GET";
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
         public Result result { get; private set; } = Result.InProgress;
         public long responseCode { get; private set; }

@@ -127,11 +127,9 @@ namespace UnityEngine
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                {
-                    if (r != null && GetComponent(r) == null && !typeof(Transform).IsAssignableFrom(r))
-                        AddComponent(r);
-                }
+                Type r = req.m_Type0;
+                if (r != null && GetComponent(r) == null && !typeof(Transform).IsAssignableFrom(r))
+                    AddComponent(r);
             }
             Component c = (Component)Engine.create(type);
             c.gameObject = this;

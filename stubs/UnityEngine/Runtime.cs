@@ -110,8 +110,6 @@ namespace UnityEngine
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
-        public static bool isPlaying => true;
-        public static string version { get; set; } = "1.0";
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 
         /// <summary>The folder of the running program, which holds the shipped StreamingAssets.</summary>
@@ -220,11 +218,9 @@ namespace UnityEngine
         public virtual int height { get; set; }
     }
 
-    /// <summary>Image data: the file's bytes, with the size read from a PNG header.</summary>
+    /// <summary>Image data: the size read from a PNG header.</summary>
     public class Texture2D : Texture
     {
-        public byte[] bytes { get; private set; }
-
         public Texture2D(int width, int height)
         {
             this.width = width;
@@ -240,7 +236,6 @@ namespace UnityEngine
             bool jpeg = data[0] == 0xFF && data[1] == 0xD8;
             if (!png && !jpeg)
                 return false;
-            bytes = data;
             if (png)
             {
                 width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
@@ -259,35 +254,18 @@ namespace UnityEngine
             new AudioClip { name = name, length = frequency <= 0 ? 0 : (float)lengthSamples / frequency };
     }
 
-    /// <summary>Plays clips in game time: a clip is playing until its length has passed, or always when it loops.</summary>
+    /// <summary>Holds a clip, its loop and volume; nothing is played aloud.</summary>
     public class AudioSource : Behaviour
     {
-        float endsAt = -1;
-
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
         public float volume { get; set; } = 1f;
 
-        /// <summary>Stand-in: the last clip started, by Play or PlayOneShot.</summary>
-        public AudioClip lastPlayed { get; private set; }
+        public void Play() { }
 
-        public bool isPlaying => lastPlayed != null && (loop && lastPlayed == clip || Time.time < endsAt);
+        public void PlayOneShot(AudioClip oneShot) { }
 
-        public void Play() => start(clip);
-
-        public void PlayOneShot(AudioClip oneShot) => start(oneShot);
-
-        void start(AudioClip c)
-        {
-            lastPlayed = c;
-            endsAt = c == null ? -1 : Time.time + c.length;
-        }
-
-        public void Stop()
-        {
-            lastPlayed = null;
-            endsAt = -1;
-        }
+        public void Stop() { }
     }
 
     [Flags]
@@ -323,25 +301,11 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
