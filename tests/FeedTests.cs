@@ -106,6 +106,19 @@ public class FeedTests : TestBase
         Assert.Equal(new[] { "Patch 1.2", "Launch" }, views.Select(v => text(v, "Title")));
     }
 
+    [Fact]
+    public void AFeedThatIsNotXmlIsLoggedAndTheOtherFeedStillShows()
+    {
+        server.rss[1000010] = "<rss><channel>";
+        var logs = new List<LogType>();
+        Application.LogCallback log = (m, s, t) => logs.Add(t);
+        Application.logMessageReceived += log;
+        startMenu(null);
+        runUntil(() => logs.Contains(LogType.Exception) && views.Count == 1);
+        Application.logMessageReceived -= log;
+        Assert.Equal("New studio", text(views[0], "Title"));
+    }
+
     /// <summary>Serves each app's RSS at /feeds/news/app/ID/ (a null feed answers 500, a missing
     /// one 404) and a 64x32 PNG for any .png path, held back while pictures is reset.</summary>
     sealed class FeedServer : IDisposable

@@ -192,7 +192,8 @@ namespace UnityEngine
             call(b, "OnDisable", null);
         }
 
-        /// <summary>Calls a method by name, as Unity calls its messages: the most derived one, whatever its access.</summary>
+        /// <summary>Calls a method by name, as Unity calls its messages: the most derived one, whatever its access.
+        /// An exception it throws is logged and ends that call only.</summary>
         internal static bool call(MonoBehaviour b, string name, object arg)
         {
             MethodInfo m = find(b.GetType(), name, arg != null);
@@ -200,7 +201,14 @@ namespace UnityEngine
                 m = find(b.GetType(), name, false);
             if (m == null)
                 return false;
-            m.Invoke(b, m.GetParameters().Length == 0 ? null : new[] { arg });
+            try
+            {
+                m.Invoke(b, m.GetParameters().Length == 0 ? null : new[] { arg });
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException);
+            }
             return true;
         }
 
@@ -479,7 +487,17 @@ namespace UnityEngine
         static void step(Coroutine c)
         {
             c.steppedFrame = frameCount;
-            if (c.owner == null || !c.routine.MoveNext())
+            bool more = false;
+            try
+            {
+                more = c.owner != null && c.routine.MoveNext();
+            }
+            catch (Exception e)
+            {
+                // As in Unity: the error is logged and the coroutine ends.
+                Debug.LogException(e);
+            }
+            if (!more)
             {
                 c.done = true;
                 coroutines.Remove(c);

@@ -160,6 +160,7 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => write(LogType.Warning, message);
         public static void LogError(object message) => write(LogType.Error, message);
         public static void LogError(object message, Object context) => write(LogType.Error, message);
+        public static void LogException(Exception exception) => write(LogType.Exception, exception);
     }
 
     /// <summary>Kept in PlayerPrefs.json in the persistent data folder, written at each change.</summary>
