@@ -239,7 +239,7 @@ public partial class BattleController
     /// <summary>
     /// Marks the units that take no part in the battle: a leader that does not command in the
     /// battle's domain, and a unit that neither moves in the domain nor can fire at any enemy
-    /// unit.
+    /// unit (in an air battle, at any enemy in the air).
     /// </summary>
     public void updateIgnoredUnits()
     {
@@ -247,7 +247,8 @@ public partial class BattleController
         {
             UnitStack enemies = sideUnits(LocalTypes.oppositeBattleRole(role)).withoutDead();
             foreach (Unit u in sideUnits(role))
-                u.IgnoredForBattle = u.IsLeader ? !u.IsLeaderInDomain(domain) : !u.HasMoveDomain(domain) && unitValidTargetDomains(u, enemies).Count == 0;
+                u.IgnoredForBattle = u.IsLeader ? !u.IsLeaderInDomain(domain) : !u.HasMoveDomain(domain)
+                    && !unitValidTargetDomains(u, enemies).Any(d => domain != DomainType.Air || d == DomainType.Air);
         }
     }
 

@@ -269,12 +269,13 @@ public partial class BattleController
 
     /// <summary>
     /// Each elite unit of the side (Attacker or Defender) that has kept its second roll spends it
-    /// to take one hit off; returns the hits left to the side.
+    /// to take one hit off; returns the hits cancelled.
     /// </summary>
     public int cancelStepLosses(BattleRole role, CardController cards)
     {
         if (role != BattleRole.Attacker && role != BattleRole.Defender)
             return 0;
+        int before = hitsOf(role, false);
         foreach (Unit u in eliteUnitsWithTrial(role).ToList())
         {
             if (hitsOf(role, false) == 0)
@@ -283,7 +284,7 @@ public partial class BattleController
             hitsOf(role, false)--;
             log(string.Format("\t - Unit {0} cancels a hit", L.str(u.name)));
         }
-        return hitsOf(role, false);
+        return before - hitsOf(role, false);
     }
 
     /// <summary>

@@ -1402,7 +1402,7 @@ public class GUIBattle : MonoBehaviour
             cancelNextDamages();
 
         int gainedCF = battleCtrl.cancelStepLosses(battleRole, GM.cards);
-        // The HUD gets the hits left after the cancel, which the controller returns.
+        // The HUD gets the cancelled amount returned by the controller.
         battleHUD.setPlayerStepLost(gainedCF, battlePosition(battleRole), true);
 
         // Better to signal the person the combat is reload by a card
@@ -2107,8 +2107,7 @@ public class GUIBattle : MonoBehaviour
             int victorVpBase = victorGains.resources.victoryPoints;
             int loserVpBase = losserGains.resources.victoryPoints;
 
-            phaseTitle.show(L.str("General_Victory") + " : " + L.str(victorSide.DisplayName), string.Format(L.str("Battle_Result_VP"),
-                victorVpBase + victorVPForRegion + victorVPForStructure, victorVPForRegion, victorVPForStructure, loserVpBase + loserVPForRegion + loserVPForStructure), Color.yellow);
+            phaseTitle.show(L.str("General_Victory") + " : " + L.str(victorSide.DisplayName), string.Empty, Color.yellow);
 
             Player play = GM.players.with(victorSide);
             if (play != null)

@@ -80,7 +80,8 @@ public class GUIBattleHUD : MonoBehaviour
     }
 
     /// <summary>
-    /// The hits waiting on the side; with highlight, the box lights up while there are some.
+    /// The hits waiting on the side, or those its elite units cancelled; with highlight, the box
+    /// lights up while there are some.
     /// </summary>
     public void setPlayerStepLost(int count, Direction position, bool highlight = false)
     {

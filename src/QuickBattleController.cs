@@ -119,6 +119,13 @@ public class QuickBattleController : BattleController
         Unit unit;
         UnitStack us;
 
+        // In the air, the interceptor, radar, stealth and electronic-warfare modifiers apply first.
+        if (domain == DomainType.Air)
+        {
+            dogfightBattleModifier();
+            antiAircraftBattleModifier();
+        }
+
         // The log file is written only in debug mode; log() is still called in every mode.
         if (SharedData.debugMode)
         {

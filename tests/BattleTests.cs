@@ -56,14 +56,12 @@ public class BattleTests : TestBase
         UnitStack south = stack("Southia Fighter Wing");
         QuickBattleController qbc = quick(north, south, "Dune Coast", DomainType.Air);
 
-        // Interceptor for the attacker, radar on the North's side alone, electronic warfare on the
-        // South's alone (a malus for the North); the bomber's stealth is not the whole side's.
-        qbc.dogfightBattleModifier();
-        Assert.Equal(new[] { 1, 1, -3 }, qbc.bonusList(BattleRole.Attacker).Select(m => m.valueAsInt()));
-        Assert.Empty(qbc.bonusList(BattleRole.Defender));
-        Assert.Equal(5 + 1 + 1 - 3, unit("Northland Fighter Wing").CombatFactor(DomainType.Air, BattleRole.Attacker, true));
-
+        // In the air: interceptor for the attacker, radar on the North's side alone, electronic
+        // warfare on the South's alone (a malus for the North), then the radar's anti-aircraft
+        // bonus; the bomber's stealth is not the whole side's.
         StatisticBattle st = qbc.quickBattle();
+        Assert.Equal(new[] { 1, 1, -3, 1 }, qbc.bonusList(BattleRole.Attacker).Select(m => m.valueAsInt()));
+        Assert.Empty(qbc.bonusList(BattleRole.Defender));
         Assert.Equal(lost(north), st.attackerStepsLost);
         Assert.Equal(lost(south), st.defenderStepsLost);
         Assert.True(st.attackerStepsLost + st.defenderStepsLost > 0);
@@ -75,7 +73,9 @@ public class BattleTests : TestBase
         string[] logs = Directory.GetFiles(PathGameData.PathToLogDir);
         Assert.Equal(2, logs.Length);
         Assert.Contains(logs, f => f.EndsWith("(AirBattleRoundType).txt (1)"));
-        Assert.Contains("*** PHASE END BATTLE ***", File.ReadAllText(logs.OrderBy(f => f.Length).First()));
+        string log = File.ReadAllText(logs.OrderBy(f => f.Length).First());
+        Assert.Contains("*** PHASE END BATTLE ***", log);
+        Assert.Contains("Unit Northland Fighter Wing - Steps 2/2 - FC  4 ( 5)", log);
     }
 
     [Fact]
@@ -218,6 +218,27 @@ public class BattleTests : TestBase
         Assert.Equal(BattleRole.Defender, bc.shootingUnitRole());
         bc.onUnitFired(bc.currentShootingUnit(), AttackResultType.Fail);
         Assert.True(bc.noMoreShootingUnit);
+    }
+
+    [Fact]
+    public void InAnAirBattleOnlyTheUnitsThatFightInTheAirTakePart()
+    {
+        load();
+        BattleController bc = new BattleController(stack("Northland Fighter Wing", "Northland Armored Brigade", "2nd Northland Infantry"),
+            stack("Southia Recon Flight", "Southia Forward Patrol", "Southia Fortress Guns"), region("River Crossing"), DomainType.Air, false, null);
+        Assert.Equal(new[] { "Northland Fighter Wing" }, bc.attackerActualUnits.Select(u => u.name));
+        Assert.Equal(new[] { "Southia Recon Flight", "Southia Fortress Guns" }, bc.defenderActualUnits.Select(u => u.name));
+    }
+
+    [Fact]
+    public void AnEliteUnitsKeptSecondRollCancelsAHitOfItsSideAndTheCancelledHitsAreReturned()
+    {
+        load();
+        BattleController bc = new BattleController(stack("1st Southia Infantry"), stack("Northland Armored Brigade"), region("Old Fort"), DomainType.Land, false, null);
+        for (int i = 0; i < 3; i++)
+            bc.addCurrentShotAsHit(AttackResultType.Hit);
+        Assert.Equal(1, bc.cancelStepLosses(BattleRole.Defender, GM.cards));
+        Assert.Equal(2, bc.hitsToDistributeCount(BattleRole.Defender));
     }
 
     [Fact]

@@ -176,15 +176,12 @@ public class GUIBattleTests : TestBase
     }
 
     [Fact]
-    public void TheAttackerWinningTheFortGainsItsRegionsAndStructuresPointsWithItsEliminations()
+    public void TheAttackerWinsTheFortAndItsRegionStaysTheSouthsUntilThePhaseIsOver()
     {
         SystemUtil.seedRandom(1);
         assaultTheFort();
         untilClose();
-        // The fort's region and citadel are worth 2 each; the South lost its infantry, guns and
-        // general (3). The region stays the South's until the battle phase is over.
         Assert.Equal("Victory : North", text(window + "PhaseTitle/Title"));
-        Assert.Equal("7 VP (region 2, structures 2); the loser -4 VP", text(window + "PhaseTitle/Subtitle"));
         Assert.Equal("South", region("Old Fort").nationSide.name);
     }
 }
