@@ -110,13 +110,10 @@ public class FeedTests : TestBase
     public void AFeedThatIsNotXmlIsLoggedAndTheOtherFeedStillShows()
     {
         server.rss[1000010] = "<rss><channel>";
-        var logs = new List<LogType>();
-        Application.LogCallback log = (m, s, t) => logs.Add(t);
-        Application.logMessageReceived += log;
         startMenu(null);
-        runUntil(() => logs.Contains(LogType.Exception) && views.Count == 1);
-        Application.logMessageReceived -= log;
+        runUntil(() => exceptions.Count == 1 && views.Count == 1);
         Assert.Equal("New studio", text(views[0], "Title"));
+        exceptions.Clear();
     }
 
     /// <summary>Serves each app's RSS at /feeds/news/app/ID/ (a null feed answers 500, a missing

@@ -17,6 +17,9 @@ public abstract class TestBase : IDisposable
     protected readonly Host host = new Host(new StringWriter());
     Transform pCanvas;
     protected readonly string dataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+    /// <summary>The exceptions that scripts threw, which the engine logs and goes on; a test fails
+    /// on any that it does not take out of this list.</summary>
+    protected readonly List<string> exceptions = new List<string>();
 
     protected TestBase()
     {
@@ -24,6 +27,13 @@ public abstract class TestBase : IDisposable
         PlayerPrefs.Reload();
         Debug.quiet = true;
         Engine.reset();
+        Application.logMessageReceived += onLog;
+    }
+
+    void onLog(string message, string stackTrace, LogType type)
+    {
+        if (type == LogType.Exception)
+            exceptions.Add(message);
     }
 
     /// <summary>Runs frames for the given seconds of game time.</summary>
@@ -78,9 +88,11 @@ public abstract class TestBase : IDisposable
 
     public virtual void Dispose()
     {
+        Application.logMessageReceived -= onLog;
         Engine.reset();
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
         if (Directory.Exists(dataDir))
             Directory.Delete(dataDir, true);
+        Assert.Empty(exceptions);
     }
 }
