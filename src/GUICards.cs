@@ -29,19 +29,18 @@ public class GUICards : MonoBehaviour
 
     /// <summary>
     /// Shows the cards as they stand: the human player's hand in play mode, its playable cards
-    /// lit, and its side's active cards in their row; the views of the other cards go. The cards
-    /// that have just become active are the next to shake.
+    /// lit, and its side's active cards in their row; the views of the other cards go.
     /// </summary>
     public void showPlayerCards()
     {
         Player p = humanPlayer;
         List<Card> inHand = p == null ? new List<Card>() : p.cardsInHand.ToList();
         List<Card> active = p == null ? new List<Card>() : GM.cards.activeCards.Where(c => c.side == p.nationSide).ToList();
+        Vector3 pos, scale;
+        Quaternion rot;
+        hand.Placer.getPlayZonePosition(out pos, out scale, out rot);
         foreach (Card c in views.Keys.Where(c => !inHand.Contains(c) && !active.Contains(c)).ToList())
         {
-            Vector3 pos, scale;
-            Quaternion rot;
-            hand.Placer.getPlayZonePosition(out pos, out scale, out rot);
             views[c].moveAndDestroy(pos, Vector3.zero, rot);
             views.Remove(c);
         }
@@ -52,13 +51,8 @@ public class GUICards : MonoBehaviour
         {
             CardView view = viewFor(active[i]);
             hand.removeCard(view);
-            Vector3 pos, scale;
-            Quaternion rot;
-            hand.Placer.getPlayZonePosition(out pos, out scale, out rot);
             view.setDestination(pos + new Vector3((i + 1) * activeCardsSpacing, 0, 0), Vector3.one * activeCardsScale, rot, true);
         }
-        recentlyActiveCards = GM.cards.recentlyActiveCards.Where(views.ContainsKey).Select(c => views[c]).ToList();
-        GM.cards.clearRecentlyActive();
     }
 
     /// <summary>
@@ -96,7 +90,7 @@ public class GUICards : MonoBehaviour
 
     /// <summary>
     /// A card played from the hand: in a battle it is the choice offered, otherwise it is played
-    /// at once.
+    /// at once, and the hand is shown again with the player's cards now playable.
     /// </summary>
     protected void playCard(Player p, Card card)
     {
@@ -107,7 +101,11 @@ public class GUICards : MonoBehaviour
             chosen(card);
             return;
         }
-        if (!p.playCard(card, battle, e => showPlayerCards()))
+        if (!p.playCard(card, battle, e =>
+        {
+            GM.cards.updatePlayableCards(p, GM.sc, battle, GM.phases.currentPhaseType);
+            showPlayerCards();
+        }))
             showPlayerCards();
     }
 
@@ -136,12 +134,17 @@ public class GUICards : MonoBehaviour
     }
 
     /// <summary>
-    /// Shakes the cards that have just become active; the callback runs once, when the last
-    /// shake ends, or at once when there is none.
+    /// Shakes the cards that have just become active, those the game holds as recently active
+    /// now among them, which then are no longer; the callback runs once, when the last shake
+    /// ends, or at once when there is none.
     /// </summary>
     public void shakeRecentlyActiveCards(CommonDelegates.VoidDelegate callback)
     {
-        int shaking = recentlyActiveCards.Count;
+        recentlyActiveCards.AddRange(GM.cards.recentlyActiveCards.Where(views.ContainsKey).Select(c => views[c]));
+        GM.cards.clearRecentlyActive();
+        List<CardView> shaken = recentlyActiveCards.ToList();
+        recentlyActiveCards.Clear();
+        int shaking = shaken.Count;
         if (shaking == 0)
         {
             if (callback != null)
@@ -149,7 +152,7 @@ public class GUICards : MonoBehaviour
             return;
         }
 
-        foreach (CardView card in recentlyActiveCards.ToList())
+        foreach (CardView card in shaken)
         {
             card.shake(() =>
             {

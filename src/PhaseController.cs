@@ -82,6 +82,9 @@ public class PhaseController : CoreController
         Phase ended = current;
         if (ended != null)
         {
+            // The cards played in the phase that ends may end with it.
+            foreach (Player p in sc.Players.toArray)
+                sc.Cards.updateActiveCardsForNextPhase(sc.Cards.cardsPlayed(p.nationSide, sc.CurrentTurn, ended.type, true, true), sc, null);
             ended.endExecute(sc);
             ended.endExecute(GSM.map);
             if (scenePushed)

@@ -39,8 +39,9 @@ public class Player : CoreModel
     }
 
     /// <summary>
-    /// Plays a playable card of the hand: it leaves the hand, is activated and its effects are
-    /// applied one after another, then the callback runs. False when the card can't be played.
+    /// Plays a playable card of the hand: it leaves the hand, no longer playable, is activated and
+    /// its effects are applied one after another; a computer player's card that cancels it is
+    /// played at once, then the callback runs. False when the card can't be played.
     /// </summary>
     public bool playCard(Card card, BattleController bc, Action<AbstractGameEvent> callback)
     {
@@ -48,8 +49,15 @@ public class Player : CoreModel
             return false;
         cardsInHand.removeCard(card);
         card.init(true, GM.sc.CurrentTurn, GM.cards.nextPlayOrder(), GM.phases.currentPhaseType, this);
+        card.setPlayableState(false);
         GM.cards.addToRecentlyActive(card);
-        MonoSingleton<GameEventActivator>.Instance.ActivateEvent(card, bc, callback);
+        MonoSingleton<GameEventActivator>.Instance.ActivateEvent(card, bc, e =>
+        {
+            Card cancelling = GM.cards.getCancellingCard(this, card, bc);
+            Player canceller = cancelling == null ? null : GM.sc.Players.with(cancelling.side);
+            if (canceller == null || !canceller.isComputer || !canceller.playCard(cancelling, bc, c => callback?.Invoke(e)))
+                callback?.Invoke(e);
+        });
         return true;
     }
 

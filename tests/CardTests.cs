@@ -74,6 +74,8 @@ public class CardTests : TestBase
         run(1f);
         Assert.True(convoy.mainEffects[1].applied);
         Assert.Equal("The supplies are unloaded at the harbor.", message);
+        // Its first message ended, but not the event.
+        Assert.DoesNotContain("Supply convoy", MonoSingleton<GEEFeedbackManager>.Instance.window.text.text);
     }
 
     [Fact]
@@ -114,6 +116,9 @@ public class CardTests : TestBase
     public void TheHumanPlaysACardByDraggingItFromTheHandOnScreen()
     {
         startPhase();
+        // The South holds back its sabotage, which would cancel the card at once.
+        south.cardsInHand.removeCard(card("Card_Sabotage"));
+        card("Card_Propaganda").setPlayableState(false);
         const string path = "HUDCanvas/Cards/Hand/Card_AirCover";
         Assert.Equal(CardsAnim.CardNotifierState.HIGHLIGHTED, find(path).GetComponent<CardsAnim.CardView>().NotifierState);
         // The first message framed the map and folded the hand: a click unfolds it.
@@ -127,9 +132,15 @@ public class CardTests : TestBase
         run(1f);
         Assert.True(card("Card_AirCover").isActive);
         Assert.Equal("Fighters patrol above the front until next turn.", message);
-        // The card waits in the row of the cards in play, and shakes with the next phase.
+        // The hand is shown again as it now stands: the card waits, unlit, in the row of the cards
+        // in play, and shakes with the next phase.
+        Assert.Equal(CardsAnim.CardNotifierState.HIGHLIGHTED, find("HUDCanvas/Cards/Hand/Card_Propaganda").GetComponent<CardsAnim.CardView>().NotifierState);
+        Assert.Equal(CardsAnim.CardNotifierState.DEFAULT, find(path).GetComponent<CardsAnim.CardView>().NotifierState);
         Assert.Equal(0.6f, find(path).transform.localScale.x, 2);
-        Assert.Single(GSM.guiCards.recentlyActiveCards);
+        host.execute("click HUDCanvas/Panel/NextPhase");
+        host.execute("click AlertCanvas/Window/Confirm");
+        run(0.1f);
+        Assert.NotEqual(Vector3.one * 0.6f, find(path).transform.localScale);
     }
 
     [Fact]
@@ -140,19 +151,17 @@ public class CardTests : TestBase
         AbstractGameEvent played = null;
         Assert.True(north.playCard(airCover, null, e => played = e));
         Assert.Same(airCover, played);
-        Assert.True(airCover.isActive);
         Assert.DoesNotContain(airCover, north.cardsInHand);
         Assert.Equal("Fighters patrol above the front until next turn.", message);
         Assert.Contains(airCover, GM.cards.recentlyActiveCards);
-        Assert.Same(airCover, GM.cards.cardsPlayed(north.nationSide, 1, GamePhaseType.LandMovement, true, true).Single());
         Assert.Same(airCover, GM.cards.cardsPlayed(1, north).Single());
         Assert.False(GM.cards.allCardsPlayedForSide(north.nationSide, 1));
         Assert.False(north.playCard(airCover, null, null));
 
-        // The South's sabotage cancels it, and the one-shot card leaves the game.
-        Card sabotage = GM.cards.getCancellingCard(north, airCover, null);
-        Assert.Same(card("Card_Sabotage"), sabotage);
-        Assert.True(south.playCard(sabotage, null, null));
+        // The South, a computer, plays at once its sabotage that cancels it, and the one-shot card
+        // leaves the game.
+        Card sabotage = card("Card_Sabotage");
+        Assert.Same(sabotage, GM.cards.cardsPlayed(south.nationSide, 1, GamePhaseType.LandMovement, true, true).Single());
         Assert.False(airCover.isActive);
         Assert.True(airCover.isRemovedFromGame);
         Assert.Null(GM.cards.getCancellingCard(south, sabotage, null));
@@ -162,6 +171,7 @@ public class CardTests : TestBase
     public void ActiveCardsEndWithTheirEffectsAndGoBackToTheDeck()
     {
         startPhase();
+        south.cardsInHand.removeCard(card("Card_Sabotage"));
         Card propaganda = card("Card_Propaganda");
         Card airCover = card("Card_AirCover");
         north.playCard(propaganda, null, null);
@@ -182,9 +192,25 @@ public class CardTests : TestBase
     }
 
     [Fact]
+    public void APhaseOnlyCardEndsWithItsPhase()
+    {
+        startPhase();
+        south.cardsInHand.removeCard(card("Card_Sabotage"));
+        Card airCover = card("Card_AirCover");
+        typeof(GameEventEffect).GetProperty("phaseOnly").SetValue(airCover.mainEffects[0], true);
+        north.playCard(airCover, null, null);
+        host.execute("click HUDCanvas/Panel/NextPhase");
+        host.execute("click AlertCanvas/Window/Confirm");
+        run(0.5f);
+        Assert.False(airCover.isActive);
+        Assert.Contains("Air cover has ended", find("MessageCanvas/DynamicMessage/Text").GetComponent<Text>().text);
+    }
+
+    [Fact]
     public void CardsAndEventsGoThroughTheSave()
     {
         startPhase();
+        south.cardsInHand.removeCard(card("Card_Sabotage"));
         Card airCover = card("Card_AirCover");
         north.playCard(airCover, null, null);
         var save = throughJson(GM.sc.toDictionary());
