@@ -1,5 +1,6 @@
 // The game scene, as its scene file would hold it: the camera, the map with its prefabs, the HUD,
-// the card hand, the alert box, the tooltip window and the dynamic message window.
+// the card hand, the alert box, the tooltip window and the dynamic message window; and the scene
+// of the air battle results.
 using AQUAS_Lite;
 using CardsAnim;
 using TMPro;
@@ -11,14 +12,18 @@ public static partial class Scenes
 {
     public const string gameScene = "GameScene";
 
-    /// <summary>Phase scenes that no script of the game fills: they hold only a button that passes the phase.</summary>
-    public static readonly string[] emptyPhaseScenes = { SharedData.guiPhaseScenePrefix + "PhaseAerialBattleDetails" };
-
     static void registerGameScenes()
     {
         SceneManager.register(gameScene, buildGameScene);
-        foreach (string name in emptyPhaseScenes)
-            SceneManager.register(name, () => Make.with<Button>("Continue", Make.canvas(name).transform).onClick.AddListener(() => GM.currentPhase.onAutoPass()));
+        SceneManager.register(SharedData.guiPhaseScenePrefix + "PhaseAerialBattleDetails", buildAerialBattleDetails);
+    }
+
+    /// <summary>The air battle results: their text and the button that passes the phase.</summary>
+    static void buildAerialBattleDetails()
+    {
+        GUIPhaseAerialBattleDetails details = Make.canvas(SharedData.guiPhaseScenePrefix + "PhaseAerialBattleDetails").AddComponent<GUIPhaseAerialBattleDetails>();
+        details.battlesText = Make.text("Battles", details.transform);
+        Make.with<Button>("Continue", details.transform).onClick.AddListener(details.onContinueClicked);
     }
 
     static void buildGameScene()
@@ -88,7 +93,7 @@ public static partial class Scenes
         hud.playerText = smallScreenText("Player", panel.transform);
         hud.phaseText = smallScreenText("Phase", panel.transform);
 
-        GameObject flag = Make.ui("NationFlag", panel.transform, typeof(GUIWawNationFlag), typeof(TooltipComponent));
+        hud.nationFlag = Make.ui("NationFlag", panel.transform, typeof(GUIWawNationFlag), typeof(TooltipComponent)).GetComponent<GUIWawNationFlag>();
 
         GameObject next = Make.ui("NextPhase", panel.transform, typeof(NextPhaseButton), typeof(TooltipComponent));
         hud.nextPhaseButton = next.GetComponent<NextPhaseButton>();

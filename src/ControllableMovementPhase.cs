@@ -35,6 +35,15 @@ public class ControllableMovementPhase : MovementPhase
         }
     }
 
+    /// <summary>
+    /// The domains of the stacks the player may select: in the air phases also launchers on land and
+    /// at sea, as in the return to base.
+    /// </summary>
+    protected DomainType[] selectionDomains
+    {
+        get { return ControllableMoveDomain == DomainType.Air ? new[] { DomainType.Air, DomainType.Land, DomainType.Sea } : new[] { ControllableMoveDomain }; }
+    }
+
     public override bool initialize(ScenarioController sController)
     {
         if (sController == null)
@@ -54,7 +63,8 @@ public class ControllableMovementPhase : MovementPhase
             return false;
 
         map.setExclusiveAllowedMovingDomain(ControllableMoveDomain);
-        map.setAllowedSelectionDomain(true, ControllableMoveDomain);
+        foreach (DomainType domain in selectionDomains)
+            map.setAllowedSelectionDomain(true, domain);
         map.setShowActionButtonsDomain(DomainType.All);
         map.onUnitDragEnded = onManualMoveEnded;
         return true;
@@ -103,7 +113,8 @@ public class ControllableMovementPhase : MovementPhase
         hideAIOrderArrow();
         map.onUnitDragEnded = null;
         map.clearAllowedMovingDomain();
-        map.setAllowedSelectionDomain(false, ControllableMoveDomain);
+        foreach (DomainType domain in selectionDomains)
+            map.setAllowedSelectionDomain(false, domain);
         map.setShowActionButtonsDomain(DomainType.None);
         CheckOverstacking();
         displayErrorCodeStats();

@@ -89,6 +89,8 @@ public class GameScene : MonoSingleton<GameScene>
     /// </summary>
     public void passComputerPhase(Phase phase)
     {
+        // The human is not offered the next phase button in the computer's phase.
+        hud.showNextPhaseButton(false);
         pendingComputerPhase = phase;
         CancelInvoke("passPendingComputerPhase");
         Invoke("passPendingComputerPhase", computerPhaseDelay);

@@ -13,6 +13,13 @@ public class HUD : MonoBehaviour
     public NextPhaseButton nextPhaseButton;
     public CameraControls cameraControls;
 
+    /// <summary>
+    /// The current player's flag: it reads the player when it starts, so a new one starts for each
+    /// player.
+    /// </summary>
+    public GUIWawNationFlag nationFlag;
+    private Player flagPlayer;
+
     public void showNextPhaseButton(bool show)
     {
         nextPhaseButton.gameObject.SetActive(show);
@@ -25,5 +32,14 @@ public class HUD : MonoBehaviour
         turnText.text = string.Format(L.str("HUD_Turn"), GM.currentScenario.currentTurn);
         playerText.text = GM.currentPlayer == null ? string.Empty : GM.currentPlayer.DisplayName;
         phaseText.text = GM.currentPhase == null ? string.Empty : L.str(GM.currentPhase.name);
+        if (nationFlag != null && flagPlayer != GM.currentPlayer)
+        {
+            flagPlayer = GM.currentPlayer;
+            GUIWawNationFlag flag = Instantiate(nationFlag, nationFlag.transform.parent);
+            flag.name = nationFlag.name;
+            flag.transform.SetSiblingIndex(nationFlag.transform.GetSiblingIndex());
+            Destroy(nationFlag.gameObject);
+            nationFlag = flag;
+        }
     }
 }

@@ -7,6 +7,11 @@ public class PhaseAerialBattleDetails : Phase
 {
     protected System.Collections.Generic.List<StatisticBattle> pBattles { get; set; }
 
+    /// <summary>
+    /// The current player's air battles of this turn, for the phase's scene.
+    /// </summary>
+    public System.Collections.Generic.List<StatisticBattle> battles { get { return pBattles; } }
+
     public PhaseAerialBattleDetails()
     {
     }

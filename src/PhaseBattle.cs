@@ -114,6 +114,7 @@ public class PhaseBattle : Phase
         if (battleCtlr != null)
         {
             sc.Regions.lastBattleRegion = battleCtlr.region;
+            GM.gameScene?.map.viewFor(battleCtlr.region)?.updateUnitAnchorsView();
             // A battle fought on screen ends here: its statistics are kept and its modifiers go.
             if (!(battleCtlr is QuickBattleController))
             {

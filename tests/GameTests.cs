@@ -18,11 +18,11 @@ public class GameTests : TestBase
 
     static Region region(string name) => GM.regions.toArray.Single(r => r.name == name);
 
-    /// <summary>Passes the phase; an alert about moving nothing is confirmed. A battle on screen is
-    /// fought to its end instead, and so are those the phase opens.</summary>
+    /// <summary>Passes the phase if the button is offered; an alert about moving nothing is confirmed.
+    /// A battle on screen is fought to its end instead, and so are those the phase opens.</summary>
     void pass()
     {
-        if (find("BattleCanvas") == null)
+        if (find("BattleCanvas") == null && find("HUDCanvas/Panel/NextPhase") != null)
             host.execute(next);
         if (find("AlertCanvas/Window") != null)
             host.execute("click AlertCanvas/Window/Confirm");
@@ -169,7 +169,6 @@ public class GameTests : TestBase
         pass();
         pass();
         Assert.Equal(GamePhaseType.AerialMovement, GM.phases.currentPhaseType);
-        GM.gameScene.map.setAllowedSelectionDomain(true, DomainType.Sea);
         host.execute("pointer down Map/Coastal Waters/North Sea");
         Assert.True(find("HUDCanvas/Panel/Actions/Launch").GetComponent<Button>().interactable);
         host.execute("click HUDCanvas/Panel/Actions/Launch");
@@ -196,6 +195,8 @@ public class GameTests : TestBase
             }
             Assert.Equal(GamePhaseType.LandMovement, GM.phases.currentPhaseType);
             Assert.True(find("Map/AIArrow").activeSelf);
+            Assert.Null(find("HUDCanvas/Panel/NextPhase"));
+            Assert.Equal("south_flag", find("HUDCanvas/Panel/NationFlag").GetComponent<RawImage>().texture.name);
             Assert.Same(region("Harbor Town"), unit("Southia Commandos").region);
             // The fixed guns give no order and the units caught in battle stay.
             Assert.Same(region("Old Fort"), unit("Southia Fortress Guns").region);
@@ -270,9 +271,21 @@ public class GameTests : TestBase
         string scene = SharedData.guiPhaseScenePrefix + "PhaseAerialBattleDetails";
         Assert.NotNull(UnityEngine.SceneManagement.SceneManager.GetSceneByName(scene));
         Assert.False(GSM.map.canDrag(GSM.map.viewFor(unit("1st Northland Infantry"))));
+        Assert.Equal("Dune Coast: North Command against South Command, Draw. Losses: 0 step(s) and 0 unit(s) against 0 step(s) and 0 unit(s)", text(scene + "/Battles"));
         host.execute($"click {scene}/Continue");
         Assert.Null(UnityEngine.SceneManagement.SceneManager.GetSceneByName(scene));
         Assert.Equal("South Command", GM.currentPlayer.name);
+    }
+
+    [Fact]
+    public void TheMapShowsTheRegionAsTheBattleOnScreenLeftIt()
+    {
+        drag("Map/Green Hills/North Land", "Old Fort");
+        Assert.NotNull(find("Map/Old Fort/North Land"));
+        for (int i = 0; i < 6 && GM.phases.currentPhaseType != GamePhaseType.AerialBackMovement; i++)
+            pass();
+        Assert.True(unit("Northland Field Artillery").IsDead);
+        Assert.Null(find("Map/Old Fort/North Land"));
     }
 
     [Fact]
