@@ -19,11 +19,6 @@ public class GUICards : MonoBehaviour
     public float activeCardsSpacing = 120f;
     public float activeCardsScale = 0.6f;
 
-    /// <summary>
-    /// Views of the cards that have just become active.
-    /// </summary>
-    public List<CardView> recentlyActiveCards = new List<CardView>();
-
     protected readonly Dictionary<Card, CardView> views = new Dictionary<Card, CardView>();
     protected Action<Card> onCardChosen;
 
@@ -134,16 +129,13 @@ public class GUICards : MonoBehaviour
     }
 
     /// <summary>
-    /// Shakes the cards that have just become active, those the game holds as recently active
-    /// now among them, which then are no longer; the callback runs once, when the last shake
-    /// ends, or at once when there is none.
+    /// Shakes the cards that the game holds as recently active when it is called, which then are
+    /// no longer; the callback runs once, when the last shake ends, or at once when there is none.
     /// </summary>
     public void shakeRecentlyActiveCards(CommonDelegates.VoidDelegate callback)
     {
-        recentlyActiveCards.AddRange(GM.cards.recentlyActiveCards.Where(views.ContainsKey).Select(c => views[c]));
+        List<CardView> shaken = GM.cards.recentlyActiveCards.Where(views.ContainsKey).Select(c => views[c]).ToList();
         GM.cards.clearRecentlyActive();
-        List<CardView> shaken = recentlyActiveCards.ToList();
-        recentlyActiveCards.Clear();
         int shaking = shaken.Count;
         if (shaking == 0)
         {

@@ -141,6 +141,20 @@ public class CardTests : TestBase
         host.execute("click AlertCanvas/Window/Confirm");
         run(0.1f);
         Assert.NotEqual(Vector3.one * 0.6f, find(path).transform.localScale);
+
+        // A card added to the recently active, then shaken as the battle screen does; the callback
+        // runs once, when the shake ends.
+        const string propaganda = "HUDCanvas/Cards/Hand/Card_Propaganda";
+        run(1f);
+        Vector3 scale = find(propaganda).transform.localScale;
+        int shaken = 0;
+        GM.cards.addToRecentlyActive(card("Card_Propaganda"));
+        GSM.guiCards.shakeRecentlyActiveCards(() => shaken++);
+        run(0.25f);
+        Assert.NotEqual(scale, find(propaganda).transform.localScale);
+        run(1f);
+        Assert.Equal(1, shaken);
+        Assert.Equal(scale, find(propaganda).transform.localScale);
     }
 
     [Fact]

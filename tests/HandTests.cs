@@ -239,15 +239,6 @@ public class HandTests : TestBase
         Assert.Equal(180f, c.transform.eulerAngles.y, 1);
         Assert.Equal(1, find(handPath + "/C/Front").transform.GetSiblingIndex());
 
-        int shaken = 0;
-        GSM.guiCards.recentlyActiveCards.AddRange(some("BD"));
-        GSM.guiCards.shakeRecentlyActiveCards(() => shaken++);
-        run(0.25f);
-        Assert.NotEqual(Vector3.one, card('B').transform.localScale);
-        run(1f);
-        Assert.Equal(1, shaken);
-        near(Vector3.one, card('B').transform.localScale);
-
         Vector3 at = card('B').transform.position;
         card('B').punch(Vector3.up);
         run(0.1f);
