@@ -102,10 +102,12 @@ public class PhaseAerialBackMovement : Phase
         NationSide currentSide = GM.currentPlayer.nationSide;
 
         var anchors = new List<RegionAnchorUnitView>(map.anchorsUnitViewWithMainMoveDomain(DomainType.Air).Where(a => !a.isHosted));
-        // onAutoPass is called here with no return, so the rest of the method still runs on an
-        // empty list.
+        // With no aircraft on the map to send back, the phase passes at once, and only once.
         if (ListUtil.isNullOrEmpty(anchors))
+        {
             onAutoPass();
+            return false;
+        }
 
         // Anchors whose host accepts air stacks are handled before the others.
         List<RegionAnchorUnitView> aircraftAnchors = new List<RegionAnchorUnitView>(anchors.Where(a => a.HostAcceptsStack(DomainType.Air)));
@@ -124,8 +126,8 @@ public class PhaseAerialBackMovement : Phase
                 continue;
 
             r = GM.regions.withStack(units);
-            // r is used here before the null check below.
-            if (r.isInBattle)
+            // A stack spread over several regions has no region; it is not in a battle.
+            if (r != null && r.isInBattle)
                 continue;
 
             units.setBombing(false);
@@ -235,13 +237,13 @@ public class PhaseAerialBackMovement : Phase
 
         if (noMoveError)
         {
-            // A failed move neither destroys the view nor lowers the count, so the phase will not
-            // pass on its own.
+            // A failed move does not destroy the view; it still lowers the count, so the phase
+            // passes once every return has ended.
             unitView.destroyView();
-
-            if (--pBackMoveCount == 0)
-                onAutoPass();
         }
+
+        if (--pBackMoveCount == 0)
+            onAutoPass();
     }
 
     protected void onReachOriginHelicopter(RegionAnchorUnitView unitView, bool noMoveError)
@@ -253,9 +255,9 @@ public class PhaseAerialBackMovement : Phase
             // Only a hosted helicopter view is destroyed; one that landed freely stays on the map.
             if (unitView.isHosted)
                 unitView.destroyView();
-
-            if (--pBackMoveCount == 0)
-                onAutoPass();
         }
+
+        if (--pBackMoveCount == 0)
+            onAutoPass();
     }
 }

@@ -336,4 +336,30 @@ public class GameTests : TestBase
         Assert.NotNull(unit("Northland Naval Helicopter").host);
         Assert.Null(find("Map/Coastal Waters/North Air"));
     }
+
+    [Fact]
+    public void AStackSpreadOverTwoRegionsStillFliesBack()
+    {
+        pass();
+        pass();
+        // The helicopters left the bomber's stack on the map for the town.
+        unit("Northland Helicopter Squadron").region = region("Harbor Town");
+        pass();
+        run(1.5f);
+        Assert.Equal("South Command", GM.currentPlayer.name);
+        Assert.Same(region("Harbor Town"), unit("Northland Bomber Group").region);
+        Assert.Same(region("River Crossing"), unit("Northland Helicopter Squadron").region);
+    }
+
+    [Fact]
+    public void ABomberWhoseBaseWasTakenStaysOutAndThePhaseStillPasses()
+    {
+        pass();
+        pass();
+        region("Harbor Town").nation = region("Old Fort").nation;
+        pass();
+        run(1.5f);
+        Assert.Equal("South Command", GM.currentPlayer.name);
+        Assert.Same(region("Coastal Waters"), unit("Northland Bomber Group").region);
+    }
 }
