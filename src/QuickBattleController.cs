@@ -32,11 +32,11 @@ public class QuickBattleController : BattleController
         // The out value stays null on every failure path, so callers must check the return value
         // before using it.
         outBc = null;
-        // All, None and Both are rejected because the battle needs exactly one domain and exactly
-        // one interceptor side.
+        // The domains All and None and the role Both are rejected because the battle needs exactly
+        // one domain and at most one interceptor side; None means neither side intercepts.
         if (attackers == null || defenders == null || inRegion == null
             || inDomain == DomainType.All || inDomain == DomainType.None
-            || role == BattleRole.None || role == BattleRole.Both)
+            || role == BattleRole.Both)
             return false;
 
         QuickBattleController qbc = new QuickBattleController(attackers, defenders, inRegion, inDomain,

@@ -328,4 +328,14 @@ public class BattleTests : TestBase
         st = quick(north, stack("Southia Fighter Wing"), "Dune Coast", DomainType.Air, false).quickBattle();
         Assert.Equal(1, st.attackerStepsLost);
     }
+
+    [Fact]
+    public void AQuickBattleWithNoInterceptorIsMadeAndGivesNoInterceptorBonus()
+    {
+        load();
+        Assert.True(QuickBattleController.TryCreateQuickBattleController(stack("Northland Fighter Wing"), stack("Southia Fighter Wing"), region("Dune Coast"), DomainType.Air, BattleRole.None, false, out QuickBattleController qbc));
+        qbc.dogfightBattleModifier();
+        // The radar alone, then the electronic warfare's malus.
+        Assert.Equal(new[] { 1, -3 }, qbc.bonusList(BattleRole.Attacker).Select(m => m.valueAsInt()));
+    }
 }
