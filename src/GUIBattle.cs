@@ -2235,6 +2235,9 @@ public class GUIBattle : MonoBehaviour
                 }
             }
         }
+        // A shooter with no view has no dice box to call back, so its shot is applied at once.
+        else
+            onUnitFired();
     }
     #endregion // LAUNCH UNIT FIREN
 
@@ -2247,8 +2250,9 @@ public class GUIBattle : MonoBehaviour
         // Hits are recorded before the controller is told the unit fired.
         updatePanicDeath();
 
-        currentAttackingUnitView.Interactable = true;
-        Unit attacker = currentAttackingUnitView.unit;
+        if (currentAttackingUnitView != null)
+            currentAttackingUnitView.Interactable = true;
+        Unit attacker = currentAttackingUnitView != null ? currentAttackingUnitView.unit : battleCtrl.currentShootingUnit();
 
         // Safeguard
         if (attacker == null)

@@ -184,4 +184,15 @@ public class GUIBattleTests : TestBase
         Assert.Equal("Victory : North", text(window + "PhaseTitle/Title"));
         Assert.Equal("South", region("Old Fort").nationSide.name);
     }
+
+    [Fact]
+    public void AShooterWithNoViewFiresAndTheBattleGoesOn()
+    {
+        SystemUtil.seedRandom(1);
+        // The cruiser fights at the river (at the recon flight) but has no place on the screen.
+        unit("Northland Cruiser").region = region("River Crossing");
+        toBattle();
+        untilClose();
+        Assert.Contains("== End of the battle ==", text(window + "Log/Text"));
+    }
 }
