@@ -5,7 +5,7 @@ using UnityEngine;
 
 /// <summary>
 /// Sends aircraft that finished their moves back to base and passes automatically once every return
-/// has arrived.
+/// has ended.
 /// </summary>
 public class PhaseAerialBackMovement : Phase
 {
@@ -146,7 +146,7 @@ public class PhaseAerialBackMovement : Phase
                 moveOrigin = aircraftAnchors[i].Split(returningHelicopters).MoveToOriginHelicopter(onReachOriginHelicopter);
                 if (!DictionaryUtil.isNullOrEmpty(moveOrigin))
                 {
-                    // pBackMoveCount counts the pending returns; each arrival callback lowers it
+                    // pBackMoveCount counts the pending returns; each return's callback lowers it
                     // and the last one passes the phase.
                     pBackMoveCount += moveOrigin.Count();
                     addToSummary(moveOrigin);

@@ -342,7 +342,7 @@ public class GameTests : TestBase
     {
         pass();
         pass();
-        // The helicopters left the bomber's stack on the map for the town.
+        // The helicopters are in the town while the map still shows them with the bomber.
         unit("Northland Helicopter Squadron").region = region("Harbor Town");
         pass();
         run(1.5f);
