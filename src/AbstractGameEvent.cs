@@ -672,8 +672,7 @@ public abstract class AbstractGameEvent : CoreModel
 
 	/// <summary>
 	/// Resets every effect in both lists and returns those that were active, so the caller can undo
-	/// them. In the main list, active is read before reset(); in the alternative list it is read
-	/// after.
+	/// them. In both lists, active is read before reset().
 	/// </summary>
 	public List<GameEventEffect> deactivate()
     {
@@ -703,11 +702,11 @@ public abstract class AbstractGameEvent : CoreModel
 				GameEventEffect effect = altEffects[i];
 				if (effect != null)
 				{
-					effect.reset();
 					if (effect.active)
 					{
 						effectsToRemove.Add(effect);
 					}
+					effect.reset();
 				}
 			}
 		}

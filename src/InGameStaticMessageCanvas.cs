@@ -72,10 +72,11 @@ public class InGameStaticMessageCanvas : MonoBehaviour
 
     protected void setPicture(string path)
     {
-        if (path.isNullOrEmpty() || this.image == null)
+        if (this.image == null)
             return;
 
-        Texture2D img = MonoSingleton<AssetManager>.Instance.loadTexture(path, false, true, false, true, false);
+        // An empty path gives no texture, which hides the image.
+        Texture2D img = path.isNullOrEmpty() ? null : MonoSingleton<AssetManager>.Instance.loadTexture(path, false, true, false, true, false);
         if (img != null)
         {
             image.texture = img;
@@ -110,15 +111,13 @@ public class InGameStaticMessageCanvas : MonoBehaviour
         if(localize)
             title = L.str(title);
 
-        // Text is passed on with the localize flag, so it is not localized twice here though the
-        // inner overload localizes again.
+        // Text is passed on with the localize flag and localized once, in the inner overload.
         show(text, titlePosition, contentPosition, blocking, localize, callback, sender);
 
-        // The title is set after the inner call, which blanks it.
-        setTitle(title);
+        // The title is set after the inner call, which blanks it; it was localized above.
+        setTitle(title, false);
 
-        // An empty path leaves the current picture as it is; disable hides the image when the
-        // window closes.
+        // An empty path hides the picture of the message before.
         setPicture("");
     }
 
@@ -127,7 +126,7 @@ public class InGameStaticMessageCanvas : MonoBehaviour
         if(localize)
             text = L.str(text);
         
-        setText(text);
+        setText(text, false);
         setTitle("", false);
 
         show(titlePosition, contentPosition, blocking, callback, sender);
@@ -138,15 +137,19 @@ public class InGameStaticMessageCanvas : MonoBehaviour
         if (localize)
             text = L.str(text);
 
-        appendText(text);
+        appendText(text, false);
     }
 
     public void show(Vector4 titlePosition, Vector4 contentPosition, bool blocking, CommonDelegates.VoidDelegate callback = null, object sender = null)
     {
-        // With no text the window stays hidden and a non-blocking callback is never called, which
-        // would stall a message queue.
+        // With no text the window stays hidden and the callback is called at once, so a message
+        // queue goes on.
         if (string.IsNullOrEmpty(text.text))
+        {
+            if (callback != null)
+                callback();
             return;
+        }
 
         pSender = sender;
 		shown = true;
@@ -398,9 +401,10 @@ public class InGameStaticMessageCanvas : MonoBehaviour
                 }
             }
 
-			// If no unit or region was found, the bounds are still inverted when handed to
-			// fitCamera.
-			GSM.map.fitCamera(minX, maxX, minY, maxY, 0.2f);
+			// If no unit or region was found, the bounds are still inverted and the camera is
+			// left as it is.
+			if (minX <= maxX)
+				GSM.map.fitCamera(minX, maxX, minY, maxY, 0.2f);
 
 			// hide player hand
 			GSM.guiCards.foldPlayerHand();
@@ -434,9 +438,13 @@ public class InGameStaticMessageCanvas : MonoBehaviour
         // Card pictures come from the cards graphics folder and everything else from the events
         // folder; an empty path gives no picture.
         string picturePath = curMsgEffect.picturePath.isNullOrEmpty() ? null : (curMsgEffect.evt is Card ? GM.currentScenario.pathToCardsGraphx(curMsgEffect.picturePath) : GM.currentScenario.pathToEventsGraphx(curMsgEffect.picturePath));
-        // displayNextMessage is the close callback, so blocking messages advance when dismissed
-        // and non-blocking ones straight away.
-        show(curMsgEffect.title, curMsgEffect.content, picturePath, curMsgEffect.titlePosition, curMsgEffect.contentPosition, curMsgEffect.blockUI, true, displayNextMessage, curMsgEffect);
+        // displayNextMessage is the close callback of a blocking message with text, so it advances
+        // when dismissed; the others advance once show has returned, so that the next message is
+        // not overwritten with this one's title, picture and positions.
+        bool waits = curMsgEffect.blockUI && !curMsgEffect.content.isNullOrEmpty();
+        show(curMsgEffect.title, curMsgEffect.content, picturePath, curMsgEffect.titlePosition, curMsgEffect.contentPosition, curMsgEffect.blockUI, true, waits ? displayNextMessage : (CommonDelegates.VoidDelegate)null, curMsgEffect);
+        if (!waits)
+            displayNextMessage();
     }
 
     protected bool minimized = false;

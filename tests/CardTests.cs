@@ -337,4 +337,53 @@ public class CardTests : TestBase
             GM.userProfile.showCardMessages = true;
         }
     }
+
+    [Fact]
+    public void DeactivatingACardGivesBackItsActiveAlternativeEffects()
+    {
+        startPhase();
+        Card propaganda = card("Card_Propaganda");
+        propaganda.altEffects[0].apply(GM.sc, null, () => { });
+        Assert.Equal(propaganda.altEffects, propaganda.deactivate());
+    }
+
+    [Fact]
+    public void QueuedCardMessagesShowTheirOwnTitleAndGoOnPastAnEmptyOne()
+    {
+        startPhase();
+        InGameStaticMessageCanvas canvas = MonoSingleton<InGameMessageManager>.Instance.staticCanvas;
+        var effects = new List<DisplayMessageEffect>();
+        foreach (var (name, content, top) in new[] { ("Card_AirCover", "Card_AirCover_Text", 80), ("Card_Propaganda", "", 80), ("Card_FieldHospital", "Card_FieldHospital_Text", 60) })
+        {
+            var e = new DisplayMessageEffect();
+            e.fromDictionary(new Dictionary<string, object> { { "title", name + "_Title" }, { "content", content }, { "contentPosition", new List<object> { 10, 20, 90, top } }, { "autoFrame", true } });
+            effects.Add(e);
+        }
+        bool done = false;
+        float size = MonoSingleton<CameraManager>.Instance.orthographicSize;
+        canvas.displayCardMessages(effects, () => done = true);
+        Assert.True(done);
+        Assert.Equal("FIELD HOSPITAL", canvas.title.text);
+        Assert.Equal(new Vector2(0.9f, 0.6f), canvas.contentRectTransform.anchorMax);
+        // Nothing to frame leaves the camera as it was.
+        Assert.Equal(size, MonoSingleton<CameraManager>.Instance.orthographicSize);
+
+        bool closed = false;
+        canvas.show("Card_AirCover_Title", "", Vector4.zero, Vector4.zero, true, true, () => closed = true);
+        Assert.True(closed);
+    }
+
+    [Fact]
+    public void TheMessageCanvasKeepsTheLocalizeFlagAndDropsTheOldPicture()
+    {
+        startPhase();
+        InGameStaticMessageCanvas canvas = MonoSingleton<InGameMessageManager>.Instance.staticCanvas;
+        canvas.show("Card_AirCover_Title", "Card_AirCover_Text", "missing.png", Vector4.zero, Vector4.zero, false, false);
+        canvas.append("Card_Propaganda_Text", false);
+        Assert.Equal("CARD_AIRCOVER_TITLE", canvas.title.text);
+        Assert.Equal("Card_AirCover_Text\nCard_Propaganda_Text", canvas.text.text);
+        Assert.True(canvas.image.gameObject.activeSelf);
+        canvas.show("Card_Propaganda_Title", "Card_Propaganda_Text", Vector4.zero, Vector4.zero, false);
+        Assert.False(canvas.image.gameObject.activeSelf);
+    }
 }
