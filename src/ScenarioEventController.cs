@@ -540,9 +540,9 @@ public class ScenarioEventController : CoreController
         {
             isNew = false;
             id = CoreModel.idFromDictionary(d);
-            // idList is never filled, so the repeat check never matches.
             if (id == Guid.Empty || idList.Contains(id))
                 continue;
+            idList.Add(id);
 
             evt = this[id];
             if (evt == null)

@@ -68,10 +68,10 @@ namespace CardsAnim
 			// the drag where it is.
 			if (Time.time - timeSinceDown > MAX_CLICK_DURATION)
 				onDropAfterDrag ();
-
-			// Runs even after onDropAfterDrag, so the stop-drag callback can fire twice.
-			target.Dragging = false;
-			target.Owner.onCardStopDrag (target);
+			else {
+				target.Dragging = false;
+				target.Owner.onCardStopDrag (target);
+			}
 		}
 
 

@@ -36,10 +36,9 @@ namespace CardsAnim
 			if (!target.Owner.IsHidden) {
 				Vector3 [] v = new Vector3[4];
 				target.Rect.GetWorldCorners (v);
-				// maxX takes Min of the right corners, so on a rotated card it is the inner right
-				// edge.
+				// The outer left and right edges, so a rotated card keeps its full width.
 				float minX = Mathf.Min (v [0].x, v [1].x);
-				float maxX = Mathf.Min (v [2].x, v [3].x);
+				float maxX = Mathf.Max (v [2].x, v [3].x);
 				float minY = Mathf.Min (v [1].y, v [2].y);
 				if (isMobile && target.Owner.mobileDragUpToSelect) {
 					// Leaving through the top, within the card's width, counts as a drag-up

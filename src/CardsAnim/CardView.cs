@@ -147,7 +147,7 @@ namespace CardsAnim
 				if ( currentState != null )
 				{
 					// replaying same state
-					if ( currentState.GetType() == value.GetType() )
+					if ( value != null && currentState.GetType() == value.GetType() )
 					{
 						return;
 					}
@@ -193,7 +193,10 @@ namespace CardsAnim
 			{
 				Debugger.LogError("Please, defines frontRenderer in CardPrefab");
 			}
-			grayFilter.SetActive(false);
+			else
+			{
+				grayFilter.SetActive(false);
+			}
 
 			if ( cardFront == null )
 			{
@@ -308,6 +311,8 @@ namespace CardsAnim
 
 		public void OnDrag( PointerEventData eventData )
 		{
+			if (currentState == null || owner == null || !owner.isInteractable) return;
+
 			currentState.update(eventData);
 		}
 
