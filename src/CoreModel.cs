@@ -112,7 +112,7 @@ public class CoreModel
 
     public override int GetHashCode()
     {
-        // The hash mixes the id, the base hash and the name, so renaming a model changes its hash.
-        return id.GetHashCode() ^ base.GetHashCode() ^ name.GetHashCode();
+        // The hash mixes the id and the base hash, not the name, so renaming a model keeps its hash.
+        return id.GetHashCode() ^ base.GetHashCode();
     }
 }

@@ -93,6 +93,6 @@ public class InScreenRectTransform : MonoBehaviour {
 
         // finalX and finalY are the centre, so the container pivot must be centred for this to
         // line up.
-        containerRectTransform.position = new Vector2(finalX, finalY);
+        containerRectTransform.position = new Vector3(finalX, finalY, containerRectTransform.position.z);
     }
 }

@@ -35,13 +35,13 @@ public class SafeAreaWindow : MonoBehaviour {
 
 	public Rect safeArea {
 		get {
-			return Screen.safeArea;
+			return useSafeAreaOverride ? safeAreaOverride : Screen.safeArea;
 		}
 	}
 
 	public Vector2 ScreenResolution {
 		get {
-			return new Vector2(Screen.width, Screen.height);
+			return useResolutionOverride ? resolutionOverride : new Vector2(Screen.width, Screen.height);
 		}
 	}
 

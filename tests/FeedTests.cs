@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -92,6 +93,40 @@ public class FeedTests : TestBase
         startMenu(() => received++, () => flagged++);
         runUntil(() => received == 1);
         Assert.Equal(1, flagged);
+    }
+
+    [Fact]
+    public void TheKeptDateReadsBackOnAFrenchMachine()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+        try
+        {
+            int flagged = 0, received = 0;
+            startMenu(() => received++, () => flagged++);
+            runUntil(() => received == 1);
+            PlayerPrefs.Reload();
+            startMenu(() => received++, () => flagged++);
+            runUntil(() => received == 2);
+            Assert.Equal(1, flagged);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
+    public void ShowingTheFeedAgainListsEachItemOnce()
+    {
+        int received = 0;
+        startMenu(() => received++);
+        runUntil(() => received == 1);
+        GameObject news = find("MainMenuCanvas/NewsFeed");
+        news.SetActive(false);
+        news.SetActive(true);
+        runUntil(() => received == 2);
+        Assert.Equal(new[] { "Patch 1.2", "New studio", "Launch" }, views.Select(v => text(v, "Title")));
     }
 
     [Fact]

@@ -164,6 +164,15 @@ public class GameTests : TestBase
     }
 
     [Fact]
+    public void ARenamedUnitIsStillFoundInASetOfUnits()
+    {
+        Unit infantry = unit("1st Northland Infantry");
+        var units = new HashSet<Unit>(GM.units.toArray);
+        infantry.name = "1st Northland Guards";
+        Assert.True(units.Remove(infantry));
+    }
+
+    [Fact]
     public void ALauncherLaunchesItsNextProjectileBesideIt()
     {
         pass();

@@ -72,6 +72,35 @@ public class ScreenTests : TestBase
     }
 
     [Fact]
+    public void SafeAreaWindowUsesTheSafeAreaAndResolutionOverrides()
+    {
+        SafeAreaWindow safe = window(Vector2.zero, Vector2.zero);
+        safe.crop = safe.left = safe.right = safe.top = safe.bottom = true;
+        (safe.useSafeAreaOverride, safe.safeAreaOverride) = (true, new Rect(100, 50, 1720, 980));
+        run(Host.frameTime);
+        Assert.Equal(new Vector2(100, 50), safe.rectTransform.offsetMin);
+        Assert.Equal(new Vector2(-100, -50), safe.rectTransform.offsetMax);
+
+        (safe.useResolutionOverride, safe.resolutionOverride) = (true, new Vector2(2020, 1130));
+        safe.UpdateSafeArea();
+        Assert.Equal(new Vector2(-200, -100), safe.rectTransform.offsetMax);
+    }
+
+    [Fact]
+    public void AMessageOnACanvasAwayFromTheCameraStaysOnTheCanvasPlane()
+    {
+        new GameObject("Camera", typeof(CameraManager));
+        canvas.position = new Vector3(960, 540, 5);
+        GameObject go = Make.ui("Message", canvas, typeof(CanvasGroup));
+        ((RectTransform)go.transform).sizeDelta = new Vector2(400, 100);
+        var message = add<InGameDynamicMessageWindow>(go, ("canvasRectTransform", canvas), ("containerRectTransform", go.transform), ("contentRectTransform", go.transform));
+        message.text = Make.text("Text", go.transform);
+        message.show("Bombed", Vector3.zero);
+        run(0.2f);
+        Assert.Equal(5f, message.transform.position.z);
+    }
+
+    [Fact]
     public void SmallScreensGiveTextsTheirSmallFontSize()
     {
         phone(400f);

@@ -49,12 +49,14 @@ namespace ZalviVan.FeedReader
             if (testingAlwaysNew)
             {
                 lastItemPubDate = new DateTime();
-                PlayerPrefs.SetString(lastItemPubDatePrefsKey, lastItemPubDate.ToString("ddd, dd MMM yyyy HH:mm:ss zzz"));
+                PlayerPrefs.SetString(lastItemPubDatePrefsKey, lastItemPubDate.ToString("ddd, dd MMM yyyy HH:mm:ss zzz", CultureInfo.InvariantCulture));
             }
         }
 
         private void OnEnable()
         {
+            // Each enable fetches every feed again, so the items of the last fetch are dropped.
+            items.Clear();
             foreach (var app in feeds)
             {
                 // Counts outstanding requests; OnItemsReceived fires when the count returns to
@@ -137,7 +139,7 @@ namespace ZalviVan.FeedReader
                     lastItemPubDate = items[0].pubDate;
                     if (!testingAlwaysNew)
                     {
-                        PlayerPrefs.SetString(lastItemPubDatePrefsKey, lastItemPubDate.ToString("ddd, dd MMM yyyy HH:mm:ss zzz"));
+                        PlayerPrefs.SetString(lastItemPubDatePrefsKey, lastItemPubDate.ToString("ddd, dd MMM yyyy HH:mm:ss zzz", CultureInfo.InvariantCulture));
                     }
                     OnNewFeedItemReceived?.Invoke();
                 }
