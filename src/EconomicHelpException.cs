@@ -12,5 +12,5 @@ public class EconomicHelpException : Exception
     public EconomicHelpException(string message, Exception inner) : base(message, inner) { }
     protected EconomicHelpException(
       SerializationInfo info,
-      StreamingContext context) { }
+      StreamingContext context) : base(info, context) { }
 }

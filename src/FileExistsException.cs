@@ -12,5 +12,5 @@ public class FileExistsException : Exception
     public FileExistsException(string message, Exception inner) : base(message, inner) { }
     protected FileExistsException(
       SerializationInfo info,
-      StreamingContext context) { }
+      StreamingContext context) : base(info, context) { }
 }

@@ -63,6 +63,8 @@ public class SplitFlap : MonoBehaviour {
             targetIndexes[i] = signs.IndexOf(toDisplayUpper[i]);
         }
 
+        // A running animation's next flap is cancelled, so only one chain of flaps runs.
+        CancelInvoke("flap");
         flap();
     }
 

@@ -64,7 +64,9 @@ public class TooltipComponent : SerializedMonoBehaviour,
     private void OnEnable() {
         Button button = GetComponentInChildren<Button>();
         if (button != null) {
-            // Clicking a child button hides the tooltip. The listener is added on every enable.
+            // Clicking a child button hides the tooltip. Removing the listener first keeps one
+            // listener through repeated enables.
+            button.onClick.RemoveListener(hide);
             button.onClick.AddListener(hide);
         }
     }
@@ -186,7 +188,7 @@ public class TooltipComponent : SerializedMonoBehaviour,
 
         // Only while the pointer is inside does the visible tooltip update in place.
         if (pointerIsInside) {
-            MonoSingleton<TooltipManager>.Instance.onTextChanged(L.str(text), L.str(advancedText));
+            MonoSingleton<TooltipManager>.Instance.onTextChanged(L.str(this.text), L.str(this.advancedText));
         }
     }
 }

@@ -69,7 +69,7 @@ namespace ZalviVan.FeedReader
         IEnumerator GetFeedData(AppInfo appInfo)
         {
             string url = FeedReader.GetRssUrl(appInfo.appId, L.currentLocale);
-            UnityWebRequest www = UnityWebRequest.Get(url);
+            using UnityWebRequest www = UnityWebRequest.Get(url);
             yield return www.SendWebRequest();
             // Decremented on failure too, so one failing feed still lets OnItemsReceived fire.
             feedsToReceive--;
@@ -148,7 +148,7 @@ namespace ZalviVan.FeedReader
 
         IEnumerator GetRssItemImage(RssItemViewData item, string imageUrl)
         {
-            UnityWebRequest www = UnityWebRequestTexture.GetTexture(imageUrl);
+            using UnityWebRequest www = UnityWebRequestTexture.GetTexture(imageUrl);
             yield return www.SendWebRequest();
 
             // A failed image download is only logged, and the item keeps a null image.
