@@ -49,12 +49,14 @@ namespace ZalviVan.FeedReader
             if (testingAlwaysNew)
             {
                 lastItemPubDate = new DateTime();
-                PlayerPrefs.SetString(lastItemPubDatePrefsKey, lastItemPubDate.ToString("ddd, dd MMM yyyy HH:mm:ss zzz"));
+                PlayerPrefs.SetString(lastItemPubDatePrefsKey, lastItemPubDate.ToString("ddd, dd MMM yyyy HH:mm:ss zzz", CultureInfo.InvariantCulture));
             }
         }
 
         private void OnEnable()
         {
+            // Each enable fetches every feed again, so the items of the last fetch are dropped.
+            items.Clear();
             foreach (var app in feeds)
             {
                 // Counts outstanding requests; OnItemsReceived fires when the count returns to
@@ -67,7 +69,7 @@ namespace ZalviVan.FeedReader
         IEnumerator GetFeedData(AppInfo appInfo)
         {
             string url = FeedReader.GetRssUrl(appInfo.appId, L.currentLocale);
-            UnityWebRequest www = UnityWebRequest.Get(url);
+            using UnityWebRequest www = UnityWebRequest.Get(url);
             yield return www.SendWebRequest();
             // Decremented on failure too, so one failing feed still lets OnItemsReceived fire.
             feedsToReceive--;
@@ -137,7 +139,7 @@ namespace ZalviVan.FeedReader
                     lastItemPubDate = items[0].pubDate;
                     if (!testingAlwaysNew)
                     {
-                        PlayerPrefs.SetString(lastItemPubDatePrefsKey, lastItemPubDate.ToString("ddd, dd MMM yyyy HH:mm:ss zzz"));
+                        PlayerPrefs.SetString(lastItemPubDatePrefsKey, lastItemPubDate.ToString("ddd, dd MMM yyyy HH:mm:ss zzz", CultureInfo.InvariantCulture));
                     }
                     OnNewFeedItemReceived?.Invoke();
                 }
@@ -146,7 +148,7 @@ namespace ZalviVan.FeedReader
 
         IEnumerator GetRssItemImage(RssItemViewData item, string imageUrl)
         {
-            UnityWebRequest www = UnityWebRequestTexture.GetTexture(imageUrl);
+            using UnityWebRequest www = UnityWebRequestTexture.GetTexture(imageUrl);
             yield return www.SendWebRequest();
 
             // A failed image download is only logged, and the item keeps a null image.
