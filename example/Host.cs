@@ -111,7 +111,7 @@ public class Host
     /// object gets the event.</summary>
     public void pointerEvent(string kind, GameObject target, Vector2? at = null)
     {
-        Vector2 position = at ?? (Vector2)target.transform.position;
+        Vector2 position = at ?? target.transform.position;
         pointer.position = position;
         Input.mousePosition = position;
         switch (kind)

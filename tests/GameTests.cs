@@ -38,7 +38,7 @@ public class GameTests : TestBase
     /// <summary>Drags the stack onto the region, with the pointer commands of the start.</summary>
     void drag(string stackPath, string regionName)
     {
-        Vector3 at = Camera.main.WorldToScreenPoint((Vector3)region(regionName).position);
+        Vector3 at = Camera.main.WorldToScreenPoint(region(regionName).position);
         host.execute("pointer down " + stackPath);
         host.execute($"pointer drag {stackPath} {at.x} {at.y}");
         host.execute($"pointer up {stackPath} {at.x} {at.y}");
