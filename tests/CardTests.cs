@@ -42,7 +42,7 @@ public class CardTests : TestBase
         Assert.False(evt("Event_StormWarning").isActive);
         // The phase waits for the events: the map takes no drag yet.
         Assert.Null(GSM.map.onUnitDragEnded);
-        Assert.Equal("Event_HarborParade: Harbor Town", "Event_HarborParade: " + string.Join(",", ((DisplayMessageEffect)evt("Event_HarborParade").mainEffects[0]).regionsToFrame.Select(r => r.name)));
+        Assert.Equal("Harbor Town", string.Join(",", ((DisplayMessageEffect)evt("Event_HarborParade").mainEffects[0]).regionsToFrame.Select(r => r.name)));
 
         host.execute(continueButton);
         run(1f);
