@@ -88,7 +88,7 @@ public class FeedTests : TestBase
         Assert.StartsWith("Fri, 01 Mar 2024", PlayerPrefs.GetString(dateKey));
 
         // The next run keeps the newest date, so the same news is not flagged again.
-        PlayerPrefs.Reload();
+        PlayerPrefs.reload();
         received = 0;
         startMenu(() => received++, () => flagged++);
         runUntil(() => received == 1);
@@ -105,7 +105,7 @@ public class FeedTests : TestBase
             int flagged = 0, received = 0;
             startMenu(() => received++, () => flagged++);
             runUntil(() => received == 1);
-            PlayerPrefs.Reload();
+            PlayerPrefs.reload();
             startMenu(() => received++, () => flagged++);
             runUntil(() => received == 2);
             Assert.Equal(1, flagged);

@@ -24,7 +24,7 @@ public abstract class TestBase : IDisposable
     protected TestBase()
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataDir);
-        PlayerPrefs.Reload();
+        PlayerPrefs.reload();
         Debug.quiet = true;
         Engine.reset();
         Application.logMessageReceived += onLog;

@@ -193,7 +193,7 @@ namespace UnityEngine
         public static void Save() => File.WriteAllText(path, JsonSerializer.Serialize(all));
 
         /// <summary>Stand-in: forgets what was read, so the file is read again (a new run).</summary>
-        public static void Reload() { values = null; }
+        public static void reload() { values = null; }
 
         public static string GetString(string key, string defaultValue = "") => all.TryGetValue(key, out string v) ? v : defaultValue;
         public static void SetString(string key, string value) => set(key, value);

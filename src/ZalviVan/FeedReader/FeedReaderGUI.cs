@@ -30,12 +30,12 @@ namespace ZalviVan.FeedReader
 
         private void Awake()
         {
-            string lastDataString = PlayerPrefs.GetString(lastItemPubDatePrefsKey);
+            string lastDateString = PlayerPrefs.GetString(lastItemPubDatePrefsKey);
             // A missing or unparseable value, as on first run, falls back to DateTime.MinValue, so
             // any item counts as new.
             try
             {
-                lastItemPubDate = DateTime.ParseExact(lastDataString,
+                lastItemPubDate = DateTime.ParseExact(lastDateString,
                     "ddd, dd MMM yyyy HH:mm:ss zzz",
                     CultureInfo.InvariantCulture);
             }
