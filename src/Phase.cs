@@ -286,8 +286,8 @@ public abstract class Phase : IModifiable
         {
             // Entries that cannot be converted to an int are skipped; a key with a non-list value
             // leaves the list empty.
-            var acts = parser["inactiveTurns"] as List<object>;
-            int count = acts == null ? 0 : acts.Count;
+            var turns = parser["inactiveTurns"] as List<object>;
+            int count = turns == null ? 0 : turns.Count;
             if (inactiveTurns == null)
                 inactiveTurns = new List<int>();
             else
@@ -296,7 +296,7 @@ public abstract class Phase : IModifiable
             int turn = 0;
             for (int i = 0; i < count; i++)
             {
-                try { turn = Convert.ToInt32(acts[i]); }
+                try { turn = Convert.ToInt32(turns[i]); }
                 catch { continue; }
                 inactiveTurns.Add(turn);
             }
