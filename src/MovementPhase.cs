@@ -220,7 +220,7 @@ public abstract class MovementPhase : Phase
     protected void onErrorCodeEncountered(string errorCode)
     {
         // "0000" is not counted as an error.
-        if (errorCode == "0000") return;
+        if (errorCode == UnitController.moveSucceeded) return;
 
         errorCodesStats.Increment(errorCode, 1);
     }
