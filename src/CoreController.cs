@@ -42,9 +42,7 @@ public abstract class CoreController
 	{
 		// The base adds nothing, so a subclass that does not override this serializes to an empty
 		// dictionary.
-		Dictionary<string, object> parser = new Dictionary<string, object>();
-
-		return parser;
+		return new Dictionary<string, object>();
 	}
 
 	/// <summary>

@@ -75,11 +75,10 @@ public class CoreModel
     {
         // Only the id is written, but fromDictionary also reads "name", so a subclass must add it
         // for the name to round-trip.
-        Dictionary<string, object> parser = new Dictionary<string, object>()
+        return new Dictionary<string, object>()
         {
             { "id", id.ToString() }
         };
-        return parser;
     }
 
     public virtual bool fromDictionary(Dictionary<string, object> parser, bool fromSave)
