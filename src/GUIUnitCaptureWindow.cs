@@ -33,7 +33,7 @@ public class GUIUnitCaptureWindow : MonoBehaviour
             capture.transform.SetParent(listRoot, false);
         }
 
-        button.glow(true); ;
+        button.glow(true);
         button.onClick = OnClose;
     }
 
