@@ -9,7 +9,7 @@ namespace CardsAnim
 	/// </summary>
 	public class CSDragged : CardState
 	{
-		private float timeSinceDown;
+		private float timePointerDown;
 		private Vector3 baseScale = Vector3.one;
 		private Vector3 dragOffset = Vector3.zero;
 
@@ -23,7 +23,7 @@ namespace CardsAnim
 			// Offset pairs world position with screen pixels, so it only holds where the two
 			// coincide.
 			dragOffset = target.transform.position - getInputScreenPos ();
-			timeSinceDown = Time.time;
+			timePointerDown = Time.time;
 			target.Dragging = true;
 			baseScale = target.transform.localScale;
 			target.Owner.onCardStartDrag (target);
@@ -66,7 +66,7 @@ namespace CardsAnim
 		{
 			// Only presses longer than MAX_CLICK_DURATION drop the card; a quick release just ends
 			// the drag where it is.
-			if (Time.time - timeSinceDown > MAX_CLICK_DURATION)
+			if (Time.time - timePointerDown > MAX_CLICK_DURATION)
 				onDropAfterDrag ();
 			else {
 				target.Dragging = false;
