@@ -38,10 +38,10 @@ namespace CardsAnim
 			// A mobile tap with no drag under way only lifts the card to the selected spot; any
 			// other entry starts a drag at once.
 			if (isMobile && !target.Dragging) {
-				Vector3 newPos, newEuler;
+				Vector3 newPos, newScale;
 				Quaternion newRot;
-				target.Owner.Placer.getCardSelectedPosition (out newPos, out newEuler, out newRot);
-				target.setDestination (newPos, newEuler, newRot, true);
+				target.Owner.Placer.getCardSelectedPosition (out newPos, out newScale, out newRot);
+				target.setDestination (newPos, newScale, newRot, true);
 				target.Owner.replaceSiblingIndexWithOnTop (target);
 			} else {
 				if (isMobile) {
@@ -70,11 +70,11 @@ namespace CardsAnim
 				// Snapping needs both closeness and a HIGHLIGHTED or PLAYABLE_FORCED card, so an
 				// unplayable card never sticks to the play zone.
 				if (target.Placer.getDistanceFromPlayZone (inputPos) < snapDistance && (target.NotifierState == CardNotifierState.HIGHLIGHTED || target.NotifierState == CardNotifierState.PLAYABLE_FORCED)) {
-					Vector3 newPos, newEuler;
+					Vector3 newPos, newScale;
 					Quaternion newRot;
-					target.Owner.Placer.getPlayZonePosition (out newPos, out newEuler, out newRot);
-					target.setDestination (newPos, newEuler, newRot, true);
-					target.Owner.movePhantomCard (newPos, newEuler, newRot);
+					target.Owner.Placer.getPlayZonePosition (out newPos, out newScale, out newRot);
+					target.setDestination (newPos, newScale, newRot, true);
+					target.Owner.movePhantomCard (newPos, newScale, newRot);
 					return;
 				}
 				// Stops any running tween so it does not fight the direct position write below.
@@ -139,10 +139,10 @@ namespace CardsAnim
 				// je deselectionne
 				target.Owner.onDeselectCard (target);
 			} else {
-				Vector3 newPos, newEuler;
+				Vector3 newPos, newScale;
 				Quaternion newRot;
-				target.Owner.Placer.getCardSelectedPosition (out newPos, out newEuler, out newRot);
-				target.setDestination (newPos, newEuler, newRot, true);
+				target.Owner.Placer.getCardSelectedPosition (out newPos, out newScale, out newRot);
+				target.setDestination (newPos, newScale, newRot, true);
 				target.Owner.replaceSiblingIndexWithOnTop (target);
 			}
 			target.setTransparent (false);
