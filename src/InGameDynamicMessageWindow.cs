@@ -87,9 +87,9 @@ public class InGameDynamicMessageWindow : InScreenRectTransform
 
         gameObject.SetActive(true);
 
-        Vector3 botLeftPosition = MonoSingleton<CameraManager>.Instance.worldToScreenPoint(position);
+        Vector3 screenPosition = MonoSingleton<CameraManager>.Instance.worldToScreenPoint(position);
 
-        StartCoroutine(setPosition(botLeftPosition.x, botLeftPosition.y, InScreenRectTransform.PositionType.Center));
+        StartCoroutine(setPosition(screenPosition.x, screenPosition.y, InScreenRectTransform.PositionType.Center));
         GetComponent<RectTransform>().ForceUpdateRectTransforms();
 
         GetComponent<CanvasGroup>().DOFade(1f, fadeInTime);
