@@ -1401,9 +1401,9 @@ public class GUIBattle : MonoBehaviour
         if (battleRole == BattleRole.Both || battleRole == BattleRole.None)
             cancelNextDamages();
 
-        int gainedCF = battleCtrl.cancelStepLosses(battleRole, GM.cards);
+        int cancelledHits = battleCtrl.cancelStepLosses(battleRole, GM.cards);
         // The HUD gets the cancelled amount returned by the controller.
-        battleHUD.setPlayerStepLost(gainedCF, battlePosition(battleRole), true);
+        battleHUD.setPlayerStepLost(cancelledHits, battlePosition(battleRole), true);
 
         // Better to signal the person the combat is reload by a card
         GM.gameScene.guiCards.shakeRecentlyActiveCards(cancelNextDamages);
