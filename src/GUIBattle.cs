@@ -3338,8 +3338,8 @@ public class GUIBattle : MonoBehaviour
 
                 logPhase(L.str("Battle_Pursuit_Phase"));
 
-                int d;
-                Guid pursuitEffectId = battleCtrl.pursuitCancelled(out d);
+                int damage;
+                Guid pursuitEffectId = battleCtrl.pursuitCancelled(out damage);
                 NationSide sInRout = GM.nationSides.sideFor(battleCtrl.stackInRout());
 
                 if (pursuitEffectId == Guid.Empty)
@@ -3357,8 +3357,8 @@ public class GUIBattle : MonoBehaviour
                 {
 
                     string desc = "";
-                    if (d > 0)
-                        desc = string.Format(L.str("Battle_PursuitCancelled_Desc"), TextUtil.toColor(L.str(sInRout.nounPhrase), sInRout.sideColor), d);
+                    if (damage > 0)
+                        desc = string.Format(L.str("Battle_PursuitCancelled_Desc"), TextUtil.toColor(L.str(sInRout.nounPhrase), sInRout.sideColor), damage);
                     phaseTitle.show(L.str("Battle_PursuitCancelled"), desc);
                    
                     onBeginNewRound = new CommonDelegates.VoidDelegate(terminatePursuitPhase);
