@@ -3220,15 +3220,11 @@ public class GUIBattle : MonoBehaviour
         {
             case BattlePhaseType.AsyncRound:
                 {
-                    BattleRole battleRoleForShooting = battleCtrl.getCurrentAsyncRoundShootingRole();
-                    NationSide sideForShooting = battleCtrl.nationSide(battleRoleForShooting);
-
                     // Example: third of four executions reads "Name (3/4)".
                     string format = "{0} ({1}/{2})";
                     string roundTitle = string.Format(format, L.str(currentRound.type.name), currentRound.number, currentRound.type.maxConsecutiveExecutions);
 
                     logPhase(roundTitle);
-                    string description = L.str(currentRound.type.description);
 
                     battleHUD.setStatusTitle(roundTitle);
                     battleHUD.setStatusDesc(string.Empty);
