@@ -2536,11 +2536,11 @@ public class GUIBattle : MonoBehaviour
 
             log(string.Format(L.str("Battle_Log_Pursuit"), L.str(battleCtrl.nationSide(rout).DisplayName)), BattleLogViewType.Simple);
 
-            NationSide shootingSide = battleCtrl.nationSide(rout);
-            NationSide decreasingSide = battleCtrl.nationSide(attacker);
+            NationSide fleeingSide = battleCtrl.nationSide(rout);
+            NationSide pursuingSide = battleCtrl.nationSide(attacker);
 
-            log(string.Format(L.str("Battle_Pursuit_Phase_Log"), TextUtil.toColor(L.str(shootingSide.DisplayName), shootingSide.sideColor),
-                    TextUtil.toColor(L.str(decreasingSide.DisplayName), decreasingSide.sideColor)), BattleLogViewType.Simple);
+            log(string.Format(L.str("Battle_Pursuit_Phase_Log"), TextUtil.toColor(L.str(fleeingSide.DisplayName), fleeingSide.sideColor),
+                    TextUtil.toColor(L.str(pursuingSide.DisplayName), pursuingSide.sideColor)), BattleLogViewType.Simple);
 
             // Reset the units to show.
             if (previousPhase != BattlePhaseType.PlayPursuitCards)
