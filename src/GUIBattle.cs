@@ -1401,9 +1401,9 @@ public class GUIBattle : MonoBehaviour
         if (battleRole == BattleRole.Both || battleRole == BattleRole.None)
             cancelNextDamages();
 
-        int gainedCF = battleCtrl.cancelStepLosses(battleRole, GM.cards);
+        int cancelledHits = battleCtrl.cancelStepLosses(battleRole, GM.cards);
         // The HUD gets the cancelled amount returned by the controller.
-        battleHUD.setPlayerStepLost(gainedCF, battlePosition(battleRole), true);
+        battleHUD.setPlayerStepLost(cancelledHits, battlePosition(battleRole), true);
 
         // Better to signal the person the combat is reload by a card
         GM.gameScene.guiCards.shakeRecentlyActiveCards(cancelNextDamages);
@@ -2536,11 +2536,11 @@ public class GUIBattle : MonoBehaviour
 
             log(string.Format(L.str("Battle_Log_Pursuit"), L.str(battleCtrl.nationSide(rout).DisplayName)), BattleLogViewType.Simple);
 
-            NationSide shootingSide = battleCtrl.nationSide(rout);
-            NationSide decreasingSide = battleCtrl.nationSide(attacker);
+            NationSide fleeingSide = battleCtrl.nationSide(rout);
+            NationSide pursuingSide = battleCtrl.nationSide(attacker);
 
-            log(string.Format(L.str("Battle_Pursuit_Phase_Log"), TextUtil.toColor(L.str(shootingSide.DisplayName), shootingSide.sideColor),
-                    TextUtil.toColor(L.str(decreasingSide.DisplayName), decreasingSide.sideColor)), BattleLogViewType.Simple);
+            log(string.Format(L.str("Battle_Pursuit_Phase_Log"), TextUtil.toColor(L.str(fleeingSide.DisplayName), fleeingSide.sideColor),
+                    TextUtil.toColor(L.str(pursuingSide.DisplayName), pursuingSide.sideColor)), BattleLogViewType.Simple);
 
             // Reset the units to show.
             if (previousPhase != BattlePhaseType.PlayPursuitCards)
@@ -3220,15 +3220,11 @@ public class GUIBattle : MonoBehaviour
         {
             case BattlePhaseType.AsyncRound:
                 {
-                    BattleRole battleRoleForShooting = battleCtrl.getCurrentAsyncRoundShootingRole();
-                    NationSide sideForShooting = battleCtrl.nationSide(battleRoleForShooting);
-
                     // Example: third of four executions reads "Name (3/4)".
                     string format = "{0} ({1}/{2})";
                     string roundTitle = string.Format(format, L.str(currentRound.type.name), currentRound.number, currentRound.type.maxConsecutiveExecutions);
 
                     logPhase(roundTitle);
-                    string description = L.str(currentRound.type.description);
 
                     battleHUD.setStatusTitle(roundTitle);
                     battleHUD.setStatusDesc(string.Empty);
@@ -3338,8 +3334,8 @@ public class GUIBattle : MonoBehaviour
 
                 logPhase(L.str("Battle_Pursuit_Phase"));
 
-                int d;
-                Guid pursuitEffectId = battleCtrl.pursuitCancelled(out d);
+                int damage;
+                Guid pursuitEffectId = battleCtrl.pursuitCancelled(out damage);
                 NationSide sInRout = GM.nationSides.sideFor(battleCtrl.stackInRout());
 
                 if (pursuitEffectId == Guid.Empty)
@@ -3357,8 +3353,8 @@ public class GUIBattle : MonoBehaviour
                 {
 
                     string desc = "";
-                    if (d > 0)
-                        desc = string.Format(L.str("Battle_PursuitCancelled_Desc"), TextUtil.toColor(L.str(sInRout.nounPhrase), sInRout.sideColor), d);
+                    if (damage > 0)
+                        desc = string.Format(L.str("Battle_PursuitCancelled_Desc"), TextUtil.toColor(L.str(sInRout.nounPhrase), sInRout.sideColor), damage);
                     phaseTitle.show(L.str("Battle_PursuitCancelled"), desc);
                    
                     onBeginNewRound = new CommonDelegates.VoidDelegate(terminatePursuitPhase);
