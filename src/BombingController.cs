@@ -98,7 +98,6 @@ public class BombingController : BattleController
 			// Each hit damages the defender's combat stack as a whole, not one chosen unit.
 			result = SystemUtil.randomRange(0, GM.sc.DiceMaxValue);
 			attackResult = attackResultForCurrentUnit(result, 0);
-			BattleRole targetedRole = currentTargetedRole;
 			if (attackResult == AttackResultType.Hit || attackResult == AttackResultType.CriticalHit)
 			{
 				GM.units.HitStack(attackedUnits, UnitDamageCause.Combat, region.id);
