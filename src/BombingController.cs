@@ -89,15 +89,15 @@ public class BombingController : BattleController
         }
 
 		log(string.Format("\n *** PHASE ROUND BATTLE *** \n"));
-		int result = 0;
+		int dice = 0;
 		AttackResultType attackResult = AttackResultType.None;
 		UnitStack attackedUnits = combatUnits(BattleRole.Defender, true, true);
 		while (!noMoreShootingUnit)
 		{
 			Unit currentUnit = currentShootingUnit();
 			// Each hit damages the defender's combat stack as a whole, not one chosen unit.
-			result = SystemUtil.randomRange(0, GM.sc.DiceMaxValue);
-			attackResult = attackResultForCurrentUnit(result, 0);
+			dice = SystemUtil.randomRange(0, GM.sc.DiceMaxValue);
+			attackResult = attackResultForCurrentUnit(dice, 0);
 			if (attackResult == AttackResultType.Hit || attackResult == AttackResultType.CriticalHit)
 			{
 				GM.units.HitStack(attackedUnits, UnitDamageCause.Combat, region.id);
@@ -108,7 +108,7 @@ public class BombingController : BattleController
 			   currentUnit.CombatFactor(DomainType.Land, shootingUnitRole(), false),
 			   currentUnit.Morale(true),
 			   currentUnit.Morale(false),
-			   result,
+			   dice,
 			   attackResult.ToString(),
 			   shootingUnitIndex,
 			   shootingUnitRole().ToString()));
