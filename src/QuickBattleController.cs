@@ -388,65 +388,65 @@ public class QuickBattleController : BattleController
         // leaderLossDraw and leaderLoss2ndDraw.
         int diceResult = SystemUtil.randomRange(0, GM.sc.DiceMaxValue);
 
-        Unit attacker = combatLeader(BattleRole.Attacker, false, true);
-        if (attacker != null)
+        Unit attackerLeader = combatLeader(BattleRole.Attacker, false, true);
+        if (attackerLeader != null)
         {
             if (leaderLossDraw(BattleRole.Attacker))
             {
                 if (leaderLoss2ndDraw(BattleRole.Attacker))
                 {
-                    GM.units.KillUnit(attacker, UnitDamageCause.Combat, region.id, false);
-                    log(string.Format("\tLeader Loss Attacker {0, -15} - Dice {1} - Result DEAD\n", L.str(attacker.name), diceResult));
+                    GM.units.KillUnit(attackerLeader, UnitDamageCause.Combat, region.id, false);
+                    log(string.Format("\tLeader Loss Attacker {0, -15} - Dice {1} - Result DEAD\n", L.str(attackerLeader.name), diceResult));
                 }
                 else
                 {
-                    log(string.Format("\tLeader Loss Attacker {0, -15} - Dice {1} - Result WOUNDED\n", L.str(attacker.name), diceResult));
+                    log(string.Format("\tLeader Loss Attacker {0, -15} - Dice {1} - Result WOUNDED\n", L.str(attackerLeader.name), diceResult));
                     // Second draw in leaderLoss2ndDraw has determined Wounded, not killed
-                    GM.units.HitUnit(attacker, UnitDamageCause.Combat, region.id, 1, false);
+                    GM.units.HitUnit(attackerLeader, UnitDamageCause.Combat, region.id, 1, false);
                     // The one-step hit can kill the leader, so the modifier is added only to a
                     // leader that survives.
-                    if (!attacker.IsDead)
+                    if (!attackerLeader.IsDead)
                     {
                         Modificator wounded = new Modificator(ModificatorEffectType.JustWounded, ModificatorType.Malus, ModificatorDurationType.Permanent, L.str("Modificator_JustWounded"), 0, true);
                         // The wound malus is permanent and cannot be removed, so it survives the
                         // battle modificator cleanup.
                         wounded.removable = false;
-                        attacker.AddModifier(wounded);
+                        attackerLeader.AddModifier(wounded);
                     }
                 }
             }
             else
             {
-                log(string.Format("\tLeader Loss Attacker {0, -15} - Dice {1} - Result SAFE\n", L.str(attacker.name), diceResult));
+                log(string.Format("\tLeader Loss Attacker {0, -15} - Dice {1} - Result SAFE\n", L.str(attackerLeader.name), diceResult));
             }
         }
 
-        Unit defender = combatLeader(BattleRole.Defender, false, true);
-        if (defender != null)
+        Unit defenderLeader = combatLeader(BattleRole.Defender, false, true);
+        if (defenderLeader != null)
         {
             if (leaderLossDraw(BattleRole.Defender))
             {
                 if (leaderLoss2ndDraw(BattleRole.Defender))
                 {
-                    GM.units.KillUnit(defender, UnitDamageCause.Combat, region.id, false);
-                    log(string.Format("\tLeader Loss Defender {0, -15} - Dice {1} - Result DEAD\n", L.str(defender.name), diceResult));
+                    GM.units.KillUnit(defenderLeader, UnitDamageCause.Combat, region.id, false);
+                    log(string.Format("\tLeader Loss Defender {0, -15} - Dice {1} - Result DEAD\n", L.str(defenderLeader.name), diceResult));
                 }
                 else
                 {
-                    log(string.Format("\tLeader Loss Defender {0, -15} - Dice {1} - Result WOUNDED\n", L.str(defender.name), diceResult));
+                    log(string.Format("\tLeader Loss Defender {0, -15} - Dice {1} - Result WOUNDED\n", L.str(defenderLeader.name), diceResult));
 
-                    GM.units.HitUnit(defender, UnitDamageCause.Combat, region.id, 1, false);
-                    if (!defender.IsDead)
+                    GM.units.HitUnit(defenderLeader, UnitDamageCause.Combat, region.id, 1, false);
+                    if (!defenderLeader.IsDead)
                     {
                         Modificator wounded = new Modificator(ModificatorEffectType.JustWounded, ModificatorType.Malus, ModificatorDurationType.Permanent, L.str("Modificator_JustWounded"), 0, true);
                         wounded.removable = false;
-                        defender.AddModifier(wounded);
+                        defenderLeader.AddModifier(wounded);
                     }
                 }
             }
             else
             {
-                log(string.Format("\tLeader Loss Defender {0, -15} - Dice {1} - Result SAFE\n", L.str(defender.name), diceResult));
+                log(string.Format("\tLeader Loss Defender {0, -15} - Dice {1} - Result SAFE\n", L.str(defenderLeader.name), diceResult));
             }
         }
 
