@@ -132,17 +132,17 @@ public class QuickBattleController : BattleController
             string fileName = string.Format("Quick Battle {0} - {1} - {2} VS {3} ({4}).txt",
                 L.str(region.name), this.domain.ToString(), L.str(nationSide(BattleRole.Attacker).DisplayName), L.str(nationSide(BattleRole.Defender).DisplayName), currentBattleType);
 
-            string fileName2 = fileName;
-            int num = 0;
+            string freeFileName = fileName;
+            int suffix = 0;
             // Adds a counter suffix until the name is free, so an existing log is never
             // overwritten. For example, "X.txt" becomes "X.txt (1)", then "X.txt (2)". The suffix
             // goes after the extension.
-            while (SystemUtil.fileExists(SystemUtil.combinePath(PathGameData.PathToLogDir, fileName2, "", "")))
+            while (SystemUtil.fileExists(SystemUtil.combinePath(PathGameData.PathToLogDir, freeFileName, "", "")))
             {
-                num++;
-                fileName2 = string.Format("{0} ({1})", fileName, num);
+                suffix++;
+                freeFileName = string.Format("{0} ({1})", fileName, suffix);
             }
-            logger = new FileLogger(PathGameData.PathToLogDir, fileName2);
+            logger = new FileLogger(PathGameData.PathToLogDir, freeFileName);
         }
 
         log(string.Format("\n *** BATTLE IN REGION {0} / DOMAIN {1} *** \n", L.str(region.name), domain.ToString()));
