@@ -317,7 +317,6 @@ public class QuickBattleController : BattleController
         UnitStack panicUnits;
         int i;
 
-        int usCount = us.count;
         hits = new Dictionary<Unit, int>();
         if (battleRole == BattleRole.Attacker)
         {
@@ -334,8 +333,8 @@ public class QuickBattleController : BattleController
 
         panicUnits = cancelPanics(battleRole, panicUnits);
 
-        usCount = panicUnits.count;
-        for (i = 0; i < usCount; i++)
+        int panicCount = panicUnits.count;
+        for (i = 0; i < panicCount; i++)
         {
             log(string.Format("\t {5, 2}.- Unit {0, -15} - FC {1} ({2}) - Moral {3} ({4}) Panic", L.str(panicUnits[i].name), panicUnits[i].CombatFactor(DomainType.Air, battleRole, true), panicUnits[i].CombatFactor(DomainType.Air, battleRole, false), panicUnits[i].Morale(true), panicUnits[i].Morale(false), i));
             panicUnits[i].setOnPanic(true);
