@@ -5,7 +5,7 @@ using UnityEngine;
 /// A lightweight battle controller used to resolve a battle instantly
 /// (AI vs AI, automatic strategic movement) without any physical game context
 /// (hexes, animations, UI). It reproduces the damage resolution of
-/// <see cref="NormalBattleController"/> phase by phase.
+/// <see cref="BattleController"/> phase by phase.
 /// </summary>
 public class QuickBattleController : BattleController
 {
