@@ -5,7 +5,7 @@ using UnityEngine;
 /// A lightweight battle controller used to resolve a battle instantly
 /// (AI vs AI, automatic strategic movement) without any physical game context
 /// (hexes, animations, UI). It reproduces the damage resolution of
-/// <see cref="NormalBattleController"/> phase by phase.
+/// <see cref="BattleController"/> phase by phase.
 /// </summary>
 public class QuickBattleController : BattleController
 {
@@ -132,17 +132,17 @@ public class QuickBattleController : BattleController
             string fileName = string.Format("Quick Battle {0} - {1} - {2} VS {3} ({4}).txt",
                 L.str(region.name), this.domain.ToString(), L.str(nationSide(BattleRole.Attacker).DisplayName), L.str(nationSide(BattleRole.Defender).DisplayName), currentBattleType);
 
-            string fileName2 = fileName;
-            int num = 0;
+            string freeFileName = fileName;
+            int suffix = 0;
             // Adds a counter suffix until the name is free, so an existing log is never
             // overwritten. For example, "X.txt" becomes "X.txt (1)", then "X.txt (2)". The suffix
             // goes after the extension.
-            while (SystemUtil.fileExists(SystemUtil.combinePath(PathGameData.PathToLogDir, fileName2, "", "")))
+            while (SystemUtil.fileExists(SystemUtil.combinePath(PathGameData.PathToLogDir, freeFileName, "", "")))
             {
-                num++;
-                fileName2 = string.Format("{0} ({1})", fileName, num);
+                suffix++;
+                freeFileName = string.Format("{0} ({1})", fileName, suffix);
             }
-            logger = new FileLogger(PathGameData.PathToLogDir, fileName2);
+            logger = new FileLogger(PathGameData.PathToLogDir, freeFileName);
         }
 
         log(string.Format("\n *** BATTLE IN REGION {0} / DOMAIN {1} *** \n", L.str(region.name), domain.ToString()));
@@ -317,7 +317,6 @@ public class QuickBattleController : BattleController
         UnitStack panicUnits;
         int i;
 
-        int usCount = us.count;
         hits = new Dictionary<Unit, int>();
         if (battleRole == BattleRole.Attacker)
         {
@@ -334,8 +333,8 @@ public class QuickBattleController : BattleController
 
         panicUnits = cancelPanics(battleRole, panicUnits);
 
-        usCount = panicUnits.count;
-        for (i = 0; i < usCount; i++)
+        int panicCount = panicUnits.count;
+        for (i = 0; i < panicCount; i++)
         {
             log(string.Format("\t {5, 2}.- Unit {0, -15} - FC {1} ({2}) - Moral {3} ({4}) Panic", L.str(panicUnits[i].name), panicUnits[i].CombatFactor(DomainType.Air, battleRole, true), panicUnits[i].CombatFactor(DomainType.Air, battleRole, false), panicUnits[i].Morale(true), panicUnits[i].Morale(false), i));
             panicUnits[i].setOnPanic(true);
@@ -388,65 +387,65 @@ public class QuickBattleController : BattleController
         // leaderLossDraw and leaderLoss2ndDraw.
         int diceResult = SystemUtil.randomRange(0, GM.sc.DiceMaxValue);
 
-        Unit attacker = combatLeader(BattleRole.Attacker, false, true);
-        if (attacker != null)
+        Unit attackerLeader = combatLeader(BattleRole.Attacker, false, true);
+        if (attackerLeader != null)
         {
             if (leaderLossDraw(BattleRole.Attacker))
             {
                 if (leaderLoss2ndDraw(BattleRole.Attacker))
                 {
-                    GM.units.KillUnit(attacker, UnitDamageCause.Combat, region.id, false);
-                    log(string.Format("\tLeader Loss Attacker {0, -15} - Dice {1} - Result DEAD\n", L.str(attacker.name), diceResult));
+                    GM.units.KillUnit(attackerLeader, UnitDamageCause.Combat, region.id, false);
+                    log(string.Format("\tLeader Loss Attacker {0, -15} - Dice {1} - Result DEAD\n", L.str(attackerLeader.name), diceResult));
                 }
                 else
                 {
-                    log(string.Format("\tLeader Loss Attacker {0, -15} - Dice {1} - Result WOUNDED\n", L.str(attacker.name), diceResult));
+                    log(string.Format("\tLeader Loss Attacker {0, -15} - Dice {1} - Result WOUNDED\n", L.str(attackerLeader.name), diceResult));
                     // Second draw in leaderLoss2ndDraw has determined Wounded, not killed
-                    GM.units.HitUnit(attacker, UnitDamageCause.Combat, region.id, 1, false);
+                    GM.units.HitUnit(attackerLeader, UnitDamageCause.Combat, region.id, 1, false);
                     // The one-step hit can kill the leader, so the modifier is added only to a
                     // leader that survives.
-                    if (!attacker.IsDead)
+                    if (!attackerLeader.IsDead)
                     {
                         Modificator wounded = new Modificator(ModificatorEffectType.JustWounded, ModificatorType.Malus, ModificatorDurationType.Permanent, L.str("Modificator_JustWounded"), 0, true);
                         // The wound malus is permanent and cannot be removed, so it survives the
                         // battle modificator cleanup.
                         wounded.removable = false;
-                        attacker.AddModifier(wounded);
+                        attackerLeader.AddModifier(wounded);
                     }
                 }
             }
             else
             {
-                log(string.Format("\tLeader Loss Attacker {0, -15} - Dice {1} - Result SAFE\n", L.str(attacker.name), diceResult));
+                log(string.Format("\tLeader Loss Attacker {0, -15} - Dice {1} - Result SAFE\n", L.str(attackerLeader.name), diceResult));
             }
         }
 
-        Unit defender = combatLeader(BattleRole.Defender, false, true);
-        if (defender != null)
+        Unit defenderLeader = combatLeader(BattleRole.Defender, false, true);
+        if (defenderLeader != null)
         {
             if (leaderLossDraw(BattleRole.Defender))
             {
                 if (leaderLoss2ndDraw(BattleRole.Defender))
                 {
-                    GM.units.KillUnit(defender, UnitDamageCause.Combat, region.id, false);
-                    log(string.Format("\tLeader Loss Defender {0, -15} - Dice {1} - Result DEAD\n", L.str(defender.name), diceResult));
+                    GM.units.KillUnit(defenderLeader, UnitDamageCause.Combat, region.id, false);
+                    log(string.Format("\tLeader Loss Defender {0, -15} - Dice {1} - Result DEAD\n", L.str(defenderLeader.name), diceResult));
                 }
                 else
                 {
-                    log(string.Format("\tLeader Loss Defender {0, -15} - Dice {1} - Result WOUNDED\n", L.str(defender.name), diceResult));
+                    log(string.Format("\tLeader Loss Defender {0, -15} - Dice {1} - Result WOUNDED\n", L.str(defenderLeader.name), diceResult));
 
-                    GM.units.HitUnit(defender, UnitDamageCause.Combat, region.id, 1, false);
-                    if (!defender.IsDead)
+                    GM.units.HitUnit(defenderLeader, UnitDamageCause.Combat, region.id, 1, false);
+                    if (!defenderLeader.IsDead)
                     {
                         Modificator wounded = new Modificator(ModificatorEffectType.JustWounded, ModificatorType.Malus, ModificatorDurationType.Permanent, L.str("Modificator_JustWounded"), 0, true);
                         wounded.removable = false;
-                        defender.AddModifier(wounded);
+                        defenderLeader.AddModifier(wounded);
                     }
                 }
             }
             else
             {
-                log(string.Format("\tLeader Loss Defender {0, -15} - Dice {1} - Result SAFE\n", L.str(defender.name), diceResult));
+                log(string.Format("\tLeader Loss Defender {0, -15} - Dice {1} - Result SAFE\n", L.str(defenderLeader.name), diceResult));
             }
         }
 
