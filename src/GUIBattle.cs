@@ -2738,7 +2738,7 @@ public class GUIBattle : MonoBehaviour
     /// <summary>Launches the card drop on GUI side for the attacker</summary>
     protected void beginPlayDefenderCardsPhase()
     {
-        GM.gameScene.guiCards.playBattleCards(BattleRole.Defender, terminatePlayCardPhase, this.cardToPlayAI); ;
+        GM.gameScene.guiCards.playBattleCards(BattleRole.Defender, terminatePlayCardPhase, this.cardToPlayAI);
     }
 
     /// <summary>Terminate the card drop on GUI side</summary>
