@@ -918,18 +918,18 @@ public abstract class AbstractGameEvent : CoreModel
             dictionary["effectsToApply"] = affectsToApply;
         }
 
-		List<object> list = new List<object>();
+		List<object> altEffectList = new List<object>();
 		for (int i = 0; i < altEffects.Count; i++)
 		{
-			list.Add(altEffects[i].toDictionary());
+			altEffectList.Add(altEffects[i].toDictionary());
 		}
-		dictionary["altEffects"] = list;
-		List<object> list2 = new List<object>();
+		dictionary["altEffects"] = altEffectList;
+		List<object> mainEffectList = new List<object>();
 		for (int j = 0; j < mainEffects.Count; j++)
 		{
-			list2.Add(mainEffects[j].toDictionary());
+			mainEffectList.Add(mainEffects[j].toDictionary());
 		}
-		dictionary["effects"] = list2;
+		dictionary["effects"] = mainEffectList;
 		return dictionary;
 	}
 
