@@ -1304,13 +1304,13 @@ public abstract class AbstractGameEvent : CoreModel
 	public List<T> getEffects<T>(bool onlyToApply = true) where T : GameEventEffect
 	{
 		List<GameEventEffect> list = new List<GameEventEffect>();
-		List<T> obj = new List<T>();
+		List<T> effects = new List<T>();
 
 		if (onlyToApply)
 		{
 			if(effectsToApply == null)
             {
-				return obj;
+				return effects;
             }
 			list.AddRange(effectsToApply);
 		}
@@ -1330,9 +1330,9 @@ public abstract class AbstractGameEvent : CoreModel
 		{
 			if (list[i] is T)
 			{
-				obj.Add(list[i] as T);
+				effects.Add(list[i] as T);
 			}
 		}
-		return obj;
+		return effects;
 	}
 }
