@@ -132,8 +132,7 @@ public class ScenarioEventController : CoreController
         if (effect == null)
             return null;
 
-        GameEventEffect foo;
-        return EventWithEffectId(effect.id, out foo);
+        return EventWithEffectId(effect.id, out _);
     }
 
     public List<ScenarioEvent> EventsWithEffect(GameEventEffectType type, bool onlyActive)
