@@ -384,18 +384,18 @@ public class ScenarioEventController : CoreController
 
         bool activableFound = false;
 
-        BattleController bc2 = null;
+        BattleController usedBC = null;
         // In a battle phase without a given controller, one is built from the last battle region
-        // and assaulted fortress. In other phases bc2 stays null.
+        // and assaulted fortress. In other phases usedBC stays null.
         if (phaseType == GamePhaseType.Battle)
         {
             if (bc == null)
             {
-                BattleController.TryCreateBattleController(sc.Regions.lastBattleRegion, GM.currentSide, out bc2, sc.Regions.lastAssaultedFortress);
+                BattleController.TryCreateBattleController(sc.Regions.lastBattleRegion, GM.currentSide, out usedBC, sc.Regions.lastAssaultedFortress);
             }
             else
             {
-                bc2 = bc;
+                usedBC = bc;
             }
         }
 
@@ -417,7 +417,7 @@ public class ScenarioEventController : CoreController
             if (!e.recurrent && ListUtil.isNotEmpty(e.playOrders))
                 continue;
 
-            if (!e.updatePlayableState(sc, bc2, phaseType, true))
+            if (!e.updatePlayableState(sc, usedBC, phaseType, true))
                 continue;
 
             activableFound = true;
