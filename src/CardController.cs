@@ -477,13 +477,13 @@ public class CardController : CoreController
                 Card c = hand[j];
                 if (c.updatePlayableState(GM.sc, battleController, true))
                 {
-                    List<GameEventEffect> gES = c.EffectsToApply;
-                    if (gES != null) {
-                        for (int k = 0; k < gES.Count; k++) {
-                            CancelCardsEffect q = gES[k] as CancelCardsEffect;
-                            if (q != null && q.canceledCards != null) 
+                    List<GameEventEffect> effects = c.EffectsToApply;
+                    if (effects != null) {
+                        for (int k = 0; k < effects.Count; k++) {
+                            CancelCardsEffect cancelEffect = effects[k] as CancelCardsEffect;
+                            if (cancelEffect != null && cancelEffect.canceledCards != null) 
                             {
-                                if (q.canceledCards.Contains(card) && q.canBeApplied(sc, battleController, GameEventEffectTargetType.None))
+                                if (cancelEffect.canceledCards.Contains(card) && cancelEffect.canBeApplied(sc, battleController, GameEventEffectTargetType.None))
                                 {
                                     cancellingCards.Add(c);
                                 }
