@@ -918,18 +918,18 @@ public abstract class AbstractGameEvent : CoreModel
             dictionary["effectsToApply"] = affectsToApply;
         }
 
-		List<object> list = new List<object>();
+		List<object> altEffectList = new List<object>();
 		for (int i = 0; i < altEffects.Count; i++)
 		{
-			list.Add(altEffects[i].toDictionary());
+			altEffectList.Add(altEffects[i].toDictionary());
 		}
-		dictionary["altEffects"] = list;
-		List<object> list2 = new List<object>();
+		dictionary["altEffects"] = altEffectList;
+		List<object> mainEffectList = new List<object>();
 		for (int j = 0; j < mainEffects.Count; j++)
 		{
-			list2.Add(mainEffects[j].toDictionary());
+			mainEffectList.Add(mainEffects[j].toDictionary());
 		}
-		dictionary["effects"] = list2;
+		dictionary["effects"] = mainEffectList;
 		return dictionary;
 	}
 
@@ -1304,13 +1304,13 @@ public abstract class AbstractGameEvent : CoreModel
 	public List<T> getEffects<T>(bool onlyToApply = true) where T : GameEventEffect
 	{
 		List<GameEventEffect> list = new List<GameEventEffect>();
-		List<T> obj = new List<T>();
+		List<T> effects = new List<T>();
 
 		if (onlyToApply)
 		{
 			if(effectsToApply == null)
             {
-				return obj;
+				return effects;
             }
 			list.AddRange(effectsToApply);
 		}
@@ -1330,9 +1330,9 @@ public abstract class AbstractGameEvent : CoreModel
 		{
 			if (list[i] is T)
 			{
-				obj.Add(list[i] as T);
+				effects.Add(list[i] as T);
 			}
 		}
-		return obj;
+		return effects;
 	}
 }
