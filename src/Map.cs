@@ -196,7 +196,7 @@ public class Map : MonoBehaviour
             return;
         aiArrow.gameObject.SetActive(true);
         aiArrow.text = string.Format("{0} -> {1}", order.from.name, order.to.name);
-        aiArrow.transform.position = (Vector3)((order.from.position + order.to.position) / 2);
+        aiArrow.transform.position = (order.from.position + order.to.position) / 2;
     }
 
     public void hideAIArrow()

@@ -32,7 +32,7 @@ public class RegionView : MonoBehaviour
         this.region = region;
         this.map = map;
         name = region.name;
-        transform.position = (Vector3)region.position;
+        transform.position = region.position;
         if (label != null)
             label.text = L.str(region.name);
         hideAnchorsOut();
